@@ -1,0 +1,349 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Xml;
+using System.Xml.Serialization;
+using Cyvanor.Pritenia.Outlook.AddIn.Language;
+using Cyvanor.Pritenia.Outlook.AddIn.Repository;
+using Cyvanor.Pritenia.Outlook.Service;
+using Cyvanor.Pritenia.Shared.Data;
+using Cyvanor.Pritenia.Shared.Data.Helpers;
+using Microsoft.Office.Interop.Outlook;
+
+namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
+{
+	/// <summary>
+	/// Writes each queued item into its own subfolder named by the queue id under
+	/// LocalCacheDirectory. Beside the saved file, that folder holds qitem.xml. queue.xml sits in
+	/// the parent folder.
+	/// </summary>
+	public class LocalCache
+	{
+		/// <summary>
+		/// Builds the file name from Description, or from OriginalTxt when Description is null or
+		/// empty. Saves the Outlook attachment under that name and records the path in
+		/// TempFileName.
+		/// </summary>
+		internal static OperationResult QueueAttachement(JournalizationItem journalizationItem, string queueId)
+		{
+			OperationResult operationResult = new OperationResult();
+			Utilities utilities = new Utilities();
+			string text = string.Empty;
+			if (!string.IsNullOrEmpty(journalizationItem.Description))
+			{
+				// If the description has no extension, the original file's extension is appended
+				// so the saved file keeps its type.
+				operationResult = utilities.ExtensionExists(journalizationItem.Description);
+				if (!operationResult.Succes)
+				{
+					text = journalizationItem.Description + WPFutil.GetExtensionFromFileName(journalizationItem.OriginalTxt);
+				}
+				else
+				{
+					text = journalizationItem.Description;
+				}
+			}
+			else
+			{
+				text = journalizationItem.OriginalTxt;
+			}
+			Utilities utilities2 = new Utilities();
+			text = utilities2.RemoveIllegalCharacters(text);
+			// The cast throws if Object is not an Attachment. The null check below only covers a
+			// null Object.
+			Microsoft.Office.Interop.Outlook.Attachment attachment = (Microsoft.Office.Interop.Outlook.Attachment)journalizationItem.Object;
+			if (attachment == null)
+			{
+				throw new ArgumentNullException("oAttachement");
+			}
+			string text2 = LocalCache.LocalCacheDirectory + "\\" + queueId;
+			if (!Directory.Exists(text2))
+			{
+				Directory.CreateDirectory(text2);
+			}
+			// The path is trimmed after joining, so the final path can be shorter than folder plus
+			// name.
+			string text3 = text2 + "\\" + text;
+			utilities.TrimFilePathAndName(ref text3);
+			attachment.SaveAsFile(text3);
+			journalizationItem.TempFileName = text3;
+			operationResult.Succes = true;
+			return operationResult;
+		}
+
+		/// <summary>
+		/// Copies orgFileFullName into the queue folder and keeps its creation time. If the target
+		/// exists, the user is asked before it is overwritten. Answering no returns a failed
+		/// result, but TempFileName has already been set.
+		/// </summary>
+		internal static OperationResult QueueFile(JournalizationItem journalizationItem, string orgFileFullName, string fileName, string contactNo, bool saveOnMatter, DateTime receivedTime, string folderName, string queueId)
+		{
+			OperationResult operationResult = new OperationResult();
+			Utilities utilities = new Utilities();
+			string text = LocalCache.LocalCacheDirectory + "\\" + queueId;
+			string text2 = text + "\\" + fileName;
+			utilities.TrimFilePathAndName(ref text2);
+			if (!Directory.Exists(text))
+			{
+				Directory.CreateDirectory(text);
+			}
+			journalizationItem.TempFileName = text2;
+			FileInfo fileInfo = new FileInfo(orgFileFullName);
+			FileInfo fileInfo2 = new FileInfo(text2);
+			if (fileInfo2.Exists)
+			{
+				if (MessageBox.Show(Language.Language.OutlookNavInteraction_QuestionDialog1 + fileInfo2.Name + Language.Language.OutlookNavInteraction_QuestionDialog2, "Message ID:158 " + Language.Language.msg_information_caption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+				{
+					fileInfo.CopyTo(text2, true);
+					// The creation time is set after the copy because the target file has to exist
+					// first.
+					fileInfo2.CreationTime = fileInfo.CreationTime;
+				}
+				else
+				{
+					operationResult.Succes = false;
+					operationResult.AddMessage("Error saving file");
+					return operationResult;
+				}
+			}
+			else
+			{
+				fileInfo.CopyTo(text2, false);
+				fileInfo2.CreationTime = fileInfo.CreationTime;
+			}
+			operationResult.Succes = true;
+			return operationResult;
+		}
+
+		/// <summary>
+		/// Saves a delivery report as .msg. The tick count prefix makes the name differ between
+		/// reports for the same contact.
+		/// </summary>
+		internal static OperationResult QueueReport(ReportItem objReport, string contactNo, bool saveOnMatter, string queueId)
+		{
+			OperationResult operationResult = new OperationResult();
+			Utilities utilities = new Utilities();
+			// Without a contact number the report is not saved and no folder is created.
+			if (string.IsNullOrEmpty(contactNo))
+			{
+				operationResult.Succes = false;
+				operationResult.AddMessage(Language.Language.OutlookNavInteractionErrorMessage4);
+				return operationResult;
+			}
+			string text = LocalCache.LocalCacheDirectory + "\\" + queueId;
+			if (!Directory.Exists(text))
+			{
+				Directory.CreateDirectory(text);
+			}
+			string text2 = text + "\\" + DateTime.Now.Ticks.ToString() + "_" + contactNo + ".msg";
+			utilities.TrimFilePathAndName(ref text2);
+			objReport.SaveAs(text2, OlSaveAsType.olMSG);
+			operationResult.Succes = true;
+			return operationResult;
+		}
+
+		/// <summary>
+		/// Saves the mail as .msg under the cleaned description. If the description is empty after
+		/// cleaning, the subject or the empty-subject text is used instead.
+		/// </summary>
+		internal static OperationResult QueueMail(JournalizationItem journalizationItem, MailItem oMail, string description, string contactNo, bool saveOnMatter, string folderName, string queueId)
+		{
+			OperationResult operationResult = new OperationResult();
+			if (oMail == null)
+			{
+				operationResult.Succes = false;
+				operationResult.AddMessage("Mail Item is empty.");
+				return operationResult;
+			}
+			string localCacheDirectory = LocalCache.LocalCacheDirectory;
+			string text = localCacheDirectory + "\\" + queueId;
+			if (!Directory.Exists(text))
+			{
+				Directory.CreateDirectory(text);
+			}
+			Utilities utilities = new Utilities();
+			description = utilities.RemoveIllegalCharacters(description);
+			if (string.IsNullOrEmpty(description))
+			{
+				if (oMail.Subject != null)
+				{
+					description = oMail.Subject;
+				}
+				else
+				{
+					description = Language.Language.MailEmptySubject;
+				}
+			}
+			string text2 = description;
+			// Trailing dots are removed. For example, "Re: offer..." becomes "Re: offer", so
+			// ".msg" is not appended after dots.
+			while (text2.EndsWith("."))
+			{
+				text2 = text2.Substring(0, text2.Length - 1);
+			}
+			string text3 = text + "\\" + text2;
+			// The ".msg" extension is only added for Email items. Other types are saved without an
+			// extension.
+			if (journalizationItem.Type == JournalizationItem.ItemType.Email)
+			{
+				text3 += ".msg";
+			}
+			utilities.TrimFilePathAndName(ref text3);
+			journalizationItem.TempFileName = text3;
+			journalizationItem.AuthorFullName = oMail.SenderName;
+			oMail.SaveAs(text3, Type.Missing);
+			OutlookUtilies outlookUtilies = new OutlookUtilies();
+			outlookUtilies.NoOfEmailAttachments(oMail);
+			operationResult.Succes = true;
+			return operationResult;
+		}
+
+		/// <summary>
+		/// Writes this item's state to qitem.xml in its queue folder. Errors are only tracked, and
+		/// the returned result is never set to success.
+		/// </summary>
+		internal static OperationResult PersistQueueItem(JournalizationQueueItem queueItem)
+		{
+			OperationResult operationResult = new OperationResult();
+			string text = LocalCache.LocalCacheDirectory + "\\" + queueItem.QueueId;
+			if (!Directory.Exists(text))
+			{
+				Directory.CreateDirectory(text);
+			}
+			string text2 = text + "\\qitem.xml";
+			try
+			{
+				XmlDocument xmlDocument = new XmlDocument();
+				XmlSerializer xmlSerializer = new XmlSerializer(queueItem.GetType());
+				using (MemoryStream memoryStream = new MemoryStream())
+				{
+					// The item is serialized to memory and loaded into an XmlDocument before
+					// saving, so an exception thrown during serialization leaves the existing file
+					// untouched.
+					xmlSerializer.Serialize(memoryStream, queueItem);
+					memoryStream.Position = 0L;
+					xmlDocument.Load(memoryStream);
+					xmlDocument.Save(text2);
+					memoryStream.Close();
+				}
+			}
+			catch (System.Exception ex)
+			{
+				Helpers.TrackEvent("Error 525", ex.Message);
+			}
+			return operationResult;
+		}
+
+		/// <summary>
+		/// Writes the whole queue singleton to queue.xml. As with the single item, failures are
+		/// only tracked.
+		/// </summary>
+		internal static OperationResult PersistQueue()
+		{
+			OperationResult operationResult = new OperationResult();
+			string text = LocalCache.AppDataCacheDirectory + "\\queue.xml";
+			Directory.CreateDirectory(LocalCache.AppDataCacheDirectory);
+			try
+			{
+				XmlDocument xmlDocument = new XmlDocument();
+				XmlSerializer xmlSerializer = new XmlSerializer(JournalizationQueue.Instance.GetType());
+				using (MemoryStream memoryStream = new MemoryStream())
+				{
+					xmlSerializer.Serialize(memoryStream, JournalizationQueue.Instance);
+					memoryStream.Position = 0L;
+					xmlDocument.Load(memoryStream);
+					xmlDocument.Save(text);
+					memoryStream.Close();
+				}
+			}
+			catch (System.Exception ex)
+			{
+				Helpers.TrackEvent("Error 526", ex.Message);
+			}
+			return operationResult;
+		}
+
+		/// <summary>
+		/// Uploads the current item of a queue entry and stores the first result message as its
+		/// Destination.
+		/// </summary>
+		internal static OperationResult SaveFromQueue(JournalizationQueueItem qItem)
+		{
+			OperationResult operationResult = new OperationResult();
+			try
+			{
+				SharePointAsynch sharePointAsynch = new SharePointAsynch();
+				operationResult = sharePointAsynch.SaveFromQueue(qItem.CurrentItem);
+				// If MessageList is empty, First throws here. The exception is caught below and
+				// turned into a failed result.
+				qItem.CurrentItem.Destination = operationResult.MessageList.First<string>();
+			}
+			catch (System.Exception ex)
+			{
+				operationResult.Succes = false;
+				operationResult.MessageList.Add(ex.Message);
+			}
+			return operationResult;
+		}
+
+		/// <summary>
+		/// Deletes every queue folder that no item refers to, plus the folders of items that are
+		/// already Transferred. When items is null, every folder is deleted. All errors are
+		/// swallowed.
+		/// </summary>
+		public static void ClearTempFolders(List<JournalizationQueueItem> items)
+		{
+			try
+			{
+				string[] directories = Directory.GetDirectories(LocalCache.LocalCacheDirectory);
+				List<string> list = new List<string>();
+				if (items != null && items.Count<JournalizationQueueItem>() > 0)
+				{
+					list = (from i in items
+					select i.QueueId).ToList<string>();
+				}
+				foreach (string text in directories)
+				{
+					// The folder name is the last path segment, which is compared with QueueId.
+					string directoryName = text.Split(new char[]
+					{
+						'\\'
+					}).Last<string>();
+					if (!list.Contains(directoryName) || items == null || items.Where((JournalizationQueueItem i) => i.QueueId == directoryName && i.Status == QueueItemStatus.Transferred).Count<JournalizationQueueItem>() > 0)
+					{
+						if (Directory.Exists(text))
+						{
+							Directory.Delete(text, true);
+						}
+					}
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// Removes one item's queue folder, including its contents. Nothing happens if the folder
+		/// does not exist.
+		/// </summary>
+		internal static void DeleteDirectory(JournalizationQueueItem qItem)
+		{
+			string text = LocalCache.LocalCacheDirectory + "\\" + qItem.QueueId;
+			if (Directory.Exists(text))
+			{
+				Directory.Delete(text, true);
+			}
+		}
+
+		/// <summary>
+		/// Both directories resolve to the same folder, so the queue folders and queue.xml sit side
+		/// by side.
+		/// </summary>
+		public static string LocalCacheDirectory = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "\\Pritenia");
+
+		public static string AppDataCacheDirectory = string.Concat(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "\\Pritenia");
+	}
+}

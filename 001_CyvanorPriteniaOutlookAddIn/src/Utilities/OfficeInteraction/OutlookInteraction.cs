@@ -1,0 +1,9 @@
+namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.OfficeInteraction
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class OutlookInteraction
+    {
+    }
+}

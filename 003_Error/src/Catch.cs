@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.ExceptionServices;
+using System.Web;
+using System.Web.Script.Serialization;
+namespace Error
+{
+    public class Catch
+    {
+        public static void Exception(Exception ex)
+        {
+            Dictionary<string, object> dictionary = Init(ex);
+            // CreateDirectory also creates the C:/ErrorCatch parent when it is missing.
+            if (!Directory.Exists("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/"))
+                Directory.CreateDirectory("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/");
+            // File names use the local time to the second plus a random number below 999999, e.g.
+            // "14-05-09-123456.txt".
+            File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + new Random().Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
+        }
+        /// <summary>
+        /// Matches the AppDomain.FirstChanceException handler signature, so it runs when an
+        /// exception is thrown, before any catch block handles it.
+        /// </summary>
+        public static void FirstChanceExceptions(object sender, FirstChanceExceptionEventArgs e)
+        {
+            // Exceptions are not written when their message carries the "[SelfException]" tag or
+            // their Source names one of these framework libraries, which keeps framework-internal
+            // first-chance exceptions out of the folder.
+            if (e.Exception.Message.Contains("[SelfException]") || e.Exception.Source.Contains("Microsoft.CSharp") || e.Exception.Source.Contains("System.Web") || e.Exception.Source.Contains("mscorlib"))
+                return;
+            Dictionary<string, object> dictionary = Init(e.Exception);
+            if (!Directory.Exists("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/"))
+                Directory.CreateDirectory("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/");
+            File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + (new Random()).Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
+            
+        }
+        private static Dictionary<string, object> Init(Exception ex)
+        {
+            Dictionary<string, object> dictionary = new Dictionary<string, object>();
+            // The timestamp is stored as UTC, while the folder and file names use local time.
+            dictionary.Add("DateTime", (object)DateTime.Now.ToUniversalTime());
+            // Request data is added only when running inside an ASP.NET request.
+            if (HttpContext.Current != null)
+            {
+                dictionary.Add("ServerVariables", (object)Error.Catch.ToDictionary(HttpContext.Current.Request.ServerVariables));
+                dictionary.Add("Headers", (object)Error.Catch.ToDictionary(HttpContext.Current.Request.Headers));
+            }
+            IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
+            Dictionary<string, string> dictionary1 = new Dictionary<string, string>();
+            dictionary1.Add("InternalIP", string.Join(",", (IEnumerable<string>)hostEntry.AddressList.Select<IPAddress, string>((Func<IPAddress, string>)(x => x.ToString()))));
+            dictionary.Add("Project", (object)dictionary1);
+            Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
+            foreach (System.Collections.DictionaryEntry environmentVariable in System.Environment.GetEnvironmentVariables())
+                dictionary2.Add((string)environmentVariable.Key, (string)environmentVariable.Value);
+            dictionary.Add("Environment", (object)dictionary2);
+            dictionary.Add("Exception", (object)ex);
+            return dictionary;
+        }
+        private static Dictionary<string, string> ToDictionary(NameValueCollection nvc)
+        {
+            // NameValueCollection's indexer joins repeated values for one key with commas, so each
+            // key maps to a single string.
+            return nvc.AllKeys.ToDictionary<string, string, string>((Func<string, string>)(k => k), (Func<string, string>)(k => nvc[k]));
+        }
+    }
+}
