@@ -13,15 +13,7 @@ using System.Xml.XPath;
 using Newtonsoft.Json;
 using RestSharp;
 
-using Cyvanor.Pritenia.Outlook.Service.ItemIntegration;
 using Cyvanor.Pritenia.Outlook.Service.Factory;
-using Cyvanor.Pritenia.Outlook.Service.TimeRegistration;
-using Cyvanor.Pritenia.Outlook.Service.MyWarningsBatch;
-using Cyvanor.Pritenia.Outlook.Service.Setup;
-using Cyvanor.Pritenia.Outlook.Service.HourStatistics;
-using Cyvanor.Pritenia.Outlook.Service.TimeRegistrationUnposted;
-using Cyvanor.Pritenia.Outlook.Service.Jobs;
-using Cyvanor.Pritenia.Outlook.Service.Contacts;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using Cyvanor.Pritenia.Shared.Data.Helpers;

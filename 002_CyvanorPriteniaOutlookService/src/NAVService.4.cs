@@ -15,7 +15,6 @@ using Cyvanor.Pritenia.Shared.Data.Cache;
 using RestSharp;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.User;
-using Cyvanor.Pritenia.Shared.Data.HostCube;
 using System.Collections;
 namespace Cyvanor.Pritenia.Outlook.Service
 {

@@ -239,7 +239,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         // A timeout of -1 means RestSharp waits without limit for the server.
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
-        this.AddAuthHeaderToClient(request);
+        NAVService.AddAuthHeaderToClient(request);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         if (Helpers.IsUnauthorized(response))
@@ -284,7 +284,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         RestClient restClient = new RestClient(this.GetBCCodeUnitUrl("GetPriteniaFunctionsWS", "CreateDocument"));
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
-        this.AddAuthHeaderToClient(request);
+        NAVService.AddAuthHeaderToClient(request);
         // The user's language is sent so that the server can produce language-dependent document
         // content.
         request.AddHeader("Accept-Language", this.GetUserSetup().Language);
@@ -331,7 +331,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         RestClient restClient = new RestClient(this.GetBCCodeUnitUrl("GetPriteniaFunctionsWS", "CreateNewMail"));
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
-        this.AddAuthHeaderToClient(request);
+        NAVService.AddAuthHeaderToClient(request);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         if (Helpers.IsUnauthorized(response))
@@ -467,7 +467,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         RestClient restClient = new RestClient(this.GetBCCodeUnitUrl("GetPriteniaFunctionsWS", "CreateLargeContEntryInDMS"));
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
-        this.AddAuthHeaderToClient(request);
+        NAVService.AddAuthHeaderToClient(request);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         // When the login has expired, a new token is fetched and the whole upload is repeated from
@@ -538,7 +538,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         RestClient restClient = new RestClient(this.GetBCCodeUnitUrl("GetPriteniaFunctionsWS", "CreateContEntryInDMS"));
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
-        this.AddAuthHeaderToClient(request);
+        NAVService.AddAuthHeaderToClient(request);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         if (Helpers.IsUnauthorized(response))

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Threading;
 using Cyvanor.Pritenia.Shared.Data;
-using Cyvanor.Pritenia.Shared.Data.Overview;
 using Newtonsoft.Json.Converters;
 using RestSharp;
 using System.Linq;

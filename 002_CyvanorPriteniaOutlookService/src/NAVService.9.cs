@@ -2,7 +2,6 @@ using Cyvanor.Pritenia.Outlook.Service.Factory;
 using Cyvanor.Pritenia.Shared;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
-using Cyvanor.Pritenia.Shared.Data.ServiceReference_DynamicsWS;
 using Cyvanor.Pritenia.Shared.Data.User;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json;
