@@ -50,6 +50,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Language {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to An error occurred.
+        /// </summary>
+        public static string AnErrorOccured {
+            get {
+                return ResourceManager.GetString("AnErrorOccured", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Azure AD client#Info.
         /// </summary>
         public static string AADClient_Title {

@@ -14,6 +14,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Repository
     {
         private const string cacheKey = "priteniaOutlookSetup";
 
+        /// <summary>
+        /// The user's own settings, which the compose form region reads beside the company setup.
+        /// </summary>
+        public static Cyvanor.Pritenia.Shared.Data.Model.OutlookUserSetup UserSetup
+        {
+            get { return UserSetupRepository.UserSetup; }
+        }
+
         public static PriteniaOutlookSetup PriteniaOutlookSetup
         {
             get

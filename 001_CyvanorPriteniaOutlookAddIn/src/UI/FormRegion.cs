@@ -2,7 +2,6 @@ using Cyvanor.Pritenia.Outlook.AddIn.Language;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts;
 using Cyvanor.Pritenia.Outlook.AddIn.Utilities;
-using Cyvanor.Pritenia.Outlook.AddIn.Utilities.Attachment;
 using Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
@@ -18,6 +17,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
     [System.ComponentModel.ToolboxItem(false)]
     internal partial class FormRegion : Microsoft.Office.Tools.Outlook.FormRegionBase
     {
+        private static DateTime cRunDate = DateTime.MinValue;
+        private static DateTime cDate = DateTime.Now;
+
         [Microsoft.Office.Tools.Outlook.FormRegionMessageClassAttribute("IPM.Note")]
         [Microsoft.Office.Tools.Outlook.FormRegionNameAttribute("Cyvanor.Pritenia.Outlook.AddIn.FormRegion")]
         public partial class FormRegionFactory : Microsoft.Office.Tools.Outlook.IFormRegionFactory

@@ -18,7 +18,6 @@ using Cyvanor.Pritenia.Shared.Data.Cache;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using Cyvanor.Pritenia.Shared.Data.User;
-using Cyvanor.Pritenia.Shared.UI;
 using Microsoft.Office.Tools;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Tools.Outlook;
@@ -27,7 +26,6 @@ using Newtonsoft.Json;
 using ContactItem = Cyvanor.Pritenia.Outlook.Service.Factory.ContactItem;
 using Exception = System.Exception;
 using NAVService = Cyvanor.Pritenia.Outlook.Service.NAVService;
-using Shortcut = Cyvanor.Pritenia.Outlook.AddIn.Entity.Shortcut;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
@@ -290,7 +288,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             // of the class reads as "no running timer".
             if (UserSetupRepository.UserSetup.startOnOpenCard || manualStart)
             {
-                Shared.Data.NAVService navService = new Shared.Data.NAVService();
+                NAVService navService = new NAVService();
                 // With multiple timers allowed and an automatic start, an existing line is never
                 // reused, so each opening creates a new line. Otherwise the last of today's lines
                 // for the matter is reused, e.g. lines 12 and 15 reuse 15.
@@ -320,14 +318,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 else
                 {
                     MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, Helpers.GetExpireTime(ExpireTime.FiveMinutes));
-                    MessageBox.Show(Shared.UI.Language.Language.AnErrorOccured + "\n" + result.MessageList.First(), "Message ID:228 " + Shared.UI.Language.Language.TimerNotStarted, MessageBoxButton.OK, MessageBoxImage.Stop);
+                    MessageBox.Show(Language.AnErrorOccured + "\n" + result.MessageList.First(), "Message ID:228 " + Language.TimerNotStarted, MessageBoxButton.OK, MessageBoxImage.Stop);
                 }
             }
             else
             {
                 // Only lines flagged Active count here. The last active line wins when there are
                 // several.
-                var timerLines = new Shared.Data.NAVService().GetTimerLines(ContactNo, DateTime.Today.ToString("yyyy-MM-dd"));
+                var timerLines = new NAVService().GetTimerLines(ContactNo, DateTime.Today.ToString("yyyy-MM-dd"));
                 if (timerLines.Where(i => i.Active == true).Count() > 0)
                     timerEntryNo = timerLines.Where(i => i.Active == true).Last().EntryNo;
                 if (timerEntryNo != 0)
@@ -349,7 +347,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             if (timerEntryNo == 0)
                 return;
 
-            Shared.Data.NAVService navService = new Shared.Data.NAVService();
+            NAVService navService = new NAVService();
             var result = navService.TimerLinesBoundActions("StopTimer", timerEntryNo.ToString());
             // The cache and icon are reset whatever result StopTimer returns.
             MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, Helpers.GetExpireTime(ExpireTime.FiveMinutes));
@@ -530,7 +528,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
             var culture = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag, false);
             Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Culture = culture;
-            Shared.UI.Language.Language.Culture = culture;
 
             if (!ContactInfoExpander.Dispatcher.CheckAccess())
             {

@@ -289,7 +289,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
             return;
           }
 
-          var nav = new Cyvanor.Pritenia.Shared.Data.NAVService();
+          var nav = new NAVService();
           TimerLine timerLine = nav.GetTimerLine(latestEntryNo.ToString());
           // A missing or inactive timer line on the server means the timer was stopped somewhere
           // else. The icon is reset and the cached number is set to 0 for sixty minutes, so later

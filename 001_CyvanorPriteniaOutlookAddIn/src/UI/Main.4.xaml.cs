@@ -12,7 +12,6 @@ using System.Windows.Documents;
 using System.Threading.Tasks;
 using Cyvanor.Pritenia.Outlook.AddIn.Utilities;
 using System.Windows.Controls;
-using Cyvanor.Pritenia.Shared.UI.UI;
 
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Outlook.AddIn.UI.Helpers;
@@ -557,7 +556,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             return new RelationCheckBoxItem() { Tag = tag, AttentionNo = attentionNo, RelationType = relationType, Content = "  " + content, VerticalAlignment = VerticalAlignment.Center, Padding = new Thickness(2) };
         }
 
-        internal AbaTreeViewItem CreateTreeViewItem(string header, string iconFile, string name, string tag, string dataSourceFile,
+        internal AbaTreeViewItem CreateTreeViewItem(string header, string iconFile, string name, string tag, string dataSourceFile = "",
             DateTime? theDate = null, bool isFileNode = true,
             string txtBeforeImg = "", string folderFullPathAndName = "", string externalDocumentId = "")
         {

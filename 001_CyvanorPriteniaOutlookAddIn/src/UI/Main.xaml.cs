@@ -18,7 +18,7 @@ using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
-    public partial class Main : UserControl, IComponentConnector
+    public partial class Main : UserControl
     {
         /// <summary>
         /// Posts a time registration for the current contact. It needs a contact, at least one of

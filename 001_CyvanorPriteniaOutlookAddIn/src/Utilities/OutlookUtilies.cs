@@ -314,7 +314,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
         /// </summary>
         private string CreateCompleteFilePath(string fileName)
         {
-            string path = PriteniaSetupRepository.PriteniaOutlookSetup.OutlookMsgFileFolder;
+            string path = PriteniaOutlookSetupRepository.PriteniaOutlookSetup.OutlookMsgFileFolder;
 
             if (string.IsNullOrEmpty(path))
             {

@@ -10,7 +10,7 @@ using Microsoft.Office.Interop.Outlook;
 using MessageBox = System.Windows.Forms.MessageBox;
 using System.Runtime.InteropServices;
 using Cyvanor.Pritenia.Outlook.AddIn.Language;
-using Cyvanor.Pritenia.Outlook.AddIn.Repository.NAVServiceRepository;
+using static Cyvanor.Pritenia.Outlook.AddIn.Repository.NAVServiceRepository;
 using Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using NLog;

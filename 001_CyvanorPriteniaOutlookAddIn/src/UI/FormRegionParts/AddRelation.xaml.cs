@@ -22,6 +22,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
         private List<RelationItem> _relationList;
 
         //Create to mails BCC and CC string list to manipulate on and also for speed 
+        private FormRegion _currentMailPanel;
         private List<string> toMails = new List<string>();
         private List<string> ccMails = new List<string>();
         private List<string> bccMails = new List<string>();

@@ -30,6 +30,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 
 		public event EventHandler ConvertDocumentsToPdf;
 
+		private FormRegion _currentMailPanel;
+
 		public AddDocument(string matterNo, object currentPanel, bool ConvertToPdf)
 		{
 			InitializeComponent();
@@ -188,7 +190,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 						source = entry.DataSourceFile;
 					}
 					image = Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.GetResourceFileNameForFileExtension(timestamp);
-					Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName2, image, entry.Description, url, source, lastEditedDtTm, isContent: true, extension2, headerFolderNameForLookup, entry.ExternalDocumentId);
+					Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName2, image, entry.Description, url, source, lastEditedDtTm, isFileNode: true, extension2, headerFolderNameForLookup, entry.ExternalDocumentId);
 					item.TabIndex = itemCounter;
 					item.ContactEntryNo = entry.EntryNo;
 					header.Items.Add(item);
@@ -274,7 +276,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 					source = entry.DataSourceFile;
 				}
 				image = Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.GetResourceFileNameForFileExtension(extension2);
-				Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName2, image, entry.Description, url, source, lastEditedDtTm, isContent: true, timestamp, headerFolderNameForLookup, entry.ExternalDocumentId);
+				Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName2, image, entry.Description, url, source, lastEditedDtTm, isFileNode: true, timestamp, headerFolderNameForLookup, entry.ExternalDocumentId);
 				item.TabIndex = itemCounter;
 				item.ContactEntryNo = entry.EntryNo;
 				header.Items.Add(item);

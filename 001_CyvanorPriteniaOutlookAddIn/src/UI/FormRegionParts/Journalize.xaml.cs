@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows;
-using Cyvanor.Pritenia.Shared.UI;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 {

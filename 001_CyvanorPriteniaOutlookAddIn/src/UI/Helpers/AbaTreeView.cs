@@ -1,5 +1,4 @@
 using Cyvanor.Pritenia.Outlook.AddIn.Language;
-using Cyvanor.Pritenia.Shared.UI.Forms;
 using System;
 using System.Security;
 using System.Windows;

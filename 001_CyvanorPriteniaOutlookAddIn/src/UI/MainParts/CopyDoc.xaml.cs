@@ -1,7 +1,7 @@
 using Cyvanor.Pritenia.Outlook.AddIn.Language;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
-using Cyvanor.Pritenia.Outlook.AddIn.Repository.NAVServiceRepository;
-using Cyvanor.Pritenia.Outlook.AddIn.Repository.PriteniaSetupRepository;
+using static Cyvanor.Pritenia.Outlook.AddIn.Repository.NAVServiceRepository;
+using static Cyvanor.Pritenia.Outlook.AddIn.Repository.PriteniaSetupRepository;
 using System;
 using System.Collections.Generic;
 using System.Linq;

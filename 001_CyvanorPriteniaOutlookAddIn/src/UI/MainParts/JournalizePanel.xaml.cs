@@ -20,6 +20,8 @@ using Cyvanor.Pritenia.Outlook.AddIn.Language;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 {
+    using Model = Cyvanor.Pritenia.Shared.Data.Model;
+
     public partial class JournalizePanel : System.Windows.Controls.UserControl
     {
         private bool useSharedFolder = false;

@@ -7,14 +7,10 @@ using Cyvanor.Pritenia.Outlook.AddIn.Language;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
-using Cyvanor.Pritenia.Shared.UI;
 using Cyvanor.Pritenia.Outlook.AddIn.Model;
-using Cyvanor.Pritenia.Outlook.AddIn.Model.DocModels;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
-using Cyvanor.Pritenia.Outlook.AddIn.Utilities.Document;
 using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Outlook.Service.Factory;
-using System.Data.Entity.Infrastructure;
 using Microsoft.Office.Interop.Word;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts

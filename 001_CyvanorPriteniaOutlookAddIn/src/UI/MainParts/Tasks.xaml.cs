@@ -2,14 +2,12 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Cyvanor.Pritenia.Outlook.AddIn.Language;
-using Cyvanor.Pritenia.Outlook.AddIn.Model.DocModels;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Outlook.Service;
 using System.Linq;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
-using Cyvanor.Pritenia.Shared.UI;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 {

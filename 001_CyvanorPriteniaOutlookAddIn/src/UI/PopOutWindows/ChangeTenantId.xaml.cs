@@ -1,4 +1,5 @@
 using Cyvanor.Pritenia.Outlook.AddIn.Language;
+using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.User;
 using System.Windows;

@@ -1,4 +1,4 @@
-using Cyvanor.Pritenia.Outlook.AddIn.Repository.UserSetupRepository;
+using static Cyvanor.Pritenia.Outlook.AddIn.Repository.UserSetupRepository;
 using Cyvanor.Pritenia.Shared.Data.Cache;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using Microsoft.Win32;
@@ -59,7 +59,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                         // Quit runs only when the user confirms with OK. Cancel keeps Outlook
                         // open, but the new company is already saved.
                         MessageBoxResult messageBoxResult = 
-                            MessageBox.Show(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.CompanySelectionCloseOutlook, $"Message ID:090 {global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.RestartRequiredCaption}", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
+                            MessageBox.Show(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.CompanySelectionCloseOutlook, $"Message ID:090 {(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.RestartRequiredCaption)}", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
                         if (messageBoxResult == MessageBoxResult.Yes || messageBoxResult == MessageBoxResult.OK)
                         {
                             Globals.ThisAddIn.Quit();

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using System.ComponentModel;
+using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using DialogResult = System.Windows.Forms.DialogResult;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data;
 using Microsoft.Win32;
 using System.Windows.Input;

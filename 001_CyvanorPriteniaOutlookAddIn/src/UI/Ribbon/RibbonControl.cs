@@ -15,11 +15,10 @@ using Cyvanor.Pritenia.Outlook.AddIn.Language;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Outlook.AddIn.Utilities;
 using Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows;
-using Cyvanor.Pritenia.Shared.UI;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Win32;
+using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using Cyvanor.Pritenia.Shared.Data.User;
@@ -615,7 +614,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon
             System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo(System.Globalization.CultureInfo.CurrentCulture.IetfLanguageTag, false);
 
             Language.Language.Culture = culture;
-            Shared.UI.Language.Language.Culture = culture;
 
             switch (control.Id)
             {

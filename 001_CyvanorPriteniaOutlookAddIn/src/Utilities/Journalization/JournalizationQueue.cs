@@ -1,4 +1,3 @@
-using Cyvanor.Pritenia.Outlook.AddIn.Utilities.OutlookInteraction;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using Cyvanor.Pritenia.Outlook.AddIn.Language;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data;
-using Cyvanor.Pritenia.Shared.Data.Entities;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Microsoft.Office.Interop.Outlook;
 

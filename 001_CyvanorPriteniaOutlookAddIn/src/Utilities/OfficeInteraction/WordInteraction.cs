@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Cyvanor.Pritenia.Outlook.AddIn.Language;
 using Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization;
-using Cyvanor.Pritenia.Outlook.AddIn.Utilities.OutlookInteraction;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Word = Microsoft.Office.Interop.Word;

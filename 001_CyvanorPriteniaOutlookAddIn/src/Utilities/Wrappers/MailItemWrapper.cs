@@ -21,6 +21,22 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Wrappers
 		{
 		}
 
+		protected override void Initialize()
+		{
+			item = (MailItem)Inspector.CurrentItem;
+			events = (ItemEvents_10_Event)item;
+			events.Send += m_Mail_Send;
+			events.AttachmentAdd += mail_AttachmentAdd;
+			events.AttachmentRemove += mail_AttachmentRemove;
+		}
+
+		protected override void Close()
+		{
+			events.Send -= m_Mail_Send;
+			events.AttachmentAdd -= mail_AttachmentAdd;
+			events.AttachmentRemove -= mail_AttachmentRemove;
+		}
+
 		private ItemEvents_10_Event events;
 
 		private MailItem item;

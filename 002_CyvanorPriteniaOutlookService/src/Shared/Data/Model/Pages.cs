@@ -235,7 +235,7 @@ namespace Cyvanor.Pritenia.Shared.Data.Model
         public string MergeGroupCode { get; set; }
         public string FileType { get; set; }
         public string DefaultFolder { get; set; }
-        public string DefaultTime { get; set; }
+        public decimal DefaultTime { get; set; }
     }
 
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]

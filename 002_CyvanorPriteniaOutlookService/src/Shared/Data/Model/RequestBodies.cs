@@ -376,6 +376,67 @@ namespace Cyvanor.Pritenia.Shared.Data.Model
     }
 
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class GetSharePointFile
+    {
+        public string FileUrl { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class DeleteDocument
+    {
+        public string ExternalDocumentId { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class CreateFolderInDMS
+    {
+        public string ContactNo { get; set; }
+        public string FolderPath { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class GetReport
+    {
+        public int ReportId { get; set; }
+        public string MatterNo { get; set; }
+        public string FromDate { get; set; }
+        public string ToDate { get; set; }
+        public string ResourceNo { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class GetContactSearch
+    {
+        public string ContactNo { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class CreateRelation
+    {
+        public string MatterNo { get; set; }
+        public string ContactNo { get; set; }
+        public string ContactPersonNo { get; set; }
+        public string RelationType { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class UpdateRelation
+    {
+        public int RelationNo { get; set; }
+        public string MatterNo { get; set; }
+        public string ContactNo { get; set; }
+        public string ContactPersonNo { get; set; }
+        public string RelationType { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class TimerLineCreate
+    {
+        public string JobNo { get; set; }
+        public string Description { get; set; }
+    }
+
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class SubRequest
     {
         public string Method { get; set; }

@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using Cyvanor.Pritenia.Shared.Data;
+using Cyvanor.Pritenia.Shared.Data.Helpers;
+using Cyvanor.Pritenia.Shared.Data.Model;
+using Cyvanor.Pritenia.Shared.Data.User;
+using Newtonsoft.Json;
+using RestSharp;
+
+namespace Cyvanor.Pritenia.Outlook.Service
+{
+    public partial class NAVService
+    {
+        /// <summary>
+        /// The user's timer lines on a matter for one day (date as yyyy-MM-dd), oldest first.
+        /// Empty on failure.
+        /// </summary>
+        public List<TimerLine> GetTimerLines(string contactNo, string date)
+        {
+            List<TimerLine> result = new List<TimerLine>();
+            try
+            {
+                IRestResponse response = GetPageApiResponse("timerLines", "?$filter=jobNo eq '" + (contactNo ?? "").Replace("'", "''") + "' and date eq " + date, "");
+                if (Helpers.IsUnauthorized(response))
+                {
+                    token = new UserSetupHandler().GetToken(true);
+                    return GetTimerLines(contactNo, date);
+                }
+                if (!response.IsSuccessful)
+                {
+                    var error = JsonConvert.DeserializeObject<ErrorRoot>(response.Content);
+                    throw new Exception(error.Error.Message);
+                }
+                result = JsonConvert.DeserializeObject<OdataResponse<TimerLine>>(response.Content).Payload;
+            }
+            catch (Exception ex)
+            {
+                Helpers.ErrorMessage(ex.Message, "810", "GetTimerLines", false);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// One timer line by its entry number (timerLines({entryNo})); null when it is gone or the
+        /// call failed.
+        /// </summary>
+        public TimerLine GetTimerLine(string entryNo)
+        {
+            try
+            {
+                IRestResponse response = GetPageApiResponse("timerLines(" + entryNo + ")", "", "");
+                if (Helpers.IsUnauthorized(response))
+                {
+                    token = new UserSetupHandler().GetToken(true);
+                    return GetTimerLine(entryNo);
+                }
+                if (!response.IsSuccessful)
+                {
+                    var error = JsonConvert.DeserializeObject<ErrorRoot>(response.Content);
+                    throw new Exception(error.Error.Message);
+                }
+                return JsonConvert.DeserializeObject<TimerLine>(response.Content);
+            }
+            catch (Exception ex)
+            {
+                Helpers.ErrorMessage(ex.Message, "811", "GetTimerLine", false);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Creates a stopped timer line for today on the matter (POST timerLines); the new line, or
+        /// null on failure.
+        /// </summary>
+        public TimerLine CreateTimerLineForMatter(string matterNo)
+        {
+            try
+            {
+                var client = new RestClient(FilledPageUrl("timerLines"));
+                client.Timeout = -1;
+                var request = new RestRequest(Method.POST);
+                if (token == "")
+                {
+                    token = new UserSetupHandler().GetToken();
+                }
+                request.AddHeader("Authorization", "Bearer " + token);
+                request.AddHeader("If-Match", "*");
+                var postBody = new TimerLineCreate
+                {
+                    JobNo = matterNo,
+                    Description = ""
+                };
+                request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
+                IRestResponse response = client.Execute(request);
+                if (Helpers.IsUnauthorized(response))
+                {
+                    token = new UserSetupHandler().GetToken(true);
+                    return CreateTimerLineForMatter(matterNo);
+                }
+                if (!response.IsSuccessful)
+                {
+                    var error = JsonConvert.DeserializeObject<ErrorRoot>(response.Content);
+                    throw new Exception(error.Error.Message);
+                }
+                return JsonConvert.DeserializeObject<TimerLine>(response.Content);
+            }
+            catch (Exception ex)
+            {
+                Helpers.ErrorMessage(ex.Message, "812", "CreateTimerLineForMatter", false);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Calls a bound action of a timer line, "StartTimer" or "StopTimer"
+        /// (POST timerLines({entryNo})/Microsoft.NAV.{action}). On failure Succes is false and
+        /// MessageList[0] is the error text.
+        /// </summary>
+        public OperationResult TimerLinesBoundActions(string action, string entryNo)
+        {
+            OperationResult result = new OperationResult();
+            try
+            {
+                var client = new RestClient(FilledPageUrl("timerLines(" + entryNo + ")/Microsoft.NAV." + action));
+                client.Timeout = -1;
+                var request = new RestRequest(Method.POST);
+                if (token == "")
+                {
+                    token = new UserSetupHandler().GetToken();
+                }
+                request.AddHeader("Authorization", "Bearer " + token);
+                IRestResponse response = client.Execute(request);
+                if (Helpers.IsUnauthorized(response))
+                {
+                    token = new UserSetupHandler().GetToken(true);
+                    return TimerLinesBoundActions(action, entryNo);
+                }
+                if (!response.IsSuccessful)
+                {
+                    var error = JsonConvert.DeserializeObject<ErrorRoot>(response.Content);
+                    throw new Exception(error.Error.Message);
+                }
+            }
+            catch (Exception ex)
+            {
+                Helpers.ErrorMessage(ex.Message, "813", "TimerLinesBoundActions " + action, false);
+                result.Succes = false;
+                result.AddMessage(ex.Message);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The page URL of apiName with tenant, environment and company filled in.
+        /// </summary>
+        private string FilledPageUrl(string apiName)
+        {
+            var userSetup = new UserSetupHandler();
+            return (GetBCPageUrl() + apiName)
+                .Replace("{TenantID}", userSetup.GetTenantID())
+                .Replace("{BCEnvironment}", userSetup.GetBCEnvironment())
+                .Replace("{CompanyID}", userSetup.GetBCCompanyID());
+        }
+    }
+}
