@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
@@ -312,7 +313,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             {
                 // Errors are tracked and logged but not rethrown, so showing the region never
                 // fails outward.
-                Helpers.TrackEvent("Error 513", ex.Message);
+                DataHelpers.TrackEvent("Error 513", ex.Message);
                 Utilities.Logging.Error("Error on showing the MailFormRegion:" + ex.Message);
 
             }
@@ -332,7 +333,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 oMailItem = null;
             }
             catch (System.Exception ex) {
-                Helpers.TrackEvent("Error -202", ex.Message);
+                DataHelpers.TrackEvent("Error -202", ex.Message);
                 System.Windows.Forms.MessageBox.Show(ex.Message + " -002");
             }
             

@@ -26,6 +26,7 @@ using Newtonsoft.Json;
 using ContactItem = Cyvanor.Pritenia.Outlook.Service.Factory.ContactItem;
 using Exception = System.Exception;
 using NAVService = Cyvanor.Pritenia.Outlook.Service.NAVService;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
@@ -111,7 +112,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             }
             catch (Exception exception)
             {
-                Helpers.TrackEvent("Error 517", exception.Message);
+                DataHelpers.TrackEvent("Error 517", exception.Message);
                 MainObjectHub.AddInDisabled = true;
                 Utilities.Logging.Error(exception.Message);
                 Main.AddInLoadErrorMsg = exception.Message;
@@ -130,7 +131,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             }
             catch (Exception exception)
             {
-                Helpers.TrackEvent("Error 219", exception.Message);
+                DataHelpers.TrackEvent("Error 219", exception.Message);
                 var errMsg = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage22 + Environment.NewLine + exception.Message;
                 Utilities.Logging.Error(errMsg);
                 MainObjectHub.AddInDisabled = true;
@@ -144,7 +145,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             }
             catch (Exception exception)
             {
-                Helpers.TrackEvent("Error 520", exception.Message);
+                DataHelpers.TrackEvent("Error 520", exception.Message);
                 var errMsg = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage24 + Environment.NewLine + exception.Message;
                 Utilities.Logging.Error(errMsg);
                 MainObjectHub.AddInDisabled = true;
@@ -158,7 +159,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             }
             catch (Exception exception)
             {
-                Helpers.TrackEvent("Error 521", exception.Message);
+                DataHelpers.TrackEvent("Error 521", exception.Message);
                 var errMsg = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage27 + Environment.NewLine + exception.Message;
                 Utilities.Logging.Error(errMsg);
                 MainObjectHub.AddInDisabled = true;
@@ -178,7 +179,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             }
             catch (Exception exception)
             {
-                Helpers.TrackEvent("Error 522", exception.Message);
+                DataHelpers.TrackEvent("Error 522", exception.Message);
                 var errMsg =
                     "Cannot load property UseAsynchJournalization from PriteniaOutlookSetupRepository.PriteniaOutlookSetup.UseAsynchJournalization" +
                     Environment.NewLine + exception.Message;
@@ -247,7 +248,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 StopTimerForPrevMatter();
             else
             {
-                MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, Helpers.GetExpireTime(ExpireTime.FiveMinutes));
+                MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, DataHelpers.GetExpireTime(ExpireTime.FiveMinutes));
                 StopTimerIcon();
             }
 
@@ -313,12 +314,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 if (result.Succes)
                 { 
                     StartTimerIcon();
-                    MemoryCacheForAddin.Instance.Set("timerEntryNo", timerEntryNo, Helpers.GetExpireTime(ExpireTime.FiveMinutes));
+                    MemoryCacheForAddin.Instance.Set("timerEntryNo", timerEntryNo, DataHelpers.GetExpireTime(ExpireTime.FiveMinutes));
                 }
                 else
                 {
-                    MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, Helpers.GetExpireTime(ExpireTime.FiveMinutes));
-                    MessageBox.Show(Language.AnErrorOccured + "\n" + result.MessageList.First(), "Message ID:228 " + Language.TimerNotStarted, MessageBoxButton.OK, MessageBoxImage.Stop);
+                    MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, DataHelpers.GetExpireTime(ExpireTime.FiveMinutes));
+                    MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.AnErrorOccured + "\n" + result.MessageList.First(), "Message ID:228 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.TimerNotStarted, MessageBoxButton.OK, MessageBoxImage.Stop);
                 }
             }
             else
@@ -331,7 +332,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 if (timerEntryNo != 0)
                 {
                     StartTimerIcon();
-                    MemoryCacheForAddin.Instance.Set("timerEntryNo", timerEntryNo, Helpers.GetExpireTime(ExpireTime.FiveMinutes));
+                    MemoryCacheForAddin.Instance.Set("timerEntryNo", timerEntryNo, DataHelpers.GetExpireTime(ExpireTime.FiveMinutes));
                 }
             }
         }
@@ -350,7 +351,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             NAVService navService = new NAVService();
             var result = navService.TimerLinesBoundActions("StopTimer", timerEntryNo.ToString());
             // The cache and icon are reset whatever result StopTimer returns.
-            MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, Helpers.GetExpireTime(ExpireTime.FiveMinutes));
+            MemoryCacheForAddin.Instance.Set("timerEntryNo", 0, DataHelpers.GetExpireTime(ExpireTime.FiveMinutes));
             StopTimerIcon();
         }
 

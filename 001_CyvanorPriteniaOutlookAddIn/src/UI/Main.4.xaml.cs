@@ -41,7 +41,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
             if (Documents.SelectedItems.Count == 0)
             {
-                MessageBox.Show(Language.Language.main_ErrorMessage30, "Message ID:049 " + Language.Language.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage30, "Message ID:049 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
 
@@ -58,10 +58,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
             if (Documents.SelectedItems.Count == 0)
             {
-                MessageBox.Show(Language.Language.main_ErrorMessage30, "Message ID:449 " + Language.Language.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage30, "Message ID:449 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            MessageBoxResult messageBoxResult = MessageBox.Show(Language.Language.DeleteFilesConfirmation1 + Documents.SelectedItems.Count + Language.Language.DeleteFilesConfirmation2, "Message ID:450", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
+            MessageBoxResult messageBoxResult = MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.DeleteFilesConfirmation1 + Documents.SelectedItems.Count + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.DeleteFilesConfirmation2, "Message ID:450", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
 
             if (messageBoxResult != MessageBoxResult.Yes && messageBoxResult != MessageBoxResult.OK)
             {
@@ -75,7 +75,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 Documents.DeleteDocument(item, ref deleteCounter);
             }
 
-            MessageBox.Show(deleteCounter + " " + Language.Language.FilesWereDeleted, "Message ID:451", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            MessageBox.Show(deleteCounter + " " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.FilesWereDeleted, "Message ID:451", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
             if (deleteCounter > 0)
             {
@@ -110,7 +110,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
                 // The first entry is a plain placeholder string, not a FolderCbItem, so it has no
                 // FolderNameAndPath for SelectedValuePath to read.
-                Documents.cbFolderPath.Items.Add(Language.Language.ChooseWithDots);
+                Documents.cbFolderPath.Items.Add(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots);
 
                 foreach (var item in folderPaths_2)
                 {
@@ -153,7 +153,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             if (MyRelations.dgRelations.SelectedItems.Count == 0)
             {
                 result.Succes = false;
-                result.AddMessage(Language.Language.main_ErrorMessage30);
+                result.AddMessage(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage30);
                 return result;
             }
 
@@ -164,13 +164,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 case Utilities.Utilities.MailDestination.To:
                     // The destination prefix is part of the grid text and of the duplicate key, so
                     // one address can appear once under each of To, CC and BCC.
-                    listMailAppendea = Language.Language.To + ":";
+                    listMailAppendea = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.To + ":";
                     break;
                 case Utilities.Utilities.MailDestination.CC:
-                    listMailAppendea = Language.Language.Cc + ":";
+                    listMailAppendea = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Cc + ":";
                     break;
                 case Utilities.Utilities.MailDestination.BCC:
-                    listMailAppendea = Language.Language.Bcc + ":";
+                    listMailAppendea = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Bcc + ":";
                     break;
             }
 
@@ -197,7 +197,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 else
                 {
                     result.Succes = false;
-                    result.AddMessage(Language.Language.error_email_missing);
+                    result.AddMessage(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.error_email_missing);
                 }
             }
 
@@ -212,7 +212,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
             if (Documents.SelectedItems.Count == 0)
             {
-                return Language.Language.main_ErrorMessage30;
+                return Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage30;
             }
 
             var showAttachment = false;
@@ -233,7 +233,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                         filePath = getFileFromSharePoint(item, ContactNo);
                         if (string.IsNullOrEmpty(filePath))
                         {
-                            return Language.Language.error_file_not_found_on_path;
+                            return Cyvanor.Pritenia.Outlook.AddIn.Language.Language.error_file_not_found_on_path;
                         }
 
                         #endregion
@@ -241,7 +241,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                         FileInfo file = new FileInfo(filePath);
                         if (!file.Exists)
                         {
-                            return Language.Language.error_file_not_found_on_path;
+                            return Cyvanor.Pritenia.Outlook.AddIn.Language.Language.error_file_not_found_on_path;
                         }
 
                         // Duplicates are detected by the downloaded file path.
@@ -302,7 +302,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
             if (Documents.SelectedItems.Count == 0)
             {
-                return Language.Language.main_ErrorMessage30;
+                return Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage30;
             }
 
             var showZipAttachment = false;
@@ -321,7 +321,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                         filePath = getFileFromSharePoint(item, ContactNo);
                         if (string.IsNullOrEmpty(filePath))
                         {
-                            return Language.Language.error_file_not_found_on_path;
+                            return Cyvanor.Pritenia.Outlook.AddIn.Language.Language.error_file_not_found_on_path;
                         }
 
                         #endregion
@@ -329,7 +329,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                         // Returning here leaves the earlier entries in the archive.
                         if (!new FileInfo(filePath).Exists)
                         {
-                            return Language.Language.error_file_not_found_on_path;
+                            return Cyvanor.Pritenia.Outlook.AddIn.Language.Language.error_file_not_found_on_path;
                         }
 
                         // Entries use the bare file name, so two selected files with the same name
@@ -425,7 +425,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 catch (Exception ex)
                 {
                     Shared.Data.Helpers.Helpers.TrackEvent("Error 054", ex.Message);
-                    System.Windows.Forms.MessageBox.Show(ex.Message, "Message ID:054 " + Language.Language.msg_error_caption);
+                    System.Windows.Forms.MessageBox.Show(ex.Message, "Message ID:054 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                 }
             }
 
@@ -506,7 +506,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 catch (Exception ex)
                 {
                     Shared.Data.Helpers.Helpers.TrackEvent("Error 055", ex.Message);
-                    System.Windows.Forms.MessageBox.Show(ex.Message, "Message ID:055 " + Language.Language.msg_error_caption);
+                    System.Windows.Forms.MessageBox.Show(ex.Message, "Message ID:055 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                 }
             }
         }
@@ -802,7 +802,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             catch (Exception ex)
             {
                 Shared.Data.Helpers.Helpers.TrackEvent("Error 056", ex.Message);
-                System.Windows.Forms.MessageBox.Show(ex.Message, "Message ID:056 " + Language.Language.msg_error_caption);
+                System.Windows.Forms.MessageBox.Show(ex.Message, "Message ID:056 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
             }
         }
 

@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
@@ -78,7 +79,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
           return;
 
         System.Windows.Forms.MessageBox.Show(exc.Message, "Message ID:057 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
-        Helpers.TrackEvent("Error 057", exc.Message);
+        DataHelpers.TrackEvent("Error 057", exc.Message);
       }
     }
 
@@ -170,7 +171,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         }
         catch (Exception ex)
         {
-          Helpers.TrackEvent("Error 058", ex.Message);
+          DataHelpers.TrackEvent("Error 058", ex.Message);
           System.Windows.Forms.MessageBox.Show(ex.Message, "Message ID:058 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
         }
       }
@@ -483,7 +484,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
       }
       catch (Exception exc)
       {
-        Helpers.TrackEvent("Error 524", exc.Message);
+        DataHelpers.TrackEvent("Error 524", exc.Message);
         MessageBox.Show(exc.ToString(), "DimensionValue error");
       }
     }

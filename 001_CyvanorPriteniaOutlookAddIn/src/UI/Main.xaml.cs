@@ -15,6 +15,7 @@ using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using MessageBox = System.Windows.Forms.MessageBox;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
@@ -58,8 +59,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                                 // whole, and the minutes field is cleared.
                                 if (result <= 0)
                                 {
-                                    MessageBox.Show(Language.Language.main_Message1,
-                                        "Message ID:017 " + Language.Language.errorMessage);
+                                    MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_Message1,
+                                        "Message ID:017 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.errorMessage);
                                     TimeRegistration.txtMinutes.Text = "";
                                     error = 1;
                                     TimeRegistration.btnOK.IsEnabled = true;
@@ -67,8 +68,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                             }
                             else
                             {
-                                MessageBox.Show(Language.Language.main_errorMessage2,
-                                    "Message ID:018 " + Language.Language.errorMessage);
+                                MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_errorMessage2,
+                                    "Message ID:018 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.errorMessage);
                                 TimeRegistration.txtMinutes.Text = "";
                                 error = 1;
                                 TimeRegistration.btnOK.IsEnabled = true;
@@ -83,8 +84,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                             {
                                 if (result <= 0)
                                 {
-                                    MessageBox.Show(Language.Language.main_ErrorMessage3,
-                                        "Message ID:019 " + Language.Language.errorMessage);
+                                    MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage3,
+                                        "Message ID:019 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.errorMessage);
                                     TimeRegistration.txtHours.Text = "";
                                     error = 1;
                                     TimeRegistration.btnOK.IsEnabled = true;
@@ -92,8 +93,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                             }
                             else
                             {
-                                MessageBox.Show(Language.Language.main_errorMessage4,
-                                    "Message ID:020 " + Language.Language.errorMessage);
+                                MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_errorMessage4,
+                                    "Message ID:020 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.errorMessage);
                                 TimeRegistration.txtHours.Text = "";
                                 error = 1;
                                 TimeRegistration.btnOK.IsEnabled = true;
@@ -161,8 +162,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
                                 if (operationResult.Succes)
                                 {
-                                    MessageBox.Show(Language.Language.main_ErrorMessage5,
-                                        Language.Language.msg_information_caption);
+                                    MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage5,
+                                        Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption);
                                     TimeRegistration.ResetFields();
                                     TimeRegistration.btnOK.IsEnabled = true;
                                     // The daily total is reloaded only after a successful post, so
@@ -173,14 +174,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                                 {
                                     TimeRegistration.btnOK.IsEnabled = true;
                                     MessageBox.Show(operationResult.MessageList.First(),
-                                        "Message ID:022 " + Language.Language.msg_error_caption);
+                                        "Message ID:022 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                                 }
                             }
                             catch (Exception exc)
                             {
                                 TimeRegistration.btnOK.IsEnabled = true;
-                                Helpers.TrackEvent("Error 023", exc.Message);
-                                MessageBox.Show(exc.Message, "Message ID:023 " + Language.Language.msg_error_caption);
+                                DataHelpers.TrackEvent("Error 023", exc.Message);
+                                MessageBox.Show(exc.Message, "Message ID:023 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                             }
                         }
 
@@ -194,8 +195,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             // Reached when the contact is empty, both time fields are empty, or a required field
             // or selection is missing.
             TimeRegistration.btnOK.IsEnabled = true;
-            MessageBox.Show(Language.Language.main_ErrorMessage6,
-                "Message ID:024 " + Language.Language.msg_error_caption);
+            MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage6,
+                "Message ID:024 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
         }
         /// <summary>
         /// Keyboard shortcuts for the relations grid. Modifiers must be exactly Control, so
@@ -245,7 +246,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                     if (!operationResult.Succes)
                     {
                         MessageBoxResult messageBoxResult = System.Windows.MessageBox.Show(operationResult.MessageList.First(),
-                            "Message ID:025 " + Language.Language.msg_information_caption, MessageBoxButton.OK,
+                            "Message ID:025 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption, MessageBoxButton.OK,
                             MessageBoxImage.Asterisk);
                     }
                 }
@@ -306,7 +307,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                     var filterList = new List<WorkTypes>();
                     // The placeholder always sits at index 0 with an empty code. Other code treats
                     // index 0 as "nothing chosen".
-                    filterList.Add(new WorkTypes {DmDescription = Language.Language.ChooseWithDots, VmPhaseCode = ""});
+                    filterList.Add(new WorkTypes {DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = ""});
                     filterList.AddRange(NAVServiceRepository.WorkTypes);
                     TimeRegistration.cbWorkTypeCategory.ItemsSource = filterList;
                     TimeRegistration.cbWorkTypeCategory.SelectedIndex = 0;
@@ -324,7 +325,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                     TimeRegistration.cbWorkTypeCategory.DisplayMemberPath = "DmDescription";
                     TimeRegistration.cbWorkTypeCategory.SelectedValuePath = "VmPhaseCode";
                     var filterList = new List<WorkTypes>();
-                    filterList.Add(new WorkTypes {DmDescription = Language.Language.ChooseWithDots, VmPhaseCode = ""});
+                    filterList.Add(new WorkTypes {DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = ""});
                     if (TimeRegistration.cbUsageTypeCategory.SelectedValue != null)
                     {
                         if (!String.IsNullOrEmpty(TimeRegistration.cbUsageTypeCategory.SelectedValue.ToString()))
@@ -367,7 +368,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 TimeRegistration.cbWorkTypeCategory.DisplayMemberPath = "DmDescription";
                 TimeRegistration.cbWorkTypeCategory.SelectedValuePath = "VmPhaseCode";
                 var filterList = new List<WorkTypes>();
-                filterList.Add(new WorkTypes {DmDescription = Language.Language.ChooseWithDots, VmPhaseCode = ""});
+                filterList.Add(new WorkTypes {DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = ""});
                 if (!String.IsNullOrEmpty(curSelUsageCategoryValueFromWorkType))
                 {
                     filterList.AddRange(NAVServiceRepository.GetWorkTypes(curSelUsageCategoryValueFromWorkType));
@@ -467,8 +468,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 if (PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType.ToUpper() ==
                     ContactType.ToUpper())
                 {
-                    System.Windows.MessageBox.Show(Language.Language.ArchivedMatterErrorTask,
-                        "Message ID:026 " + Language.Language.priteniaErrorMessage, MessageBoxButton.OK,
+                    System.Windows.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ArchivedMatterErrorTask,
+                        "Message ID:026 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.priteniaErrorMessage, MessageBoxButton.OK,
                         MessageBoxImage.Hand);
                     return;
                 }
@@ -476,15 +477,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 // The single | evaluates both sides. The result is the same as with ||.
                 if (string.IsNullOrEmpty(MyTasks.cbSalesPerson.Text) | string.IsNullOrEmpty(MyTasks.txtDescription.Text))
                 {
-                    MessageBox.Show(Language.Language.main_ErrorMessage7,
-                        "Message ID:027 " + Language.Language.msg_error_caption);
+                    MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage7,
+                        "Message ID:027 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                     return;
                 }
 
                 if (MyTasks.dpTaskDate.SelectedDate == null)
                 {
-                    MessageBox.Show(Language.Language.main_ErrorMessage8,
-                        "Message ID:028 " + Language.Language.msg_error_caption);
+                    MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage8,
+                        "Message ID:028 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                     return;
                 }
 
@@ -517,9 +518,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             }
             catch (Exception exc)
             {
-                Helpers.TrackEvent("Error 0292", exc.Message);
+                DataHelpers.TrackEvent("Error 0292", exc.Message);
                 MessageBox.Show(exc.Message,
-                    "Message ID:0292 " + Language.Language.msg_error_caption);
+                    "Message ID:0292 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
             }
         }
         /// <summary>
@@ -587,15 +588,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 }
                 catch (Exception exc)
                 {
-                    Helpers.TrackEvent("Error 4532", exc.Message);
+                    DataHelpers.TrackEvent("Error 4532", exc.Message);
                     MessageBox.Show(exc.Message + " - Error:4532",
-                        Language.Language.msg_error_caption);
+                        Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                 }
             }
             else
             {
                 MessageBox.Show(operationResult.MessageList.First(),
-                    Language.Language.msg_error_caption + " - Error:8745");
+                    Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption + " - Error:8745");
             }
         }
 
@@ -654,7 +655,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             {
                 operationResult.Succes = false;
                 operationResult.AddMessage(e.Message);
-                Helpers.TrackEvent("Error 516", e.Message);
+                DataHelpers.TrackEvent("Error 516", e.Message);
             }
 
             return operationResult;
@@ -703,15 +704,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             if (NewInteraction.cbInteractionType.SelectedValue == null)
             {
-                MessageBox.Show(Language.Language.main_ErrorMessage9,
-                    "Message ID:030 " + Language.Language.msg_information_caption);
+                MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage9,
+                    "Message ID:030 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption);
                 operationResult.Succes = false;
             }
 
             if (NewInteraction.cbFolder.SelectedValue == null || string.IsNullOrEmpty(NewInteraction.cbFolder.Text))
             {
-                MessageBox.Show(Language.Language.EmptyInteractionFolder,
-                    "Message ID:031 " + Language.Language.msg_information_caption);
+                MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.EmptyInteractionFolder,
+                    "Message ID:031 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption);
                 operationResult.Succes = false;
             }
 
@@ -720,16 +721,16 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             {
                 if (NewInteraction.txtInteractionSubject.Text == string.Empty)
                 {
-                    MessageBox.Show(Language.Language.main_ErrorMessage15,
-                        "Message ID:032 " + Language.Language.msg_information_caption);
+                    MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage15,
+                        "Message ID:032 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption);
                     operationResult.Succes = false;
                 }
             }
 
             if (NewInteraction.cbDocSigner.SelectedValue == null)
             {
-                MessageBox.Show(Language.Language.main_ErrorMessage10,
-                    "Message ID:033 " + Language.Language.msg_information_caption);
+                MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage10,
+                    "Message ID:033 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption);
                 operationResult.Succes = false;
             }
 

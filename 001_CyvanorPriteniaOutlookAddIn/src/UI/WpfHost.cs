@@ -5,6 +5,7 @@ using System.Windows.Forms;
 
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
@@ -141,7 +142,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             }
             catch(Exception ex)
             {
-                Helpers.TrackEvent("Error 149", ex.Message);
+                DataHelpers.TrackEvent("Error 149", ex.Message);
 
                 System.Windows.MessageBox.Show("Fejl: " + ex.Message, "Message ID:149");
             }

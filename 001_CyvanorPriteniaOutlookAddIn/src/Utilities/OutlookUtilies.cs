@@ -314,7 +314,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
         /// </summary>
         private string CreateCompleteFilePath(string fileName)
         {
-            string path = PriteniaOutlookSetupRepository.PriteniaOutlookSetup.OutlookMsgFileFolder;
+            string path = PriteniaSetupRepository.PriteniaOutlookSetup.OutlookMsgFileFolder;
 
             if (string.IsNullOrEmpty(path))
             {

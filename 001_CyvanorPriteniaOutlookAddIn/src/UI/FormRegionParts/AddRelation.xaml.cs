@@ -8,6 +8,7 @@ using Cyvanor.Pritenia.Outlook.AddIn.Language;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using System.Windows.Controls.Primitives;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 {
@@ -88,7 +89,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             catch (Exception err)
             {
                 // A failed load shows an error and leaves the grid empty. The window still opens.
-                Helpers.TrackEvent("Error 008", err.Message);
+                DataHelpers.TrackEvent("Error 008", err.Message);
                 Logging.Error(err.Message + err.StackTrace);
                 System.Windows.Forms.MessageBox.Show(err.Message, "Message ID:008 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
             }

@@ -24,7 +24,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
         private bool _expandersEnabled;
 
         // Constants
-        internal string DEFAULTJOBNOTEXT { get { return Language.Language.formRegionMain_DefaultJobNotext; } }
+        internal string DEFAULTJOBNOTEXT { get { return Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRegionMain_DefaultJobNotext; } }
 
         // Variables
         private DropShadowEffect glowEffect;
@@ -145,8 +145,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 
             if (cbMatterNo.Text.Length <= 2)
             {
-                System.Windows.Forms.MessageBox.Show(Language.Language.formRegionMain_ErrorMessage1,
-                    "Message ID:009 " + Language.Language.msg_information_caption, 
+                System.Windows.Forms.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRegionMain_ErrorMessage1,
+                    "Message ID:009 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption, 
                     System.Windows.Forms.MessageBoxButtons.OK, 
                     System.Windows.Forms.MessageBoxIcon.Hand);
             }
@@ -178,7 +178,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                         Cyvanor.Pritenia.Shared.Data.Helpers.Helpers.TrackEvent("Error 010",ex.Message);
                         Logging.Error(ex.Message + ex.StackTrace);
                         System.Windows.Forms.MessageBox.Show(ex.Message, 
-                            "Message ID:010 " + Language.Language.msg_information_caption, 
+                            "Message ID:010 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption, 
                             System.Windows.Forms.MessageBoxButtons.OK, 
                             System.Windows.Forms.MessageBoxIcon.Hand);
                     }
@@ -212,7 +212,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     {
                         matterSearchDone = false;
                         cbMatterNo.Items.Clear();
-                        cbMatterNo.Items.Add(cbMatterNo.Text + Language.Language.ChooseWithDash);
+                        cbMatterNo.Items.Add(cbMatterNo.Text + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDash);
                         foreach (var sr in results)
                         {
                             if (!sr.Blocked)
@@ -229,7 +229,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                         if (!SearchByMatterNo())
                         {
                             cbMatterNo.Items.Clear();
-                            cbMatterNo.Items.Add(Language.Language.nothingFound);
+                            cbMatterNo.Items.Add(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.nothingFound);
                             cbMatterNo.SelectedIndex = 0;
                             CheckMatterNoSelected(false);
                         }
@@ -265,7 +265,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     Cyvanor.Pritenia.Shared.Data.Helpers.Helpers.TrackEvent("Error 010", ex.Message);
                     Logging.Error(ex.Message + ex.StackTrace);
                     System.Windows.Forms.MessageBox.Show(ex.Message, 
-                        "Message ID:010 " + Language.Language.msg_information_caption, 
+                        "Message ID:010 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption, 
                         System.Windows.Forms.MessageBoxButtons.OK, 
                         System.Windows.Forms.MessageBoxIcon.Hand);
                 }
@@ -331,7 +331,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     MyTimeRegistration.cbWorkType.DisplayMemberPath = "DmDescription";
                     MyTimeRegistration.cbWorkType.SelectedValuePath = "VmPhaseCode";
                     var mylist = new List<WorkTypes>();
-                    mylist.Add(new WorkTypes() { DmDescription = Language.Language.ChooseWithDots, VmPhaseCode = "" });
+                    mylist.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
                     mylist.AddRange(NAVServiceRepository.WorkTypes);
                     MyTimeRegistration.cbWorkType.ItemsSource = mylist;
 
@@ -351,7 +351,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     MyTimeRegistration.cbWorkType.DisplayMemberPath = "DmDescription";
                     MyTimeRegistration.cbWorkType.SelectedValuePath = "VmPhaseCode";
                     var mylist = new List<WorkTypes>();
-                    mylist.Add(new WorkTypes() { DmDescription = Language.Language.ChooseWithDots, VmPhaseCode = "" });
+                    mylist.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
                     // A null category value falls back to the full list. An empty code adds
                     // nothing, which leaves only the placeholder.
                     if (MyTimeRegistration.cbUsageCategory.SelectedValue != null)
@@ -394,7 +394,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 MyTimeRegistration.cbWorkType.DisplayMemberPath = "DmDescription";
                 MyTimeRegistration.cbWorkType.SelectedValuePath = "VmPhaseCode";
                 var mylist = new List<WorkTypes>();
-                mylist.Add(new WorkTypes() { DmDescription = Language.Language.ChooseWithDots, VmPhaseCode = "" });
+                mylist.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
                 if (!string.IsNullOrEmpty(curSelUsageCategoryValueFromWorkType))
                 {
                     mylist.AddRange(NAVServiceRepository.GetWorkTypes(curSelUsageCategoryValueFromWorkType));
@@ -472,8 +472,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 
             var enable = !string.IsNullOrEmpty(cbMatterNo.Text)
                 & !string.Equals(cbMatterNo.Text, DEFAULTJOBNOTEXT)
-                & !(cbMatterNo.Text.Contains(Language.Language.ChooseWithDash))
-                & !(cbMatterNo.Text.Contains(Language.Language.nothingFound));
+                & !(cbMatterNo.Text.Contains(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDash))
+                & !(cbMatterNo.Text.Contains(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.nothingFound));
 
             if (enable)
             {
@@ -599,8 +599,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
         {
             if (expTimeReg.IsExpanded && !MyTimeRegistration.AllControlsValidated())
             {
-                System.Windows.Forms.MessageBox.Show(Language.Language.formRegionMain_ErrorMessage3,
-                    "Message ID:011 " + Language.Language.priteniaErrorMessage, 
+                System.Windows.Forms.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRegionMain_ErrorMessage3,
+                    "Message ID:011 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.priteniaErrorMessage, 
                     System.Windows.Forms.MessageBoxButtons.OK,
                     System.Windows.Forms.MessageBoxIcon.Hand);
                 return false;
@@ -608,8 +608,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 
             if (expTasks.IsExpanded && !MyTasks.AllControlsValidated())
             {
-                System.Windows.Forms.MessageBox.Show(Language.Language.formRefionMain_ErrorMessage4, 
-                    "Message ID:012 " + Language.Language.priteniaErrorMessage, 
+                System.Windows.Forms.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRefionMain_ErrorMessage4, 
+                    "Message ID:012 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.priteniaErrorMessage, 
                     System.Windows.Forms.MessageBoxButtons.OK, 
                     System.Windows.Forms.MessageBoxIcon.Hand);
                 return false;
@@ -701,7 +701,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             // Load UsageCategories
             var nAVService = new NAVService();
             var mylist = new List<UsageCategories>();
-            mylist.Add(new UsageCategories() { DmDescription = Language.Language.ChooseWithDots, VmUsageCategoryCode = "" });
+            mylist.Add(new UsageCategories() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmUsageCategoryCode = "" });
             mylist.AddRange(nAVService.GetUsageCategory().ToList());
             MyTimeRegistration.cbUsageCategory.DisplayMemberPath = "DmDescription";
             MyTimeRegistration.cbUsageCategory.SelectedValuePath = "VmUsageCategoryCode";
@@ -725,7 +725,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 else 
                 {
                     var workTypes = new List<WorkTypes>();
-                    workTypes.Add(new WorkTypes() { DmDescription = Language.Language.ChooseWithDots, VmPhaseCode = "" });
+                    workTypes.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
 	                workTypes.AddRange(NAVServiceRepository.GetWorkTypes(MyTimeRegistration.cbUsageCategory.SelectedValue.ToString()));
 	                MyTimeRegistration.cbWorkType.IsEnabled = true;
 	                MyTimeRegistration.cbWorkType.DisplayMemberPath = "DmDescription";
@@ -741,7 +741,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             }
 
             var dimensionValues = new List<DimensionValues>();
-            dimensionValues.Add(new DimensionValues() { Code = "", Name = Language.Language.ChooseWithDots });
+            dimensionValues.Add(new DimensionValues() { Code = "", Name = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots });
             var mylistdim = NAVServiceRepository.NAVService.TimeDimensionValue();
             MyTimeRegistration.cbDimensionValue.DisplayMemberPath = "Name";
             MyTimeRegistration.cbDimensionValue.SelectedValuePath = "Code";

@@ -36,7 +36,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             SetInitValues();
 
             // efter indlæsning/genindlæsning - vis mappekolonne som standard
-            DataGridColumn column = dgJournalizeMails.Columns.FirstOrDefault(c => c.Header.ToString() == Language.Language.Folder);
+            DataGridColumn column = dgJournalizeMails.Columns.FirstOrDefault(c => c.Header.ToString() == Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Folder);
             // The folder column is found by comparing its header to the localized Folder text; if
             // the header and that text ever differ, IndexOf returns -1 and the indexer throws.
             int index = dgJournalizeMails.Columns.IndexOf(column);
@@ -302,7 +302,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         {
             this.useSharedFolder = true;
             // Skjul mappekolonne
-            DataGridColumn column = dgJournalizeMails.Columns.FirstOrDefault(c => c.Header.ToString() == Language.Language.Folder);
+            DataGridColumn column = dgJournalizeMails.Columns.FirstOrDefault(c => c.Header.ToString() == Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Folder);
             int index = dgJournalizeMails.Columns.IndexOf(column);
             // Hidden rather than Collapsed keeps the column's width, so the layout does not shift
             // when switching modes.
@@ -316,7 +316,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         {
             this.useSharedFolder = false;
             // Vis mappekolonne
-            DataGridColumn column = dgJournalizeMails.Columns.FirstOrDefault(c => c.Header.ToString() == Language.Language.Folder);
+            DataGridColumn column = dgJournalizeMails.Columns.FirstOrDefault(c => c.Header.ToString() == Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Folder);
             int index = dgJournalizeMails.Columns.IndexOf(column);
 
             // Leaving shared mode puts each item back on its setup default before its own folder

@@ -23,7 +23,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         /// Placeholder shown in the matter box while it is empty and unfocused; the focus handlers
         /// compare against it by exact text.
         /// </summary>
-        internal string DEFAULTJOBNOTEXT = Language.Language.formRegionMain_DefaultJobNotext;
+        internal string DEFAULTJOBNOTEXT = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRegionMain_DefaultJobNotext;
 
         public RenameFolder()
         {
@@ -41,7 +41,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 {
                     if (this.NewMatterIdCb.Text.Length <= 2)
                     {
-                        System.Windows.Forms.MessageBox.Show(Language.Language.formRegionMain_ErrorMessage1, @"Message ID:082 " + Language.Language.msg_information_caption, System.Windows.Forms.MessageBoxButtons.OK,
+                        System.Windows.Forms.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRegionMain_ErrorMessage1, @"Message ID:082 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption, System.Windows.Forms.MessageBoxButtons.OK,
                                         System.Windows.Forms.MessageBoxIcon.Error);
                     }
                     // Searches need at least three characters; shorter input only shows the
@@ -63,7 +63,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                             NewMatterIdCb.Items.Clear();
                             // The first entry is a prompt built from the typed text; selecting
                             // index 0 below selects it, and GetJobNr passes it on whole.
-                            this.NewMatterIdCb.Items.Add(NewMatterIdCb.Text + Language.Language.ChooseWithDash);
+                            this.NewMatterIdCb.Items.Add(NewMatterIdCb.Text + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDash);
                             foreach (var item in results)
                             {
                                 if (item.Blocked == false)
@@ -79,7 +79,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         else
                         {
                             this.NewMatterIdCb.Items.Clear();
-                            this.NewMatterIdCb.Items.Add(Language.Language.nothingFound);
+                            this.NewMatterIdCb.Items.Add(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.nothingFound);
                             this.NewMatterIdCb.SelectedIndex = 0;
                         }
                     }
@@ -93,7 +93,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             {
                 Shared.Data.Helpers.Helpers.TrackEvent("Error 083", ex.Message);
                 Logging.Error(ex.Message + ex.StackTrace);
-                System.Windows.Forms.MessageBox.Show(Language.Language.formRegionMain_ErrorMessage2 + ex.Message, @"Message ID:083 " + Language.Language.priteniaErrorMessage, System.Windows.Forms.MessageBoxButtons.OK,
+                System.Windows.Forms.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRegionMain_ErrorMessage2 + ex.Message, @"Message ID:083 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.priteniaErrorMessage, System.Windows.Forms.MessageBoxButtons.OK,
                                     System.Windows.Forms.MessageBoxIcon.Error);
             }
         }
@@ -142,7 +142,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
                     this.FolderCb.Items.Clear();
                     // Index 0 is a prompt entry, so real folders start at index 1 in FolderCb.
-                    this.FolderCb.Items.Add(Language.Language.ChooseWithDots);
+                    this.FolderCb.Items.Add(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots);
                     foreach (var item in cFolders)
                     {
                         this.FolderCb.Items.Add(item.Name);

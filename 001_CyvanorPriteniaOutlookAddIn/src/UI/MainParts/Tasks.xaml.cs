@@ -8,6 +8,7 @@ using System.Linq;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 {
@@ -89,7 +90,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             }
             catch (Exception exception)
             {
-                Helpers.TrackEvent("Error 086", exception.Message);
+                DataHelpers.TrackEvent("Error 086", exception.Message);
                 MessageBox.Show(exception.Message, "Message ID:086");
             }
         }

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Model;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 {
@@ -101,7 +102,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
             }
             catch (Exception Err)
             {
-                Helpers.TrackEvent("Error 8758", Err.Message);
+                DataHelpers.TrackEvent("Error 8758", Err.Message);
                 MessageBox.Show(string.Format("error: {0}, 8758", Err.Message));
             }
         }

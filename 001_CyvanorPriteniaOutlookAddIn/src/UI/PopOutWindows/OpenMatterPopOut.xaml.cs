@@ -15,6 +15,7 @@ using DialogResult = System.Windows.Forms.DialogResult;
 using MessageBox = System.Windows.Forms.MessageBox;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 {
@@ -393,7 +394,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                     {
                         // An exception leaves results null, so the completed handler returns and
                         // the list stays as it was.
-                        Helpers.TrackEvent("Error 010", ex.Message);
+                        DataHelpers.TrackEvent("Error 010", ex.Message);
                         Logging.Error(ex.Message + ex.StackTrace);
                         MessageBox.Show(ex.Message, "Message ID:010 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_information_caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     }

@@ -13,6 +13,7 @@ using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using System.Collections.ObjectModel;
 using Cyvanor.Pritenia.Outlook.AddIn.Utilities;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 {
@@ -430,7 +431,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                 }
                 catch (Exception ex)
                 {
-                    Helpers.TrackEvent("Error 099", ex.Message);
+                    DataHelpers.TrackEvent("Error 099", ex.Message);
                     Logging.Error(ex.Message + ex.StackTrace);
 
                     MessageBox.Show(result, "Message ID:099 " + global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Fail, MessageBoxButton.OK, MessageBoxImage.Error);
@@ -492,7 +493,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
             catch (Exception ex)
             {
 
-                Helpers.TrackEvent("Error 100", ex.Message);
+                DataHelpers.TrackEvent("Error 100", ex.Message);
                 Logging.Error(ex.Message + ex.StackTrace);
 
                 MessageBox.Show(result, "Message ID:100 " + global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Fail, MessageBoxButton.OK, MessageBoxImage.Error);

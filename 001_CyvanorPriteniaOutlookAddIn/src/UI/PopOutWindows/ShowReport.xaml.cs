@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using Lang = Cyvanor.Pritenia.Outlook.AddIn.Language.Language;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 {
@@ -325,7 +326,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
             }
             catch (Exception ex)
             {
-                Helpers.TrackEvent("Error 111", ex.Message);
+                DataHelpers.TrackEvent("Error 111", ex.Message);
                 Utilities.Logging.Error(ex.Message + ex.StackTrace);
                 System.Windows.Forms.MessageBox.Show(Lang.formRegionMain_ErrorMessage2 + ex.Message
                                         , "Message ID:111 " + Lang.priteniaErrorMessage

@@ -16,6 +16,7 @@ using Cyvanor.Pritenia.Shared.Data.Model;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using System.Net.NetworkInformation;
 using Cyvanor.Pritenia.Shared.Data.Cache;
+using DataHelpers = Cyvanor.Pritenia.Shared.Data.Helpers.Helpers;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 {
@@ -157,7 +158,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                 {
                     // Any failure in the lookup is logged and shown, and the dialog stays open so
                     // the user can try again.
-                    Helpers.TrackEvent("Error 8758", ex.Message);
+                    DataHelpers.TrackEvent("Error 8758", ex.Message);
                     MessageBox.Show($"error: {ex.Message}, 8758");
                 }
             }

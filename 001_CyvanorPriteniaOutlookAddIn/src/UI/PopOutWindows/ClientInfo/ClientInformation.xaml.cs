@@ -66,7 +66,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.ClientInfo
             else
             {
                 // Shows only the first message; an empty message list would throw here.
-                MessageBox.Show(operationResult.MessageList.First(), "Message ID:089 " + Language.Language.msg_error_caption,
+                MessageBox.Show(operationResult.MessageList.First(), "Message ID:089 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption,
                     MessageBoxButton.OK, MessageBoxImage.Hand);
             }
 

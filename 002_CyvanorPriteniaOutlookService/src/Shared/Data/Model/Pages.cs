@@ -222,7 +222,7 @@ namespace Cyvanor.Pritenia.Shared.Data.Model
         public string No { get; set; }
         public string ContactNo { get; set; }
         public string Description { get; set; }
-        public DateTime Date { get; set; }
+        public string Date { get; set; }
         public string SalespersonCode { get; set; }
     }
 
