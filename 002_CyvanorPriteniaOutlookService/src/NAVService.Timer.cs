@@ -41,6 +41,35 @@ namespace Cyvanor.Pritenia.Outlook.Service
         }
 
         /// <summary>
+        /// The user's timer lines on all matters for one day (date as yyyy-MM-dd), oldest first;
+        /// the Timer window's day. Empty on failure.
+        /// </summary>
+        public List<TimerLine> GetTimerLinesOfDay(string date)
+        {
+            List<TimerLine> result = new List<TimerLine>();
+            try
+            {
+                IRestResponse response = GetPageApiResponse("timerLines", "?$filter=date eq " + date, "");
+                if (Helpers.IsUnauthorized(response))
+                {
+                    token = new UserSetupHandler().GetToken(true);
+                    return GetTimerLinesOfDay(date);
+                }
+                if (!response.IsSuccessful)
+                {
+                    var error = JsonConvert.DeserializeObject<ErrorRoot>(response.Content);
+                    throw new Exception(error.Error.Message);
+                }
+                result = JsonConvert.DeserializeObject<OdataResponse<TimerLine>>(response.Content).Payload;
+            }
+            catch (Exception ex)
+            {
+                Helpers.ErrorMessage(ex.Message, "816", "GetTimerLinesOfDay", false);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// One timer line by its entry number (timerLines({entryNo})); null when it is gone or the
         /// call failed.
         /// </summary>
@@ -69,10 +98,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
         }
 
         /// <summary>
-        /// Creates a stopped timer line for today on the matter (POST timerLines); the new line, or
-        /// null on failure.
+        /// Creates a stopped timer line for today on the matter (POST timerLines) with the given
+        /// description; the new line, or null on failure.
         /// </summary>
-        public TimerLine CreateTimerLineForMatter(string matterNo)
+        public TimerLine CreateTimerLineForMatter(string matterNo, string description = "")
         {
             try
             {
@@ -88,14 +117,14 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 var postBody = new TimerLineCreate
                 {
                     JobNo = matterNo,
-                    Description = ""
+                    Description = description ?? ""
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
                 if (Helpers.IsUnauthorized(response))
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return CreateTimerLineForMatter(matterNo);
+                    return CreateTimerLineForMatter(matterNo, description);
                 }
                 if (!response.IsSuccessful)
                 {

@@ -25,6 +25,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.Models
         private decimal _Total_Price_LCY;
         private decimal _Unit_Price_LCY;
         private string _Work_Type_Code;
+        private bool _Active;
 
         public string ClientName
         {
@@ -246,6 +247,25 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.Models
                 {
                     _Work_Type_Code = value;
                     NotifyPropertyChanged("Work_Type_Code");
+                }
+            }
+        }
+
+        /// <summary>
+        /// True while the line's timer runs (a timer line's Active).
+        /// </summary>
+        public bool Active
+        {
+            get
+            {
+                return _Active;
+            }
+            set
+            {
+                if (value != _Active)
+                {
+                    _Active = value;
+                    NotifyPropertyChanged("Active");
                 }
             }
         }

@@ -329,6 +329,24 @@ namespace Cyvanor.Pritenia.Shared.Data.User
         {
             NAVService.Instance.SetTaskPaneVisible(GetUserEmail(), taskPaneVisible);
         }
+
+        /// <summary>
+        /// Stores how the Timer window finds matters: 0 search, 1 favourites (My matters), 2 latest.
+        /// </summary>
+        public OperationResult SetTimeRegistrationSearchType(int timeRegistrationSearchType)
+        {
+            return NAVService.Instance.SetTimeRegistrationSearchType(GetUserEmail(), timeRegistrationSearchType);
+        }
+
+        public void SetTaskPaneWidth(int taskPaneWidth)
+        {
+            NAVService.Instance.SetTaskPaneWidth(GetUserEmail(), taskPaneWidth);
+        }
+
+        public void SetTaskPaneDockPosition(int taskPaneDockPosition)
+        {
+            NAVService.Instance.SetTaskPaneDockPosition(GetUserEmail(), taskPaneDockPosition);
+        }
         #endregion
     }
 }
