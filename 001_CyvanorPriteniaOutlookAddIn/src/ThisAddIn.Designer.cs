@@ -25,7 +25,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
         {
             base.Initialize();
             Globals.ThisAddIn = this;
-            global::System.Windows.Forms.Application.EnableVisualStyles();
         }
 
         protected override void FinishInitialization()

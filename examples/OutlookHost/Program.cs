@@ -204,14 +204,17 @@ namespace OutlookHost
         private static void WaitForUploads(ThisAddIn addIn)
         {
             var queue = JournalizationQueue.Instance;
+            var waiting = queue.Where(i => i.Status == QueueItemStatus.Queued || i.Status == QueueItemStatus.Processing).ToList();
             DateTime until = DateTime.Now.AddSeconds(30);
-            while (queue.Any(i => i.Status == QueueItemStatus.Queued || i.Status == QueueItemStatus.Processing) && DateTime.Now < until)
+            while (waiting.Any(i => i.Status == QueueItemStatus.Queued || i.Status == QueueItemStatus.Processing) && DateTime.Now < until)
             {
                 Thread.Sleep(250);
             }
-            foreach (var item in queue.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred > DateTime.Now.AddMinutes(-1)))
+            foreach (var item in waiting)
             {
-                Console.WriteLine("  uploaded \"" + item.FileName + "\" to " + item.ContactNo + "/" + item.ContactFolder + " as " + item.CurrentItem.Destination);
+                Console.WriteLine(item.Status == QueueItemStatus.Transferred
+                    ? "  uploaded \"" + item.FileName + "\" to " + item.ContactNo + "/" + item.ContactFolder + " as " + item.CurrentItem.Destination
+                    : "  \"" + item.FileName + "\": " + item.Status);
             }
             Console.WriteLine("  " + QueueSummary());
         }

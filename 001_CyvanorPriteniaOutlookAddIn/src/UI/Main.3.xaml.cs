@@ -384,7 +384,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
       }
 
       private void cbMoveToFolderName_PreviewKeyDown(object sender, KeyEventArgs e) {
-        MoveItemsToFolder();
+        if (e.Key == Key.Return) {
+          MoveItemsToFolder();
+        }
       }
 
       private void txtFolderName_PreviewKeyDown(object sender, KeyEventArgs e) {
@@ -409,6 +411,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
           MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage32,"Message ID:039 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption,MessageBoxButton.OK,MessageBoxImage.Hand);
           return;
         }
+        MoveSelectedDocumentsToFolder(Documents.cbMoveToFolderName.Text);
         Documents.panMoveSelectedFilesToFolder.Visibility = Visibility.Collapsed;
         Documents.GetContactEntries(ContactNo, "");
         // Index 0 puts the folder combo back on its first entry for the next move.
@@ -421,6 +424,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
           MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage33,"Message ID:040 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption,MessageBoxButton.OK,MessageBoxImage.Hand);
           return;
         }
+        RenameDocument(item, Documents.txtNewFilename.Text);
         // The documents pane is reloaded for the current contact, then the rename panel is cleared
         // and hidden.
         Documents.GetContactEntries(ContactNo, "");

@@ -182,7 +182,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 return;
             }
 
-            error.cntErrorMsg.Text = main1.AddInLoadErrorMsg;
+            error.cntErrorMsg.Text = Main.AddInLoadErrorMsg;
 
         }
         #endregion 

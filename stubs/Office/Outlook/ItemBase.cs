@@ -35,7 +35,14 @@ namespace Microsoft.Office.Interop.Outlook
 
         public string EntryID { get; internal set; }
         public string MessageClass { get; set; }
-        public string Categories { get; set; }
+        private string categories;
+
+        /// <summary>Comma-separated; null when the item has none (an empty value reads back as null, as from COM).</summary>
+        public string Categories
+        {
+            get { return string.IsNullOrEmpty(categories) ? null : categories; }
+            set { categories = value; }
+        }
         public OlImportance Importance { get; set; }
         public DateTime CreationTime { get; set; }
         public DateTime LastModificationTime { get; internal set; }

@@ -136,9 +136,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
         }
 
         /// <summary>
-        /// Folders are expanded recursively into their files. The recursive call sees only files,
-        /// because GetFiles with AllDirectories already flattens the tree. fileList is reset on
-        /// every call, so only the files from the current drop remain.
+        /// Folders are expanded into their files; GetFiles with AllDirectories already flattens
+        /// the tree. fileList is reset on every call, so only the files from the current drop
+        /// remain.
         /// </summary>
         private void ExtractFiles(string[] draggedFiles)
         {
@@ -149,7 +149,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                 {
                     DirectoryInfo d = new DirectoryInfo(item);
                     var fileitems = d.GetFiles("*", SearchOption.AllDirectories).Select(x => x.FullName);
-                    ExtractFiles(fileitems.ToArray());
+                    fileList.AddRange(fileitems);
                 }
                 else
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows;
 using System.Xml;
 using System.Xml.Serialization;
 using Cyvanor.Pritenia.Outlook.AddIn.Language;
@@ -94,7 +93,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			FileInfo fileInfo2 = new FileInfo(text2);
 			if (fileInfo2.Exists)
 			{
-				if (MessageBox.Show(Language.Language.OutlookNavInteraction_QuestionDialog1 + fileInfo2.Name + Language.Language.OutlookNavInteraction_QuestionDialog2, "Message ID:158 " + Language.Language.msg_information_caption, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+				if (System.Windows.Forms.MessageBox.Show(Language.Language.OutlookNavInteraction_QuestionDialog1 + fileInfo2.Name + Language.Language.OutlookNavInteraction_QuestionDialog2, "Message ID:158 " + Language.Language.msg_information_caption, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
 				{
 					fileInfo.CopyTo(text2, true);
 					// The creation time is set after the copy because the target file has to exist
@@ -307,10 +306,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				foreach (string text in directories)
 				{
 					// The folder name is the last path segment, which is compared with QueueId.
-					string directoryName = text.Split(new char[]
-					{
-						'\\'
-					}).Last<string>();
+					string directoryName = Path.GetFileName(text);
 					if (!list.Contains(directoryName) || items == null || items.Where((JournalizationQueueItem i) => i.QueueId == directoryName && i.Status == QueueItemStatus.Transferred).Count<JournalizationQueueItem>() > 0)
 					{
 						if (Directory.Exists(text))
