@@ -25,26 +25,25 @@ namespace Cyvanor.Pritenia.Tests
         [Fact]
         public void ExceptionIsWrittenAsJsonIntoTheDayFolder()
         {
-            var before = Files();
+            string message = "matter " + Guid.NewGuid() + " could not be filed";
 
-            Error.Catch.Exception(new InvalidOperationException("matter 1001 could not be filed"));
+            Error.Catch.Exception(new InvalidOperationException(message));
 
-            var written = Files().Except(before).Single();
+            var written = Files().Single(f => File.ReadAllText(f).Contains(message));
             Assert.Matches(@"\d\d-\d\d-\d\d-\d+\.txt$", written);
             var text = File.ReadAllText(written);
             Assert.Contains("\"Exception\"", text);
-            Assert.Contains("matter 1001 could not be filed", text);
             Assert.Contains("\"Environment\"", text);
         }
 
         [Fact]
         public void FirstChanceExceptionTaggedSelfExceptionIsNotWritten()
         {
-            var before = Files();
+            string message = "[SelfException] own failure " + Guid.NewGuid();
 
-            Error.Catch.FirstChanceExceptions(null, new FirstChanceExceptionEventArgs(new Exception("[SelfException] own failure")));
+            Error.Catch.FirstChanceExceptions(null, new FirstChanceExceptionEventArgs(new Exception(message)));
 
-            Assert.Empty(Files().Except(before));
+            Assert.DoesNotContain(Files(), f => File.ReadAllText(f).Contains(message));
         }
     }
 }

@@ -1109,7 +1109,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon
             string companyNo = String.Empty;
             string contactType = String.Empty;
 
-            OperationResult result = Service.GetContactCompanyNoAndType(matterNo, ref contactType, ref companyNo);
+            OperationResult result = Service.GetContactCompanyNoAndType(matterNo, ref companyNo, ref contactType);
             // A failed lookup shows the first service message but does not return; the empty-value
             // check below then also shows its warning.
             if (!result.Succes)
