@@ -51,6 +51,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
         internal static Semaphore ReloadDocumentList = new Semaphore(0, int.MaxValue);
 
         private const int QueueInterval = 5000;
+        private static readonly object uploadLock = new object();
 
         private readonly Dictionary<Guid, InspectorWrapper> wrappedInspectors = new Dictionary<Guid, InspectorWrapper>();
         private Outlook.Inspectors inspectors;
@@ -398,9 +399,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
 
         /// <summary>
         /// Uploads each queued item that waits for nothing: Transferred (and the mail categorised
-        /// as filed) on success, Error otherwise, each persisted as it ends.
+        /// as filed) on success, Error otherwise, each persisted as it ends. One pass at a time.
         /// </summary>
         internal static void UploadQueue()
+        {
+            lock (uploadLock)
+            {
+                UploadQueuedItems();
+            }
+        }
+
+        private static void UploadQueuedItems()
         {
             var queue = JournalizationQueue.Instance;
             foreach (Utilities.Journalization.JournalizationQueueItem queueItem in queue.Where(i => i.Status == QueueItemStatus.Queued && !i.PostponeJournalization).ToList())
