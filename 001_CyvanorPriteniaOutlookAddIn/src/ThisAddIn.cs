@@ -392,7 +392,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
         {
             do
             {
-                UploadQueue();
+                try
+                {
+                    UploadQueue();
+                }
+                catch (Exception ex)
+                {
+                    // The queue changes under the worker (filing, retry); the next pass picks up.
+                    Helpers.TrackEvent("Error 906", ex.Message);
+                }
             }
             while (!stopQueueWorker.WaitOne(QueueInterval));
         }

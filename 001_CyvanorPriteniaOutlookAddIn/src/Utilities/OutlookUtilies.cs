@@ -189,7 +189,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
                     AddinHelpers .TrackEvent("Error 536", ex.Message);
                     Logging.Error("removerecipient error:" + ex.Message);
 
-                    break;
+                    continue;
                 }
                 
             }

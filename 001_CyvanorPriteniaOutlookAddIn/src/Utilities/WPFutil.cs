@@ -13,7 +13,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
     /// </summary>
     public static class WPFutil
     {
-        private static readonly Regex MatterNoInSubject = new Regex(@"matter\s*no\.?\s*:\s*([^\s,;]+)", RegexOptions.IgnoreCase);
+        private static readonly Regex MatterNoInSubject = new Regex(@"matter\s*no\.?\s*:\s*([^\s,;:()\[\]]+)", RegexOptions.IgnoreCase);
 
         /// <summary>
         /// True when a window of type T is open; with a name, only a window of that name counts.
@@ -66,7 +66,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
                 return string.Empty;
             }
             Match match = MatterNoInSubject.Match(subject);
-            return match.Success ? match.Groups[1].Value : string.Empty;
+            return match.Success ? match.Groups[1].Value.TrimEnd('.') : string.Empty;
         }
     }
 }

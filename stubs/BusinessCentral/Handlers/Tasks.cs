@@ -11,7 +11,6 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
     /// </summary>
     public static class Tasks
     {
-        private static readonly CultureInfo[] DateCultures = { CultureInfo.InvariantCulture, new CultureInfo("da-DK"), new CultureInfo("en-US"), new CultureInfo("de-DE") };
 
         public static void Register(Router router)
         {
@@ -20,7 +19,7 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             router.Codeunit(ws, "CreateShortTodo", CreateShortTodo);
             router.Codeunit(ws, "CloseTodo", CloseTodo);
             router.Codeunit(ws, "UpdateToDoSalesPerson", r => Change(r, "salespersonCode", SalesPerson(r.Store, r.Required("SalesPersonCode"))));
-            router.Codeunit(ws, "UpdateToDoStartDate", r => Change(r, "date", Date(r.Required("StartDate"))));
+            router.Codeunit(ws, "UpdateToDoStartDate", r => Change(r, "date", Date(r, r.Required("StartDate"))));
             router.Codeunit(ws, "UpdateToDoDescription", r => Change(r, "description", r.Required("NewDescription")));
         }
 
@@ -43,8 +42,8 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             todo.Put("status", request.Int("Status"));
             todo.Put("importance", request.Int("Importance"));
             todo.Put("closed", request.Bool("Closed"));
-            todo.Put("date", request.Str("DueDate") == "" ? DateTime.Today.ToString("yyyy-MM-ddT00:00:00") : Date(request.Str("DueDate")));
-            todo.Put("dateCompleted", request.Str("DateCompleted") == "" ? "" : Date(request.Str("DateCompleted")));
+            todo.Put("date", request.Str("DueDate") == "" ? DateTime.Today.ToString("yyyy-MM-ddT00:00:00") : Date(request, request.Str("DueDate")));
+            todo.Put("dateCompleted", request.Str("DateCompleted") == "" ? "" : Date(request, request.Str("DateCompleted")));
             return "TASKINSERTED";
         }
 
@@ -53,7 +52,7 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             Store store = request.Store;
             JObject todo = New(store, store.Contact(request.Required("ContactNo")).Str("no"), SalesPerson(store, request.Required("User")));
             todo.Put("description", request.Required("Description"));
-            todo.Put("date", request.Str("DueDate") == "" ? DateTime.Today.ToString("yyyy-MM-ddT00:00:00") : Date(request.Str("DueDate")));
+            todo.Put("date", request.Str("DueDate") == "" ? DateTime.Today.ToString("yyyy-MM-ddT00:00:00") : Date(request, request.Str("DueDate")));
             return "TASKINSERTED";
         }
 
@@ -117,15 +116,19 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
         /// A date as the client sends it (ISO, or the short date of da-DK, en-US or de-DE) in
         /// the page's form yyyy-MM-ddT00:00:00.
         /// </summary>
-        private static string Date(string value)
+        /// <summary>
+        /// A date as the client sends it: ISO, or in the short date format of the company's
+        /// language (GetGlobalLanguage), as Business Central reads its session's dates.
+        /// </summary>
+        private static string Date(BcRequest request, string value)
         {
-            foreach (CultureInfo culture in DateCultures)
+            int language = request.Store.Service.Int("globalLanguage");
+            var culture = new CultureInfo(language == 0 ? 1033 : language);
+            DateTime date;
+            if (DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)
+                || DateTime.TryParse(value, culture, DateTimeStyles.None, out date))
             {
-                DateTime date;
-                if (DateTime.TryParse(value, culture, DateTimeStyles.None, out date))
-                {
-                    return date.ToString("yyyy-MM-ddT00:00:00");
-                }
+                return date.ToString("yyyy-MM-ddT00:00:00");
             }
             throw BcException.BadRequest("'" + value + "' is not a valid date.");
         }

@@ -16,13 +16,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
     [Serializable]
     public class JournalizationItem : INotifyPropertyChanged
     {
+        /// <summary>
+        /// Email is the name the local cache and the upload read for what the filing lists set
+        /// as Mail: the same kind of item.
+        /// </summary>
         public enum ItemType
         {
             Mail,
             MailAttachment,
             Attachment,
-            Email,
-            File
+            File,
+            Email = Mail
         }
 
         private string _description;
