@@ -1,4 +1,3 @@
-#pragma warning disable 414
 namespace Cyvanor.Pritenia.Outlook.AddIn
 {
     /// <summary>
@@ -31,11 +30,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
         {
             this.InternalStartup();
             this.OnStartup();
-        }
-
-        protected override void OnShutdown()
-        {
-            base.OnShutdown();
         }
     }
 

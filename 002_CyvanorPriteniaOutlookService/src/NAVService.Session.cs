@@ -112,15 +112,6 @@ namespace Cyvanor.Pritenia.Outlook.Service
         }
 
         /// <summary>
-        /// Where a BC key is looked up: {BaseUrl}/bckey/{key}. It is asked before any tenant is
-        /// known, so it takes no token.
-        /// </summary>
-        public string GetBCKeyUrl(string bcKey)
-        {
-            return new UserSetupHandler().GetBaseUrl() + "/bckey/" + Uri.EscapeDataString(bcKey ?? "");
-        }
-
-        /// <summary>
         /// The sign-in tenant, client id and Business Central environment a BC key stands for. The
         /// fields are null when the key is unknown or the lookup failed.
         /// </summary>

@@ -105,7 +105,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         {
             try
             {
-                var client = new RestClient(FilledPageUrl("timerLines"));
+                var client = new RestClient(FillPlaceholders(GetBCPageUrl() + "timerLines"));
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 if (token == "")
@@ -150,7 +150,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             OperationResult result = new OperationResult();
             try
             {
-                var client = new RestClient(FilledPageUrl("timerLines(" + entryNo + ")/Microsoft.NAV." + action));
+                var client = new RestClient(FillPlaceholders(GetBCPageUrl() + "timerLines(" + entryNo + ")/Microsoft.NAV." + action));
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 if (token == "")
@@ -177,18 +177,6 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 result.AddMessage(ex.Message);
             }
             return result;
-        }
-
-        /// <summary>
-        /// The page URL of apiName with tenant, environment and company filled in.
-        /// </summary>
-        private string FilledPageUrl(string apiName)
-        {
-            var userSetup = new UserSetupHandler();
-            return (GetBCPageUrl() + apiName)
-                .Replace("{TenantID}", userSetup.GetTenantID())
-                .Replace("{BCEnvironment}", userSetup.GetBCEnvironment())
-                .Replace("{CompanyID}", userSetup.GetBCCompanyID());
         }
     }
 }

@@ -52,6 +52,27 @@ namespace Cyvanor.Pritenia.Outlook.Service
         }
 
         /// <summary>
+        /// Where a BC key is looked up: {BaseUrl}/bckey/{key}. It is asked before any tenant is
+        /// known, so it takes no token.
+        /// </summary>
+        public string GetBCKeyUrl(string bcKey)
+        {
+            return new UserSetupHandler().GetBaseUrl() + "/bckey/" + Uri.EscapeDataString(bcKey ?? "");
+        }
+
+        /// <summary>
+        /// A URL template with the configured tenant, environment and company filled in.
+        /// </summary>
+        internal static string FillPlaceholders(string url)
+        {
+            var userSetup = new UserSetupHandler();
+            return url
+                .Replace("{TenantID}", userSetup.GetTenantID())
+                .Replace("{BCEnvironment}", userSetup.GetBCEnvironment())
+                .Replace("{CompanyID}", userSetup.GetBCCompanyID());
+        }
+
+        /// <summary>
         /// Reads a page. The filter is appended as given (with its ?$filter= prefix); a nextLink
         /// from an earlier page is used verbatim instead of the built URL.
         /// </summary>
@@ -61,11 +82,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             var url = nextLink;
             if (string.IsNullOrEmpty(nextLink))
             {
-                url = apiName.ToLower() == "countriesregions" ? GetBCCountriesRegionsUrl() : GetBCPageUrl() + apiName;
-                url = url.Replace("{TenantID}", userSetup.GetTenantID());
-                url = url.Replace("{BCEnvironment}", userSetup.GetBCEnvironment());
-                url = url.Replace("{CompanyID}", userSetup.GetBCCompanyID());
-                url = url + filter;
+                url = FillPlaceholders(apiName.ToLower() == "countriesregions" ? GetBCCountriesRegionsUrl() : GetBCPageUrl() + apiName) + filter;
             }
 
             var client = new RestClient(url);

@@ -162,11 +162,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
         private static ObservableCollection<FolderCbItem> DefaultFolders(bool useAttachmentFolder)
         {
             var folders = new ObservableCollection<FolderCbItem>();
-            AddIfMissing(folders, PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder);
-            if (useAttachmentFolder)
-            {
-                AddIfMissing(folders, PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultFolderForAttachments);
-            }
+            AddDefaultFolders(folders, useAttachmentFolder);
             return folders;
         }
 
@@ -198,11 +194,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                 }
             }
 
-            AddIfMissing(folders, PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder);
-            if (useAttachmentFolder)
-            {
-                AddIfMissing(folders, PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultFolderForAttachments);
-            }
+            AddDefaultFolders(folders, useAttachmentFolder);
             return folders;
         }
 
@@ -213,6 +205,19 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                 ? attachmentFolder
                 : PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder;
             return folders.FirstOrDefault(i => i.FolderNameAndPath == folder || i.FolderDescription == folder);
+        }
+
+        /// <summary>
+        /// Adds the default e-mail folder, and with useAttachmentFolder the default attachment
+        /// folder, where the list lacks them.
+        /// </summary>
+        private static void AddDefaultFolders(ObservableCollection<FolderCbItem> folders, bool useAttachmentFolder)
+        {
+            AddIfMissing(folders, PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder);
+            if (useAttachmentFolder)
+            {
+                AddIfMissing(folders, PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultFolderForAttachments);
+            }
         }
 
         private static void AddIfMissing(ObservableCollection<FolderCbItem> folders, string folder)

@@ -294,7 +294,7 @@ namespace Cyvanor.Pritenia.Shared.Data.User
         private BCCompany[] GetListOfCompanies(bool checkConnection)
         {
             var navService = NAVService.Instance;
-            string url = navService.GetBCCompanyUrl().Replace("{TenantID}", GetTenantID()).Replace("{BCEnvironment}", GetBCEnvironment());
+            string url = NAVService.FillPlaceholders(navService.GetBCCompanyUrl());
             return (navService.GetBCCompanies(url, GetTenantID(), GetClientID(), checkConnection) ?? new List<BCCompany>()).ToArray();
         }
 
