@@ -27,7 +27,14 @@ namespace Cyvanor.Pritenia.Tests
         {
             string message = "matter " + Guid.NewGuid() + " could not be filed";
 
-            Error.Catch.Exception(new InvalidOperationException(message));
+            try
+            {
+                throw new InvalidOperationException(message);
+            }
+            catch (InvalidOperationException ex)
+            {
+                Error.Catch.Exception(ex);
+            }
 
             var written = Files().Single(f => File.ReadAllText(f).Contains(message));
             Assert.Matches(@"\d\d-\d\d-\d\d-\d+\.txt$", written);

@@ -57,7 +57,9 @@ namespace Error
             foreach (System.Collections.DictionaryEntry environmentVariable in System.Environment.GetEnvironmentVariables())
                 dictionary2.Add((string)environmentVariable.Key, (string)environmentVariable.Value);
             dictionary.Add("Environment", (object)dictionary2);
-            dictionary.Add("Exception", (object)ex);
+            // As text (type, message and stack): the serializer refuses a thrown exception itself,
+            // whose TargetSite leads into circular reflection objects.
+            dictionary.Add("Exception", (object)ex.ToString());
             return dictionary;
         }
         private static Dictionary<string, string> ToDictionary(NameValueCollection nvc)
