@@ -41,14 +41,16 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
         /// <summary>
         /// J7: two Inbox mails filed with "OK and move" become .msg documents of the e-mail folder with
-        /// their Message-ID, categorised and in Deleted Items; a cleared description falls back to the
-        /// subject.
+        /// their Message-ID and recipients (To, CC, BCC), categorised and in Deleted Items; a cleared
+        /// description falls back to the subject.
         /// </summary>
         [Fact]
         public void J07_FileMailsOnAMatterAndMoveThem()
         {
             MailItem reply = AddInHost.ReceivedMail("Svar på processkrift " + id);
             MailItem survey = AddInHost.ReceivedMail("Syn og skøn " + id);
+            reply.CC = "as@hansenholding.example";
+            reply.BCC = "kl@cronus-advokater.example";
             JournalizationItem cleared = FilingSteps.Mail(survey, MailFolder);
             cleared.Description = "";
             JournalizationRepository.AddItemToJournalizationItemList(FilingSteps.Mail(reply, MailFolder));
@@ -77,6 +79,7 @@ namespace Cyvanor.Pritenia.Tests.Jobs
                 Assert.Equal(deletedItems, ((MAPIFolder)mail.Parent).EntryID);
                 Assert.Equal(mail.Subject + ".msg", entry.Str("description"));
                 Assert.Equal(MessageId(mail), entry.Str("internetMessageId"));
+                Assert.Equal(new[] { mail.To, mail.CC, mail.BCC }, new[] { entry.Str("emailTo"), entry.Str("emailCC"), entry.Str("emailBCC") });
             }
         }
 

@@ -186,6 +186,9 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             JObject entry = AddDocument(request.Store, request.Required("MatterId"), request.Str("FolderName"), fileName, content, created);
             entry.Put("emailFrom", request.Str("EmailFrom"));
             entry.Put("emailSubject", request.Str("EmailSubject"));
+            entry.Put("emailTo", request.Str("EmailTo"));
+            entry.Put("emailCC", request.Str("EmailCC"));
+            entry.Put("emailBCC", request.Str("EmailBCC"));
             entry.Put("internetMessageId", request.Str("InternetMessageId"));
             return entry;
         }

@@ -146,7 +146,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				DateTime dateTime2 = DateTime.ParseExact(dateTime.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), "dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture);
 				dateTime = item.SentOn;
 				DateTime dateTime3 = DateTime.ParseExact(dateTime.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), "dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture);
-				operationResult = navservice.CreateContactEntryInDMS(item.ContactNo, item.SenderEmailAddress, text5, item.TempFileName, dateTime2, item.ContactFolder, dateTime3, item.To, item.CC, item.BCC, item.NoOfEmailAttachments, item.ConversationtionTopic, text4, text3);
+				operationResult = navservice.CreateContactEntryInDMS(item.ContactNo, item.SenderEmailAddress, text5, item.TempFileName, dateTime2, item.ContactFolder, dateTime3, item.To, item.BCC, item.CC, item.NoOfEmailAttachments, item.ConversationtionTopic, text4, text3);
 			}
 			catch (System.Exception ex)
 			{
