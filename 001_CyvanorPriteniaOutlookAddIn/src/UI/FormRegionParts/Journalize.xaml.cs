@@ -295,12 +295,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             SetSharedSelectedFolder();
         }
 
-        //use cbFolder - not shared
+        //use cbFolderFR - not shared
         public void SetDefaultFolder()
         {
             foreach (JournalizationItem item in _journalizationItemList)
             {
-                item.CbFolder = item.cbFolders.FirstOrDefault(i => i.FolderNameAndPath == PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder
+                item.CbFolderFR = item.cbFoldersFR.FirstOrDefault(i => i.FolderNameAndPath == PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder
                                                                                             || i.FolderDescription == PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder);
 
                 if (item.Type == JournalizationItem.ItemType.MailAttachment || item.Type == JournalizationItem.ItemType.File)
