@@ -69,7 +69,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
         }
 
         /// <summary>
-        /// Applies only to Outlook major version 15 or later. For version "16.0.x" the key is
+        /// Applies only to Outlook major version 15 or later. The installer runs outside Outlook, so
+        /// the version is that of Outlook's registration: for "Outlook.Application.16" the key is
         /// Software\Policies\Microsoft\office\16.0\Outlook\Message under HKCU.
         /// </summary>
         private void SetStartUpRegistry()
@@ -78,7 +79,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
 
 
 
-            Version vers = new Version(Globals.ThisAddIn.Application.Version);
+            Version vers = new Version(((string)Registry.GetValue(@"HKEY_CLASSES_ROOT\Outlook.Application\CurVer", "", null)).Split('.')[2] + ".0");
 
             if (vers.Major >= 15)
             {

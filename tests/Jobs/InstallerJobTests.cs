@@ -6,30 +6,27 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Cyvanor.Pritenia.Outlook.AddIn;
-using Cyvanor.Pritenia.Tests.AddIn;
-using Cyvanor.Pritenia.Tests.BusinessCentral;
 using Microsoft.Win32;
 using Xunit;
 
 namespace Cyvanor.Pritenia.Tests.Jobs
 {
-    [Collection("BusinessCentral")]
+    // With the installer rules: both put their cmd.exe first on PATH and scan the same HKLM list.
+    [Collection("Installer")]
     public class InstallerJobTests
     {
-        public InstallerJobTests(BusinessCentralFixture fixture)
-        {
-            // Gives Commit's reading-pane step the same add-in whatever ran before.
-            AddInHost.Start(fixture);
-        }
-
         /// <summary>
         /// J2: the MSI's Install and Commit uninstall the older Pritenia entry of the HKLM
-        /// Uninstall list through a hidden cmd /C and keep the newer one.
+        /// Uninstall list through a hidden cmd /C and keep the newer one, and write the
+        /// reading-pane policy for the Outlook version registered on the machine (here Outlook
+        /// 2013, whatever add-in the test run has loaded).
         /// </summary>
         [Fact]
         public void J2_CommitUninstallsOlderVersionsAndKeepsNewerOnes()
         {
-            string policyKey = @"Software\Policies\Microsoft\office\" + new Version(AddInHost.Outlook.Version).Major + @".0\Outlook\Message";
+            const string curVer = @"HKEY_CLASSES_ROOT\Outlook.Application\CurVer";
+            const string policyKey = @"Software\Policies\Microsoft\office\15.0\Outlook\Message";
+            object curVerBefore = Registry.GetValue(curVer, "", null);
             object policyBefore = Registry.GetValue(@"HKEY_CURRENT_USER\" + policyKey, "disablereadingpanecompose", null);
             using (var entries = new UninstallEntries())
             using (var cmd = new FakeCmd())
@@ -38,19 +35,19 @@ namespace Cyvanor.Pritenia.Tests.Jobs
                 string newer = entries.Add("Pritenia Outlook AddIn", "8.2.0");
                 try
                 {
+                    Registry.SetValue(curVer, "", "Outlook.Application.15");
                     var state = new Hashtable();
                     UninstallEntries.RunInstaller("Install", state);
                     UninstallEntries.RunInstaller("Commit", state);
 
                     Assert.True(cmd.WaitFor(older), "no cmd /C call for the older version");
                     Assert.False(cmd.WaitFor(newer, 500), "the newer version was uninstalled");
-                    // Commit's second step, the reading-pane policy, takes the Outlook version from
-                    // Globals.ThisAddIn, which is null in the MSI (it runs outside Outlook): there
-                    // SetStartUpRegistry throws and Commit swallows it. Here the add-in of the test
-                    // run is loaded, so the policy gets written; it is not checked, and put back.
+                    Assert.Equal(1, Registry.GetValue(@"HKEY_CURRENT_USER\" + policyKey, "disablereadingpanecompose", null));
                 }
                 finally
                 {
+                    if (curVerBefore == null) Registry.ClassesRoot.DeleteSubKeyTree("Outlook.Application", false);
+                    else Registry.SetValue(curVer, "", curVerBefore);
                     using (var key = Registry.CurrentUser.CreateSubKey(policyKey))
                     {
                         if (policyBefore == null) key.DeleteValue("disablereadingpanecompose", false);

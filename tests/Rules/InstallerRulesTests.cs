@@ -8,6 +8,7 @@ namespace Cyvanor.Pritenia.Tests.Rules
     /// Pritenia or Cyvanor Legal add-in entries below 8.1.6 go; 8.1.6 and above, versions that
     /// do not parse and other products stay.
     /// </summary>
+    [Collection("Installer")]
     public class InstallerRulesTests
     {
         [Theory]
