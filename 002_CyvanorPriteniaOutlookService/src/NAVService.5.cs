@@ -391,6 +391,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                         returnVal.SharepointDefaultPassword = item.SharePointDefaultPassword;
                         returnVal.Timeregistration_JobJnl_Tmplt = item.TimeregistrationJobJnlTmplt;
                         returnVal.OpenPDFsInBrowser = item.OpenPDFsInBrowser;
+                        returnVal.Outlook_Help_URL = item.OutlookHelpUrl;
+                        returnVal.UseFullTextSearch = item.UseFullTextSearch;
+                        returnVal.MatterPrefixText = item.MatterPrefixText;
+                        returnVal.AppFocusDelay = item.AppFocusDelay;
                         // This reads TimeDimensionString or runs another lookup for each row,
                         // usually hitting the same cache entry just filled. A failure there is
                         // reported under 038 and does not stop this method.

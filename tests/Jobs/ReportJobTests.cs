@@ -94,12 +94,16 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         }
 
         /// <summary>
-        /// J27: the full-text search client is found through its HKLM App Paths entry; without
-        /// the entry, or with an entry lacking its Path, there is no program to start.
+        /// J27: the full-text search button and its focus delay come from BC's Outlook setup; the
+        /// client is found through its HKLM App Paths entry; without the entry, or with an entry
+        /// lacking its Path, there is no program to start.
         /// </summary>
         [Fact]
         public void J27_FullTextSearchClientIsFoundThroughAppPaths()
         {
+            PriteniaOutlookSetup setup = PriteniaOutlookSetupRepository.PriteniaOutlookSetup;
+            Assert.True(setup.UseFullTextSearch);
+            Assert.Equal(store.Table("outlookSetup").Single().Int("appFocusDelay"), setup.AppFocusDelay);
             const string program = "Cyvanor.Pritenia.FullTextSearch.Client.exe";
             const string appPaths = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\";
             Assert.Null(Registry.LocalMachine.OpenSubKey(appPaths + program));
@@ -120,8 +124,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         }
 
         /// <summary>
-        /// J28: the ribbon's time registration, CMI and invoice-control links are the web client
-        /// addresses of BC's Outlook setup.
+        /// J28: the ribbon's time registration, CMI, invoice-control and help links are the web client
+        /// addresses of BC's Outlook setup, and a new mail's subject prefix is its matter prefix.
         /// </summary>
         [Fact]
         public void J28_RibbonLinksAreTheWebClientsOfTheOutlookSetup()
@@ -129,8 +133,9 @@ namespace Cyvanor.Pritenia.Tests.Jobs
             JObject outlookSetup = store.Table("outlookSetup").Single();
             PriteniaOutlookSetup setup = PriteniaOutlookSetupRepository.PriteniaOutlookSetup;
 
-            Assert.Equal(new[] { outlookSetup.Str("timeWebClientUrl"), outlookSetup.Str("cmiWebClientUrl"), outlookSetup.Str("icWebClientUrl") }, new[] { setup.timeUrl, setup.cmiURL, setup.icURL });
-            Assert.All(new[] { setup.timeUrl, setup.cmiURL, setup.icURL }, url => Assert.StartsWith(store.BaseAddress + "/web/", url));
+            Assert.Equal(new[] { outlookSetup.Str("timeWebClientUrl"), outlookSetup.Str("cmiWebClientUrl"), outlookSetup.Str("icWebClientUrl"), outlookSetup.Str("outlookHelpUrl") }, new[] { setup.timeUrl, setup.cmiURL, setup.icURL, setup.Outlook_Help_URL });
+            Assert.All(new[] { setup.timeUrl, setup.cmiURL, setup.icURL, setup.Outlook_Help_URL }, url => Assert.StartsWith(store.BaseAddress + "/web/", url));
+            Assert.Equal(outlookSetup.Str("matterPrefixText"), setup.MatterPrefixText);
         }
     }
 

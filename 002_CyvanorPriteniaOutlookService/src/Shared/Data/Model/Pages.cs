@@ -310,6 +310,10 @@ namespace Cyvanor.Pritenia.Shared.Data.Model
         public string SharePointDefaultUser { get; set; }
         public string SharePointDefaultPassword { get; set; }
         public bool OpenPDFsInBrowser { get; set; }
+        public string OutlookHelpUrl { get; set; }
+        public bool UseFullTextSearch { get; set; }
+        public string MatterPrefixText { get; set; }
+        public int AppFocusDelay { get; set; }
     }
 
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
