@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using Cyvanor.Pritenia.Outlook.AddIn;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
@@ -11,6 +13,7 @@ using Cyvanor.Pritenia.Shared.Data.User;
 using Cyvanor.Pritenia.Stubs.BusinessCentral;
 using Cyvanor.Pritenia.Tests.AddIn;
 using Cyvanor.Pritenia.Tests.BusinessCentral;
+using Microsoft.Office.Core;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -36,26 +39,30 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         }
 
         /// <summary>
-        /// J29: hiding the task pane, and its width and dock position, are kept in the user's
-        /// outlookUserSetup row and read back by the next start; a width BC refuses is not kept.
+        /// J29: hiding the task pane, its width and dock position, and the log checkbox's choice
+        /// are kept in the user's outlookUserSetup row and read back by the next start; a width BC
+        /// refuses is not kept.
         /// </summary>
         [Fact]
         public void J29_TaskPaneVisibilityWidthAndDockAreKeptForTheUser()
         {
             int width = user.Int("taskPaneWidth"), dock = user.Int("taskPaneDockPosition");
+            bool logEnabled = user.Bool("logEnabled");
             try
             {
                 handler.SetTaskPaneVisible(false);
                 handler.SetTaskPaneWidth(560);
                 handler.SetTaskPaneDockPosition(1);
                 handler.SetTaskPaneWidth(20);
+                handler.SetLogEnabled(!logEnabled);
 
                 OutlookUserSetup next = handler.GetUserSetup();
-                Assert.Equal(new object[] { false, 560, 1 }, new object[] { user.Bool("taskPaneVisible"), user.Int("taskPaneWidth"), user.Int("taskPaneDockPosition") });
-                Assert.Equal(new object[] { false, 560, 1 }, new object[] { next.TaskPaneVisible, next.TaskPaneWidth, next.TaskPaneDockPosition });
+                Assert.Equal(new object[] { false, 560, 1, !logEnabled }, new object[] { user.Bool("taskPaneVisible"), user.Int("taskPaneWidth"), user.Int("taskPaneDockPosition"), user.Bool("logEnabled") });
+                Assert.Equal(new object[] { false, 560, 1, !logEnabled }, new object[] { next.TaskPaneVisible, next.TaskPaneWidth, next.TaskPaneDockPosition, next.LogEnabled });
             }
             finally
             {
+                handler.SetLogEnabled(logEnabled);
                 handler.SetTaskPaneVisible(true);
                 handler.SetTaskPaneWidth(width);
                 handler.SetTaskPaneDockPosition(dock);
@@ -218,7 +225,7 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         /// <summary>
         /// J35: what the add-in logs (Helpers.TrackEvent through the add-in's NLog.config) lands
         /// in today's PriteniaLogFile&lt;ddMMyyyy&gt;.log beside the config, under the name "Send
-        /// logs" attaches.
+        /// logs" attaches; the log checkbox, which enables "Send logs", has its callback.
         /// </summary>
         [Fact]
         public void J35_LoggedEventsLandInTheLogFileThatSendLogsAttaches()
@@ -233,8 +240,17 @@ namespace Cyvanor.Pritenia.Tests.Jobs
             {
                 Assert.Contains("SendLogs: " + marker, reader.ReadToEnd());
             }
-            // RibbonControl.SendLoggingClick, which puts this file on a mail to support, is in
-            // the ribbon class and cannot load under Mono.
+
+            // The ribbon class cannot load under Mono, so SendLoggingClick, which puts this file on
+            // a mail to support, cannot run here; the log checkbox's callback (its save is checked
+            // in J29) is looked up by name on the class, as Office looks it up.
+            string resource = "Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon.RibbonControl.xml";
+            using (var reader = new StreamReader(typeof(ThisAddIn).Assembly.GetManifestResourceStream(resource)))
+            {
+                XElement checkBox = XDocument.Parse(reader.ReadToEnd()).Descendants().Single(e => (string)e.Attribute("id") == "cbLogTraces");
+                Type ribbon = typeof(ThisAddIn).Assembly.GetType("Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon.RibbonControl");
+                Assert.NotNull(ribbon.GetMethod((string)checkBox.Attribute("onAction") ?? "", new[] { typeof(IRibbonControl), typeof(bool) }));
+            }
         }
     }
 }

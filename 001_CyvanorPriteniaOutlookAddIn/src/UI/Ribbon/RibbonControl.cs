@@ -980,6 +980,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon
             return UserSetupRepository.UserSetup.LogEnabled;
         }
 
+        public void SetLogEnabled(IRibbonControl control, bool isChecked)
+        {
+            // The choice is saved to user setup and set on the loaded setup, which getPressed,
+            // Send logs and Logging read; Invalidate then redraws the checkbox and Send logs.
+            UserSetupRepository.UserSetupHandler.SetLogEnabled(isChecked);
+            UserSetupRepository.UserSetup.LogEnabled = isChecked;
+            ribbon.Invalidate();
+        }
+
         public string GetKeyTip(IRibbonControl control)
         {
             switch (control.Id)

@@ -330,6 +330,11 @@ namespace Cyvanor.Pritenia.Shared.Data.User
             NAVService.Instance.SetTaskPaneVisible(GetUserEmail(), taskPaneVisible);
         }
 
+        public void SetLogEnabled(bool enabled)
+        {
+            NAVService.Instance.SetLogEnabled(GetUserEmail(), enabled);
+        }
+
         /// <summary>
         /// Stores how the Timer window finds matters: 0 search, 1 favourites (My matters), 2 latest.
         /// </summary>
