@@ -268,12 +268,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
         }
 
         /// <summary>
-        /// The user's language from the user setup, for the add-in's texts.
+        /// The user's language from the user setup, for the add-in's texts and for the ribbon,
+        /// which reads the current culture.
         /// </summary>
-        private static void ApplyUserLanguage()
+        internal static void ApplyUserLanguage()
         {
             var culture = new CultureInfo(UserSetupRepository.UserSetup.Language);
             Thread.CurrentThread.CurrentUICulture = culture;
+            Thread.CurrentThread.CurrentCulture = culture;
             Language.Language.Culture = culture;
         }
         #endregion

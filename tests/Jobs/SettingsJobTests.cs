@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Cyvanor.Pritenia.Outlook.AddIn;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
@@ -71,13 +72,15 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
         /// <summary>
         /// J30: the language list comes from BC; the chosen language is stored for the user and
-        /// read by the next start; a language BC does not offer is refused and changes nothing.
+        /// read by the next start; a language BC does not offer is refused and changes nothing. The
+        /// start sets the user's language as the culture the ribbon's language list selects by.
         /// </summary>
         [Fact]
         public void J30_ChosenLanguageIsStoredForTheUser()
         {
             Assert.Equal(new[] { "da-DK", "en-US", "de-DE" }, NAVServiceRepository.AvailableLanguages.Select(l => l.IsoLanguageCode));
             string before = user.Str("language");
+            CultureInfo culture = CultureInfo.CurrentCulture, uiCulture = CultureInfo.CurrentUICulture;
             try
             {
                 handler.SetLanguage(new CultureInfo("en-US").IetfLanguageTag);
@@ -86,10 +89,16 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
                 Assert.ThrowsAny<Exception>(() => handler.SetLanguage("fr-FR"));
                 Assert.Equal("en-US", user.Str("language"));
+
+                Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+                ThisAddIn.ApplyUserLanguage();
+                Assert.Equal(UserSetupRepository.UserSetup.Language, CultureInfo.CurrentCulture.Name);
             }
             finally
             {
                 handler.SetLanguage(before);
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
             }
         }
 
