@@ -17,6 +17,7 @@ using Cyvanor.Pritenia.Tests.BusinessCentral;
 using Microsoft.Office.Interop.Outlook;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Lang = Cyvanor.Pritenia.Outlook.AddIn.Language.Language;
 
 namespace Cyvanor.Pritenia.Tests.Jobs
 {
@@ -147,15 +148,17 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         }
 
         /// <summary>
-        /// J22: the New interaction tab lists the templates; a Word template merged for two
-        /// recipients is filed as a document in the chosen folder, an e-mail template is logged
-        /// as an interaction, and an empty matter number is refused.
+        /// J22: the New interaction tab lists the templates (message 030, shown when none is
+        /// chosen, has its text); a Word template merged for two recipients is filed as a document
+        /// in the chosen folder, an e-mail template is logged as an interaction, and an empty
+        /// matter number is refused.
         /// </summary>
         [Fact]
         public async Task J22_TemplatesMakeADocumentAndAMailInteraction()
         {
             InteractionTemplates[] templates = await service.GetInteractionTemplateAsync(null, false, true);
             Assert.Equal(new[] { "BREV", "FULDM", "MAILMP" }, templates.Select(t => t.Code).OrderBy(c => c));
+            Assert.NotEmpty(Lang.main_ErrorMessage9 ?? "");
 
             string endFilename, templateFilename, mergeData, lineNo, outTemplate, outMerge;
             service.GetMergeDataDocument(Matter, "BREV", "1;2", "Brev " + tag, "Korrespondance", "JD", out endFilename, out templateFilename, out mergeData, out lineNo);

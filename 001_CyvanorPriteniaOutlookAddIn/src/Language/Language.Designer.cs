@@ -2805,6 +2805,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Language {
             }
         }
         
+        /// <summary>
+        ///   Looks up a localized string similar to No template selected.
+        /// </summary>
         public static string main_ErrorMessage9 {
             get {
                 return ResourceManager.GetString("main_ErrorMessage9", resourceCulture);
