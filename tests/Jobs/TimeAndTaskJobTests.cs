@@ -112,8 +112,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         }
 
         /// <summary>
-        /// J17: two to-dos are created and listed, one is edited, both are closed, and closing one again is
-        /// refused.
+        /// J17: two to-dos are created and listed, one is edited, both are closed and leave the list,
+        /// and closing one again is refused.
         /// </summary>
         [Fact]
         public async Task J17_CreateEditAndCloseToDos()
@@ -140,6 +140,7 @@ namespace Cyvanor.Pritenia.Tests.Jobs
             Assert.Equal(due.AddDays(2).ToString("yyyy-MM-ddT00:00:00"), row.Str("date"));
             Assert.Equal("LB", row.Str("salespersonCode"));
             Assert.True(row.Bool("closed") && store.Find("todo", "no", call.No).Bool("closed"));
+            Assert.DoesNotContain(await nav.GetTodosAsync(Matter) ?? new ToDo[0], t => t.No == offer.No || t.No == call.No);
             Assert.Equal(due.ToString("yyyy-MM-ddT00:00:00"), store.Find("todo", "no", call.No).Str("date"));
         }
 

@@ -216,6 +216,11 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             {
                 rows = rows.Where(r => r.Is(userField, request.UserId));
             }
+            if (page.Equals("todo", StringComparison.OrdinalIgnoreCase))
+            {
+                // BC's todo page lists open to-dos only.
+                rows = rows.Where(r => !r.Bool("closed"));
+            }
             return rows;
         }
 
