@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Text;
@@ -149,9 +150,9 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
         /// <summary>
         /// J22: the New interaction tab lists the templates (message 030, shown when none is
-        /// chosen, has its text); a Word template merged for two recipients is filed as a document
-        /// in the chosen folder, an e-mail template is logged as an interaction, and an empty
-        /// matter number is refused.
+        /// chosen, has its text); a Word template merged for two recipients is filed as a Word
+        /// document in the chosen folder and answered by its url in the document list, an e-mail
+        /// template is logged as an interaction, and an empty matter number is refused.
         /// </summary>
         [Fact]
         public async Task J22_TemplatesMakeADocumentAndAMailInteraction()
@@ -162,9 +163,13 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
             string endFilename, templateFilename, mergeData, lineNo, outTemplate, outMerge;
             service.GetMergeDataDocument(Matter, "BREV", "1;2", "Brev " + tag, "Korrespondance", "JD", out endFilename, out templateFilename, out mergeData, out lineNo);
-            ContactEntry document = service.GetContactEntries(Matter).Single(e => e.Description == endFilename);
-            Assert.Equal("Korrespondance", document.FolderName);
-            Assert.StartsWith("{\\rtf1", Encoding.ASCII.GetString(Download(document.Url)));
+            ContactEntry document = service.GetContactEntries(Matter).Single(e => e.Url == endFilename);
+            Assert.Equal(new[] { "Korrespondance", "Brev " + tag + ".docx" }, new[] { document.FolderName, document.Description });
+            using (var package = new ZipArchive(new MemoryStream(Download(document.Url))))
+            {
+                Assert.Contains("wordprocessingml.document.main+xml", new StreamReader(package.GetEntry("[Content_Types].xml").Open()).ReadToEnd());
+                Assert.Contains("Brev " + tag, new StreamReader(package.GetEntry("word/document.xml").Open()).ReadToEnd());
+            }
 
             int entryNo = service.CreateMail(Matter, "MAILMP", "1;2", "Mail " + tag, "JD", out outTemplate, out outMerge);
             JObject logged = store.Table("interactionLog").Single(r => r.Int("entryNo") == entryNo);

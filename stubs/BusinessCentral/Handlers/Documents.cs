@@ -1,7 +1,10 @@
 // Stands in for Business Central's document (DMS / SharePoint) functions; it is not the real service.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Security;
 using System.Text;
 using Newtonsoft.Json.Linq;
 
@@ -124,8 +127,9 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
         }
 
         /// <summary>
-        /// Merges a template for a contact into a new document (RTF) filed in the folder; the
-        /// answer is its file name.
+        /// Merges a template for a contact into a new document filed in the folder, in the
+        /// template's format (Excel: .xlsx, otherwise Word: .docx); the answer is its url as the
+        /// document list gives it.
         /// </summary>
         private static JToken CreateDocument(BcRequest request)
         {
@@ -134,10 +138,10 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             JObject template = Template(store, request.Required("TemplateCode"));
             string folder = request.Str("FolderName") == "" ? template.Str("defaultFolder") : request.Str("FolderName");
             string description = request.Str("Desc") == "" ? template.Str("description") : request.Str("Desc");
-            string rtf = "{\\rtf1\\ansi\\deff0 {\\fonttbl {\\f0 Calibri;}}\\f0\\fs22 " + Rtf(template.Str("dmDescription")) + "\\par " + Rtf(contact.Str("no") + " " + contact.Str("name")) +
-                "\\par " + Rtf("Til: " + request.Str("ToContactList")) + "\\par " + Rtf("Underskriver: " + request.Str("Signer")) + "\\par " + Rtf(description) + "}";
-            JObject entry = AddDocument(store, contact.Str("no"), folder, description + ".rtf", Encoding.ASCII.GetBytes(rtf), DateTime.UtcNow);
-            return entry.Str("description");
+            string[] lines = { template.Str("dmDescription"), contact.Str("no") + " " + contact.Str("name"), "Til: " + request.Str("ToContactList"), "Underskriver: " + request.Str("Signer"), description };
+            bool excel = template.Is("fileType", "Excel");
+            JObject entry = AddDocument(store, contact.Str("no"), folder, description + (excel ? ".xlsx" : ".docx"), Package(lines, excel), DateTime.UtcNow);
+            return entry.Str("url");
         }
 
         /// <summary>
@@ -331,25 +335,44 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             return template;
         }
 
-        private static string Rtf(string text)
+        /// <summary>
+        /// A minimal Office Open XML package of the lines: a Word document with a paragraph per
+        /// line, or an Excel workbook with a cell per line in column A.
+        /// </summary>
+        private static byte[] Package(string[] lines, bool excel)
         {
-            var result = new StringBuilder();
-            foreach (char c in text ?? "")
+            const string schemas = "http://schemas.openxmlformats.org/", office = "application/vnd.openxmlformats-officedocument.";
+            const string relationships = "<Relationships xmlns=\"" + schemas + "package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"" + schemas + "officeDocument/2006/relationships/{0}\" Target=\"{1}\"/></Relationships>";
+            var parts = new List<string[]>(); // name, content type (none for relationships), XML
+            if (excel)
             {
-                if (c == '\\' || c == '{' || c == '}')
-                {
-                    result.Append('\\').Append(c);
-                }
-                else if (c > 127)
-                {
-                    result.Append("\\u" + (int)c + "?");
-                }
-                else
-                {
-                    result.Append(c);
-                }
+                parts.Add(new[] { "xl/workbook.xml", office + "spreadsheetml.sheet.main+xml", "<workbook xmlns=\"" + schemas + "spreadsheetml/2006/main\" xmlns:r=\"" + schemas + "officeDocument/2006/relationships\"><sheets><sheet name=\"Ark1\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>" });
+                parts.Add(new[] { "xl/_rels/workbook.xml.rels", null, string.Format(relationships, "worksheet", "worksheets/sheet1.xml") });
+                parts.Add(new[] { "xl/worksheets/sheet1.xml", office + "spreadsheetml.worksheet+xml", "<worksheet xmlns=\"" + schemas + "spreadsheetml/2006/main\"><sheetData>" +
+                    string.Concat(lines.Select((line, i) => "<row r=\"" + (i + 1) + "\"><c r=\"A" + (i + 1) + "\" t=\"inlineStr\"><is><t>" + SecurityElement.Escape(line) + "</t></is></c></row>")) + "</sheetData></worksheet>" });
             }
-            return result.ToString();
+            else
+            {
+                parts.Add(new[] { "word/document.xml", office + "wordprocessingml.document.main+xml", "<w:document xmlns:w=\"" + schemas + "wordprocessingml/2006/main\"><w:body>" +
+                    string.Concat(lines.Select(line => "<w:p><w:r><w:t xml:space=\"preserve\">" + SecurityElement.Escape(line) + "</w:t></w:r></w:p>")) + "</w:body></w:document>" });
+            }
+            parts.Add(new[] { "_rels/.rels", null, string.Format(relationships, "officeDocument", parts[0][0]) });
+            parts.Add(new[] { "[Content_Types].xml", null, "<Types xmlns=\"" + schemas + "package/2006/content-types\"><Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/>" +
+                string.Concat(parts.Where(part => part[1] != null).Select(part => "<Override PartName=\"/" + part[0] + "\" ContentType=\"" + part[1] + "\"/>")) + "</Types>" });
+            using (var stream = new MemoryStream())
+            {
+                using (var zip = new ZipArchive(stream, ZipArchiveMode.Create))
+                {
+                    foreach (string[] part in parts)
+                    {
+                        using (var writer = new StreamWriter(zip.CreateEntry(part[0]).Open(), new UTF8Encoding(false)))
+                        {
+                            writer.Write("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>" + part[2]);
+                        }
+                    }
+                }
+                return stream.ToArray();
+            }
         }
     }
 }
