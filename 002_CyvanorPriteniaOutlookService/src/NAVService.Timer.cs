@@ -12,15 +12,15 @@ namespace Cyvanor.Pritenia.Outlook.Service
     public partial class NAVService
     {
         /// <summary>
-        /// The user's timer lines on a matter for one day (date as yyyy-MM-dd), oldest first.
-        /// Empty on failure.
+        /// The user's timer lines on a matter for one day (date as yyyy-MM-dd) that are not yet
+        /// transferred, oldest first. Empty on failure.
         /// </summary>
         public List<TimerLine> GetTimerLines(string contactNo, string date)
         {
             List<TimerLine> result = new List<TimerLine>();
             try
             {
-                IRestResponse response = GetPageApiResponse("timerLines", "?$filter=jobNo eq '" + (contactNo ?? "").Replace("'", "''") + "' and date eq " + date, "");
+                IRestResponse response = GetPageApiResponse("timerLines", "?$filter=jobNo eq '" + (contactNo ?? "").Replace("'", "''") + "' and date eq " + date + " and transferred eq false", "");
                 if (Helpers.IsUnauthorized(response))
                 {
                     token = new UserSetupHandler().GetToken(true);
@@ -141,28 +141,65 @@ namespace Cyvanor.Pritenia.Outlook.Service
         }
 
         /// <summary>
-        /// Calls a bound action of a timer line, "StartTimer" or "StopTimer"
-        /// (POST timerLines({entryNo})/Microsoft.NAV.{action}). On failure Succes is false and
+        /// Calls a bound action of a timer line, "StartTimer", "StopTimer" or "TransferTimer"
+        /// (POST timerLines({entryNo})/Microsoft.NAV.{action}); TransferTimer registers a stopped
+        /// line's time as a job journal line on its matter. On failure Succes is false and
         /// MessageList[0] is the error text.
         /// </summary>
         public OperationResult TimerLinesBoundActions(string action, string entryNo)
         {
+            return SendToTimerLine(Method.POST, entryNo, "/Microsoft.NAV." + action, null, "813", "TimerLinesBoundActions " + action);
+        }
+
+        /// <summary>
+        /// Writes the changed fields to a timer line (PATCH timerLines({entryNo})). On failure
+        /// Succes is false and MessageList[0] is the error text.
+        /// </summary>
+        public OperationResult UpdateTimerLine(string entryNo, TimerLineUpdate changes)
+        {
+            return SendToTimerLine(Method.PATCH, entryNo, "", changes, "817", "UpdateTimerLine");
+        }
+
+        /// <summary>
+        /// Deletes a timer line (DELETE timerLines({entryNo})). On failure Succes is false and
+        /// MessageList[0] is the error text.
+        /// </summary>
+        public OperationResult DeleteTimerLine(string entryNo)
+        {
+            return SendToTimerLine(Method.DELETE, entryNo, "", null, "818", "DeleteTimerLine");
+        }
+
+        /// <summary>
+        /// Sends a request to timerLines({entryNo}) followed by path, with body as JSON when there
+        /// is one; a PATCH or DELETE goes with If-Match: *. On failure Succes is false and
+        /// MessageList[0] is the error text, which is logged under messageId.
+        /// </summary>
+        private OperationResult SendToTimerLine(Method method, string entryNo, string path, object body, string messageId, string functionName)
+        {
             OperationResult result = new OperationResult();
             try
             {
-                var client = new RestClient(FillPlaceholders(GetBCPageUrl() + "timerLines(" + entryNo + ")/Microsoft.NAV." + action));
+                var client = new RestClient(FillPlaceholders(GetBCPageUrl() + "timerLines(" + entryNo + ")" + path));
                 client.Timeout = -1;
-                var request = new RestRequest(Method.POST);
+                var request = new RestRequest(method);
                 if (token == "")
                 {
                     token = new UserSetupHandler().GetToken();
                 }
                 request.AddHeader("Authorization", "Bearer " + token);
+                if (method != Method.POST)
+                {
+                    request.AddHeader("If-Match", "*");
+                }
+                if (body != null)
+                {
+                    request.AddParameter("application/json", JsonConvert.SerializeObject(body), ParameterType.RequestBody);
+                }
                 IRestResponse response = client.Execute(request);
                 if (Helpers.IsUnauthorized(response))
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return TimerLinesBoundActions(action, entryNo);
+                    return SendToTimerLine(method, entryNo, path, body, messageId, functionName);
                 }
                 if (!response.IsSuccessful)
                 {
@@ -172,7 +209,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             }
             catch (Exception ex)
             {
-                Helpers.ErrorMessage(ex.Message, "813", "TimerLinesBoundActions " + action, false);
+                Helpers.ErrorMessage(ex.Message, messageId, functionName, false);
                 result.Succes = false;
                 result.AddMessage(ex.Message);
             }

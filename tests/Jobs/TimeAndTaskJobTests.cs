@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
+using Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.Models;
+using Cyvanor.Pritenia.Outlook.AddIn.Utilities.Timeregistration;
 using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Model;
@@ -91,10 +93,13 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
         /// <summary>
         /// J16: the timer follows the opened matter: started on a new line, stopped when another opens, its
-        /// line reused on return; an empty number gets none.
+        /// line reused on return; an empty number gets none. In the Timer window the stopped line gets
+        /// the user as employee, a work type and a quarter of an hour, refused for transfer until saved,
+        /// then transferred into the day's minutes, and the matter's timer then starts on a new line; a
+        /// line with no employee is refused; a removed line is gone.
         /// </summary>
         [Fact]
-        public void J16_TimerFollowsTheOpenedMatter()
+        public async Task J16_TimerFollowsTheOpenedMatter()
         {
             int first = OpenMatter("20000-0001", 0);
             int second = OpenMatter("30000-0001", first);
@@ -109,6 +114,30 @@ namespace Cyvanor.Pritenia.Tests.Jobs
             JObject[] lines = store.Table("timerLines").ToList().Where(l => l.Is("userId", "JD") && l.Is("date", DateTime.Today.ToString("yyyy-MM-dd"))).ToArray();
             Assert.DoesNotContain(lines, l => l.Bool("active"));
             Assert.Equal(new[] { "20000-0001", "30000-0001" }, lines.Where(l => l.Int("entryNo") == first || l.Int("entryNo") == second).Select(l => l.Str("jobNo")).OrderBy(n => n));
+
+            var registration = new TimerLineRegistration(nav);
+            Tuple<int, int> before = await nav.GetDailyMinutesAsync(nav.ShortUserId);
+            TimeRegLines row = TimerLineRegistration.ToRow(nav.GetTimerLine(first.ToString()), "", "JD");
+            row.Work_Type_Code = "RAADG";
+            row.Quantity = 0.25m;
+            OperationResult unsaved = registration.Transfer(row);
+            OperationResult saved = registration.Save(row);
+            OperationResult transferred = registration.Transfer(row);
+            Tuple<int, int> after = await nav.GetDailyMinutesAsync(nav.ShortUserId);
+            int reopened = OpenMatter("20000-0001", 0);
+            OpenMatter("", reopened);
+            OperationResult noEmployee = registration.Transfer(TimerLineRegistration.ToRow(nav.GetTimerLine(second.ToString()), "", ""));
+            OperationResult removed = nav.DeleteTimerLine(second.ToString());
+
+            Assert.Equal(Lang.Timer_SelectEmployeeError, unsaved.MessageList.Single());
+            Assert.True(saved.Succes && transferred.Succes);
+            Assert.Equal(before.Item1 + 15, after.Item1);
+            Assert.Equal(before.Item2 + 15, after.Item2);
+            Assert.True(nav.GetTimerLine(first.ToString()).Transferred);
+            Assert.DoesNotContain(reopened, new[] { 0, first });
+            Assert.Equal(Lang.Timer_SelectEmployeeError, noEmployee.MessageList.Single());
+            Assert.True(removed.Succes);
+            Assert.Null(store.Find("timerLines", "entryNo", second.ToString()));
         }
 
         /// <summary>

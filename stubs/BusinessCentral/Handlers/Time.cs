@@ -8,7 +8,7 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
 {
     /// <summary>
     /// Time entries (CreateTimeEntry, added up by GetMinutes) and timer lines (page timerLines
-    /// with the bound actions StartTimer and StopTimer).
+    /// with the bound actions StartTimer, StopTimer and TransferTimer).
     /// </summary>
     public static class Time
     {
@@ -29,28 +29,35 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
         /// </summary>
         private static JToken CreateTimeEntry(BcRequest request)
         {
-            Store store = request.Store;
-            string employeeNo = request.Required("EmployeeNo");
+            AddTimeEntry(request.Store, request.Required("EmployeeNo"), request.Required("JobNo"), request.Required("PostingDate"), request.Str("WorkTypeCode"), request.Str("Description"),
+                request.Int("QtyInHours") * 60 + request.Int("QtyInMinuttes"), request.Str("DimensionValue"));
+            return null;
+        }
+
+        /// <summary>
+        /// The time entry (job journal line) that CreateTimeEntry and a timer line's transfer make.
+        /// </summary>
+        private static void AddTimeEntry(Store store, string employeeNo, string jobNo, string postingDateText, string workTypeCode, string description, int minutes, string dimensionValue)
+        {
             if (store.Find("employees", "no", employeeNo) == null)
             {
                 throw BcException.NotFound("The employee '" + employeeNo + "' does not exist.");
             }
-            JObject job = store.Matter(request.Required("JobNo"));
+            JObject job = store.Matter(jobNo);
             DateTime postingDate;
-            if (!DateTime.TryParseExact(request.Required("PostingDate"), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out postingDate))
+            if (!DateTime.TryParseExact(postingDateText, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out postingDate))
             {
-                throw BcException.BadRequest("The posting date '" + request.Str("PostingDate") + "' is not a date (yyyy-MM-dd).");
+                throw BcException.BadRequest("The posting date '" + postingDateText + "' is not a date (yyyy-MM-dd).");
             }
             JObject workType = null;
-            if (request.Str("WorkTypeCode") != "")
+            if (workTypeCode != "")
             {
-                workType = store.Find("workTypes", "vmPhaseCode", request.Str("WorkTypeCode"));
+                workType = store.Find("workTypes", "vmPhaseCode", workTypeCode);
                 if (workType == null)
                 {
-                    throw BcException.NotFound("The work type '" + request.Str("WorkTypeCode") + "' does not exist.");
+                    throw BcException.NotFound("The work type '" + workTypeCode + "' does not exist.");
                 }
             }
-            int minutes = request.Int("QtyInHours") * 60 + request.Int("QtyInMinuttes");
             if (minutes <= 0)
             {
                 throw BcException.BadRequest("The quantity must be greater than zero.");
@@ -61,13 +68,12 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
                 ["employeeNo"] = employeeNo,
                 ["postingDate"] = postingDate.ToString("yyyy-MM-dd"),
                 ["jobNo"] = job.Str("no"),
-                ["workTypeCode"] = request.Str("WorkTypeCode"),
-                ["description"] = request.Str("Description"),
+                ["workTypeCode"] = workTypeCode,
+                ["description"] = description,
                 ["minutes"] = minutes,
                 ["chargeable"] = workType == null || workType.Bool("chargeable"),
-                ["dimensionValue"] = request.Str("DimensionValue")
+                ["dimensionValue"] = dimensionValue
             });
-            return null;
         }
 
         /// <summary>
@@ -81,7 +87,8 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
         }
 
         /// <summary>
-        /// Fills a timer line posted to the page: a new entry number, the user, today, stopped.
+        /// Fills a timer line posted to the page: a new entry number, the user, today, stopped, with
+        /// no employee or work type yet and not transferred.
         /// </summary>
         public static void NewTimerLine(BcRequest request, JObject row)
         {
@@ -93,6 +100,9 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             row.Put("active", false);
             row.Put("startTime", null);
             row.Put("minutes", 0);
+            row.Put("employeeNo", "");
+            row.Put("workTypeCode", "");
+            row.Put("transferred", false);
             if (row.Get("description") == null)
             {
                 row.Put("description", "");
@@ -100,9 +110,11 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
         }
 
         /// <summary>
-        /// POST timerLines({entryNo})/Microsoft.NAV.StartTimer or .StopTimer. Starting stops the
-        /// user's other running timers unless the user may run several; stopping adds the
-        /// elapsed minutes.
+        /// POST timerLines({entryNo})/Microsoft.NAV.StartTimer, .StopTimer or .TransferTimer.
+        /// Starting stops the user's other running timers unless the user may run several;
+        /// stopping adds the elapsed minutes; transferring makes the stopped line's time entry
+        /// (its employee, matter, day, work type, description and minutes) and marks it
+        /// transferred. A transferred line is neither started nor transferred again.
         /// </summary>
         public static void BoundAction(BcRequest request, string page, JObject line, string action)
         {
@@ -113,6 +125,10 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
             if (!line.Is("userId", request.UserId))
             {
                 throw new BcException(403, "Forbidden", "The timer line " + line.Str("entryNo") + " belongs to another user.");
+            }
+            if (line.Bool("transferred"))
+            {
+                throw BcException.BadRequest("The timer line " + line.Str("entryNo") + " is already transferred.");
             }
             if (action.Equals("StartTimer", StringComparison.OrdinalIgnoreCase))
             {
@@ -137,6 +153,15 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
                     throw BcException.BadRequest("The timer " + line.Str("entryNo") + " is not running.");
                 }
                 Stop(line);
+            }
+            else if (action.Equals("TransferTimer", StringComparison.OrdinalIgnoreCase))
+            {
+                if (line.Bool("active"))
+                {
+                    throw BcException.BadRequest("The timer " + line.Str("entryNo") + " is running.");
+                }
+                AddTimeEntry(request.Store, line.Str("employeeNo"), line.Str("jobNo"), line.Str("date"), line.Str("workTypeCode"), line.Str("description"), line.Int("minutes"), "");
+                line.Put("transferred", true);
             }
             else
             {

@@ -2,6 +2,7 @@ using Cyvanor.Pritenia.Outlook.AddIn.Model;
 using Cyvanor.Pritenia.Outlook.AddIn.Repository;
 using Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.Models;
 using Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.TimeReg;
+using Cyvanor.Pritenia.Outlook.AddIn.Utilities.Timeregistration;
 using Cyvanor.Pritenia.Outlook.Service;
 using Cyvanor.Pritenia.Shared.Data;
 using Cyvanor.Pritenia.Shared.Data.Cache;
@@ -27,13 +28,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
     /// selected day's timer lines (TimeRegLines). A new timer line is created for today on a matter
     /// found as the user's time registration search type says (search, My matters or Latest
     /// matters), with a description from the DescriptionEdit dialog, and started at once; the
-    /// selected line is started or stopped with the timer lines' bound actions.
+    /// selected line is started or stopped with the timer lines' bound actions. A line's employee,
+    /// work type, description and quantity are edited in the grid and saved (Save, Save All); a
+    /// line is removed, and the selected stopped lines' time is transferred to job journal lines
+    /// on their matters (TimerLineRegistration).
     /// </summary>
     public partial class Timer : Window
     {
         private const string DateFormat = "yyyy-MM-dd";
 
         private readonly NAVService _navService = NAVServiceRepository.NAVService;
+        private readonly TimerLineRegistration _registration = new TimerLineRegistration(NAVServiceRepository.NAVService);
 
         /// <summary>
         /// The timer lines fetched so far, per day. A week is fetched when it is first shown,
@@ -53,6 +58,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 
         private DateTime _selectedDate = DateTime.Today;
         private bool _initializing = true;
+
+        /// <summary>
+        /// The employee a line with none shows: the user's, when the employee list has it, as on
+        /// the time registration tab.
+        /// </summary>
+        private string _defaultEmployeeNo = string.Empty;
 
         public Timer()
         {
@@ -91,21 +102,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
             return date.Date.AddDays(-offset);
         }
 
-        /// <summary>
-        /// Minutes on the line: those of its stopped periods plus, while it runs, the time since
-        /// it started.
-        /// </summary>
-        private static int MinutesOf(TimerLine line)
-        {
-            int minutes = line.Minutes;
-            if (line.Active && line.StartTime.HasValue)
-            {
-                TimeSpan running = DateTime.UtcNow - line.StartTime.Value.ToUniversalTime();
-                minutes += Math.Max(0, (int)running.TotalMinutes);
-            }
-            return minutes;
-        }
-
         private static string FormatMinutes(int minutes)
         {
             return (minutes / 60) + ":" + (minutes % 60).ToString("00");
@@ -136,13 +132,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
         /// <summary>
         /// Fetches the timer lines of the given days on a background thread; the week and the day
         /// are shown again when the worker completes, back on the UI thread. The first load also
-        /// reads My matters and Latest matters to name the lines' matters.
+        /// reads My matters and Latest matters to name the lines' matters, and the employees and
+        /// work types the lines are registered with, listed as on the time registration tab.
         /// </summary>
         private void LoadDays(IList<DateTime> days)
         {
             var fetched = new Dictionary<DateTime, List<TimerLine>>();
             var names = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             bool readNames = _matterNames.Count == 0;
+            bool readLists = colEmployee.ItemsSource == null;
+            List<Employee> employees = null;
+            List<WorkTypes> workTypes = null;
 
             Cursor = Cursors.Wait;
 
@@ -165,6 +165,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                         names[matter.MatterNo] = matter.Description;
                     }
                 }
+
+                if (readLists)
+                {
+                    employees = _navService.GetEmployees();
+                    workTypes = new List<WorkTypes> { new WorkTypes { DmDescription = Lang.ChooseWithDots, VmPhaseCode = string.Empty } };
+                    workTypes.AddRange(NAVServiceRepository.WorkTypes);
+                }
             };
             worker.RunWorkerCompleted += (completedSender, completedArgs) =>
             {
@@ -185,6 +192,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                 foreach (var name in names)
                 {
                     _matterNames[name.Key] = name.Value;
+                }
+                if (employees != null)
+                {
+                    Employee user = employees.FirstOrDefault(emp => string.Equals(emp.Initials, _navService.ShortUserId, StringComparison.OrdinalIgnoreCase));
+                    _defaultEmployeeNo = user != null ? user.Initials : string.Empty;
+                    colEmployee.ItemsSource = employees;
+                    colWorkType.ItemsSource = workTypes;
                 }
 
                 ShowWeek();
@@ -212,7 +226,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                 List<TimerLine> lines;
                 if (_days.TryGetValue(day, out lines))
                 {
-                    int minutes = lines.Sum(l => MinutesOf(l));
+                    int minutes = lines.Sum(l => TimerLineRegistration.MinutesOf(l));
                     weekly += minutes;
                     used[i] = FormatMinutes(minutes);
                 }
@@ -244,12 +258,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
         }
 
         /// <summary>
-        /// Fills the grid with the selected day's timer lines, keeping the selected line.
+        /// Fills the grid with the selected day's timer lines, keeping the selected line. A line
+        /// shown again keeps what was typed on it and not saved; its quantity only while the line
+        /// stays stopped, since a running line's quantity is its growing time.
         /// </summary>
         private void ShowDay()
         {
             TimeRegLines selected = dgTimerLines.SelectedItem as TimeRegLines;
             int selectedEntryNo = selected != null ? selected.Entry_No : 0;
+            Dictionary<int, TimeRegLines> shown = _lines.ToDictionary(l => l.Entry_No);
 
             _lines.Clear();
 
@@ -258,7 +275,19 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
             {
                 foreach (TimerLine line in lines)
                 {
-                    _lines.Add(ToRow(line));
+                    TimeRegLines row = ToRow(line);
+                    TimeRegLines before;
+                    if (!line.Transferred && shown.TryGetValue(line.EntryNo, out before))
+                    {
+                        row.No = before.No;
+                        row.Work_Type_Code = before.Work_Type_Code;
+                        row.Description = before.Description;
+                        if (!before.Active && !line.Active)
+                        {
+                            row.Quantity = before.Quantity;
+                        }
+                    }
+                    _lines.Add(row);
                 }
             }
 
@@ -270,34 +299,26 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
         {
             string matterName;
             _matterNames.TryGetValue(line.JobNo ?? string.Empty, out matterName);
+            return TimerLineRegistration.ToRow(line, matterName, _defaultEmployeeNo);
+        }
 
-            DateTime postingDate;
-            DateTime.TryParseExact(line.Date, DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out postingDate);
-
-            int minutes = MinutesOf(line);
-            return new TimeRegLines
-            {
-                Entry_No = line.EntryNo,
-                Key = line.EntryNo.ToString(),
-                Job_No = line.JobNo,
-                MatterName = matterName,
-                Description = line.Description,
-                Posting_Date = postingDate,
-                QtyMin = minutes,
-                Quantity = Math.Round(minutes / 60m, 2),
-                Active = line.Active
-            };
+        private List<TimeRegLines> SelectedRows
+        {
+            get { return dgTimerLines.SelectedItems.OfType<TimeRegLines>().ToList(); }
         }
 
         /// <summary>
-        /// A line is started on its own day only when that day is today; a running line can always
-        /// be stopped.
+        /// A line is started on its own day only when that day is today, and not once transferred;
+        /// a running line can always be stopped. Only stopped lines are transferred.
         /// </summary>
         private void UpdateButtons()
         {
             TimeRegLines row = dgTimerLines.SelectedItem as TimeRegLines;
-            btnStart.IsEnabled = row != null && !row.Active && _selectedDate == DateTime.Today;
+            btnStart.IsEnabled = row != null && !row.Active && !row.Transferred && _selectedDate == DateTime.Today;
             btnStop.IsEnabled = row != null && row.Active;
+            btnSave.IsEnabled = SelectedRows.Any(r => !r.Transferred);
+            btnRemove.IsEnabled = row != null;
+            btnTransfer.IsEnabled = SelectedRows.Any(r => !r.Active && !r.Transferred);
         }
 
         private void btnPrevious_Click(object sender, RoutedEventArgs e)
@@ -331,6 +352,16 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
         private void dgTimerLines_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             UpdateButtons();
+        }
+
+        /// <summary>
+        /// A transferred line is not edited, nor the quantity of a running line, whose time still
+        /// grows.
+        /// </summary>
+        private void dgTimerLines_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
+        {
+            TimeRegLines row = e.Row.Item as TimeRegLines;
+            e.Cancel = row == null || row.Transferred || (row.Active && e.Column == colQuantity);
         }
 
         #endregion Days and weeks
@@ -586,7 +617,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                     TimerLine line = today.FirstOrDefault(l => l.EntryNo == row.Entry_No);
                     if (line != null)
                     {
-                        int minutes = MinutesOf(line);
+                        int minutes = TimerLineRegistration.MinutesOf(line);
                         row.QtyMin = minutes;
                         row.Quantity = Math.Round(minutes / 60m, 2);
                     }
@@ -595,6 +626,132 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
         }
 
         #endregion Start and stop
+
+        #region Save, remove and transfer
+
+        private void btnSave_Click(object sender, RoutedEventArgs e)
+        {
+            dgTimerLines.CommitEdit(DataGridEditingUnit.Row, true);
+            SaveRows(SelectedRows.Where(r => !r.Transferred).ToList());
+        }
+
+        /// <summary>
+        /// Saves every line of the day that shows changes.
+        /// </summary>
+        private void btnSaveAll_Click(object sender, RoutedEventArgs e)
+        {
+            dgTimerLines.CommitEdit(DataGridEditingUnit.Row, true);
+            List<TimerLine> lines;
+            if (_days.TryGetValue(_selectedDate, out lines))
+            {
+                SaveRows(_lines.Where(r => lines.Any(l => l.EntryNo == r.Entry_No && TimerLineRegistration.IsChanged(r, l))).ToList());
+            }
+        }
+
+        /// <summary>
+        /// Saves the rows to their timer lines. Each saved line is read again, so the week and the
+        /// check for unsaved changes go by what Business Central holds; failures are shown together.
+        /// </summary>
+        private void SaveRows(IList<TimeRegLines> rows)
+        {
+            List<TimerLine> lines;
+            _days.TryGetValue(_selectedDate, out lines);
+            var failures = new List<string>();
+
+            foreach (TimeRegLines row in rows)
+            {
+                OperationResult result = _registration.Save(row);
+                if (!result.Succes)
+                {
+                    failures.Add(row.Job_No + ": " + result.MessageList.FirstOrDefault());
+                    continue;
+                }
+
+                TimerLine current = _navService.GetTimerLine(row.Entry_No.ToString());
+                int index = lines != null ? lines.FindIndex(l => l.EntryNo == row.Entry_No) : -1;
+                if (current != null && index >= 0)
+                {
+                    lines[index] = current;
+                    TimeRegLines saved = ToRow(current);
+                    row.QtyMin = saved.QtyMin;
+                    row.Quantity = saved.Quantity;
+                }
+            }
+
+            ShowWeek();
+            if (failures.Count > 0)
+            {
+                MessageBox.Show(Lang.AnErrorOccured + "\n" + string.Join("\n", failures), "Message ID:742 " + Lang.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the selected timer line; a running one leaves the task pane's timer stopped.
+        /// </summary>
+        private void btnRemove_Click(object sender, RoutedEventArgs e)
+        {
+            TimeRegLines row = dgTimerLines.SelectedItem as TimeRegLines;
+            if (row == null)
+            {
+                return;
+            }
+
+            OperationResult result = _navService.DeleteTimerLine(row.Entry_No.ToString());
+            if (!result.Succes)
+            {
+                MessageBox.Show(Lang.AnErrorOccured + "\n" + result.MessageList.FirstOrDefault(), "Message ID:743 " + Lang.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Stop);
+                return;
+            }
+
+            List<TimerLine> lines;
+            if (_days.TryGetValue(_selectedDate, out lines))
+            {
+                lines.RemoveAll(l => l.EntryNo == row.Entry_No);
+            }
+            _lines.Remove(row);
+            ShowWeek();
+            if (row.Active)
+            {
+                SyncTaskPane(row.Job_No, row.Entry_No, false);
+            }
+        }
+
+        /// <summary>
+        /// Registers the time of each selected, stopped line on its matter; a transferred line then
+        /// shows as such. A line with no employee, no time or unsaved changes is refused.
+        /// </summary>
+        private void btnTransfer_Click(object sender, RoutedEventArgs e)
+        {
+            dgTimerLines.CommitEdit(DataGridEditingUnit.Row, true);
+            List<TimerLine> lines;
+            _days.TryGetValue(_selectedDate, out lines);
+            var failures = new List<string>();
+
+            foreach (TimeRegLines row in SelectedRows.Where(r => !r.Active && !r.Transferred))
+            {
+                OperationResult result = _registration.Transfer(row);
+                if (!result.Succes)
+                {
+                    failures.Add(row.Job_No + ": " + result.MessageList.FirstOrDefault());
+                    continue;
+                }
+
+                row.Transferred = true;
+                TimerLine line = lines != null ? lines.FirstOrDefault(l => l.EntryNo == row.Entry_No) : null;
+                if (line != null)
+                {
+                    line.Transferred = true;
+                }
+            }
+
+            UpdateButtons();
+            if (failures.Count > 0)
+            {
+                MessageBox.Show(string.Join("\n", failures), "Message ID:744 " + Lang.Timer_Transfer, MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
+        }
+
+        #endregion Save, remove and transfer
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {

@@ -26,6 +26,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.Models
         private decimal _Unit_Price_LCY;
         private string _Work_Type_Code;
         private bool _Active;
+        private bool _Transferred;
 
         public string ClientName
         {
@@ -266,6 +267,25 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows.Models
                 {
                     _Active = value;
                     NotifyPropertyChanged("Active");
+                }
+            }
+        }
+
+        /// <summary>
+        /// True once the line's time is registered on its matter (a timer line's Transferred).
+        /// </summary>
+        public bool Transferred
+        {
+            get
+            {
+                return _Transferred;
+            }
+            set
+            {
+                if (value != _Transferred)
+                {
+                    _Transferred = value;
+                    NotifyPropertyChanged("Transferred");
                 }
             }
         }

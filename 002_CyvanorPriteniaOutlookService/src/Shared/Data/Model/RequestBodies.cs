@@ -436,6 +436,19 @@ namespace Cyvanor.Pritenia.Shared.Data.Model
         public string Description { get; set; }
     }
 
+    /// <summary>
+    /// The fields of a timer line the Timer window changes; Minutes is left out when null.
+    /// </summary>
+    [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
+    public class TimerLineUpdate
+    {
+        public string EmployeeNo { get; set; }
+        public string WorkTypeCode { get; set; }
+        public string Description { get; set; }
+        [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+        public int? Minutes { get; set; }
+    }
+
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
     public class SubRequest
     {
