@@ -5412,5 +5412,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Language {
                 return ResourceManager.GetString("ZipAndAddToMail", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Drop mails or files here.
+        /// </summary>
+        public static string JournalizeDropHint {
+            get {
+                return ResourceManager.GetString("JournalizeDropHint", resourceCulture);
+            }
+        }
     }
 }
