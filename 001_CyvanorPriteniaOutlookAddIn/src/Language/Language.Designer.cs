@@ -5412,5 +5412,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Language {
                 return ResourceManager.GetString("ZipAndAddToMail", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connect.
+        /// </summary>
+        public static string Connect {
+            get {
+                return ResourceManager.GetString("Connect", resourceCulture);
+            }
+        }
     }
 }

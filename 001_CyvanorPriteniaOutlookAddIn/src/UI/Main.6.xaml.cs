@@ -415,6 +415,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             searchGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition());
             searchGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition { Width = GridLength.Auto });
             SearchBoxText = new System.Windows.Controls.TextBlock();
+            SearchBoxText.Text = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_Default_SearchBox_Text;
             txtSearch = new System.Windows.Controls.TextBox();
             txtSearch.KeyDown += KeyDownHandler;
             txtSearch.TextChanged += txtSearch_TextChanged;
@@ -429,13 +430,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             mainStack.Children.Add(searchGrid);
 
             SearchExpander = new System.Windows.Controls.Expander();
+            SearchExpander.Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_SearchExpander;
             System.Windows.Controls.StackPanel searchResultPanel = new System.Windows.Controls.StackPanel();
             SearchResult = new System.Windows.Controls.DataGrid();
+            SearchResult.AutoGenerateColumns = false;
             SearchResult.PreviewKeyDown += SearchResult_KeyDown;
             SearchResult.PreviewMouseDoubleClick += SearchResult_PreviewMouseDown;
-            MatterNo = new System.Windows.Controls.DataGridTextColumn();
-            MatterDesc = new System.Windows.Controls.DataGridTextColumn();
-            ClientDesc = new System.Windows.Controls.DataGridTextColumn();
+            MatterNo = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterNo, Binding = new System.Windows.Data.Binding("MatterId") };
+            MatterDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterDesc, Binding = new System.Windows.Data.Binding("MatterName") };
+            ClientDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterClientDesc, Binding = new System.Windows.Data.Binding("ClientName") };
             SearchResult.Columns.Add(MatterNo);
             SearchResult.Columns.Add(MatterDesc);
             SearchResult.Columns.Add(ClientDesc);
@@ -447,24 +450,26 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             MatterPanel = new System.Windows.Controls.StackPanel();
             MatterExpander = new System.Windows.Controls.Expander();
+            MatterExpander.Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_MatterExpander;
             MatterTabs = new System.Windows.Controls.TabControl();
 
             MyMattersTab = new System.Windows.Controls.TabItem();
             imgFavorites = new System.Windows.Controls.Image();
-            MyMattersTab.Header = CreateTabHeader(imgFavorites);
+            MyMattersTab.Header = CreateTabHeader(imgFavorites, "Favorite.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatters);
             System.Windows.Controls.Grid myMattersGrid = new System.Windows.Controls.Grid();
             MyMatters = new System.Windows.Controls.DataGrid();
+            MyMatters.AutoGenerateColumns = false;
             MyMatters.PreviewKeyDown += MyMatters_KeyDown;
             MyMatters.PreviewMouseDoubleClick += MyMatters_PreviewMouseDown;
             cmMyMatters = new System.Windows.Controls.ContextMenu();
-            cmiMyMattersTimeReg = new System.Windows.Controls.MenuItem();
-            cmiMyMattersDocuments = new System.Windows.Controls.MenuItem();
+            cmiMyMattersTimeReg = new System.Windows.Controls.MenuItem { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.RegistrerTime };
+            cmiMyMattersDocuments = new System.Windows.Controls.MenuItem { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.gen_string_documents };
             cmMyMatters.Items.Add(cmiMyMattersTimeReg);
             cmMyMatters.Items.Add(cmiMyMattersDocuments);
             MyMatters.ContextMenu = cmMyMatters;
-            MyMatterNo = new System.Windows.Controls.DataGridTextColumn();
-            MyMatterDesc = new System.Windows.Controls.DataGridTextColumn();
-            MyMatterClientDesc = new System.Windows.Controls.DataGridTextColumn();
+            MyMatterNo = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterNo, Binding = new System.Windows.Data.Binding("MatterNo") };
+            MyMatterDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterDesc, Binding = new System.Windows.Data.Binding("Description") };
+            MyMatterClientDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterClientDesc };
             MyMatters.Columns.Add(MyMatterNo);
             MyMatters.Columns.Add(MyMatterDesc);
             MyMatters.Columns.Add(MyMatterClientDesc);
@@ -476,20 +481,21 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             LatestMattersTab = new System.Windows.Controls.TabItem();
             imgLastMatter = new System.Windows.Controls.Image();
-            LatestMattersTab.Header = CreateTabHeader(imgLastMatter);
+            LatestMattersTab.Header = CreateTabHeader(imgLastMatter, "TimerSmall.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.LatestMatters);
             System.Windows.Controls.Grid latestMattersGrid = new System.Windows.Controls.Grid();
             LatestMatters = new System.Windows.Controls.DataGrid();
+            LatestMatters.AutoGenerateColumns = false;
             LatestMatters.PreviewKeyDown += LatestMatters_KeyDown;
             LatestMatters.PreviewMouseDoubleClick += LatestMatters_PreviewMouseDown;
             cmLatestMatters = new System.Windows.Controls.ContextMenu();
-            cmiLatestMattersTimeReg = new System.Windows.Controls.MenuItem();
-            cmiLatestMattersDocuments = new System.Windows.Controls.MenuItem();
+            cmiLatestMattersTimeReg = new System.Windows.Controls.MenuItem { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.RegistrerTime };
+            cmiLatestMattersDocuments = new System.Windows.Controls.MenuItem { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.gen_string_documents };
             cmLatestMatters.Items.Add(cmiLatestMattersTimeReg);
             cmLatestMatters.Items.Add(cmiLatestMattersDocuments);
             LatestMatters.ContextMenu = cmLatestMatters;
-            LatestMatterNo = new System.Windows.Controls.DataGridTextColumn();
-            LatestMatterDesc = new System.Windows.Controls.DataGridTextColumn();
-            LatestMatterClientDesc = new System.Windows.Controls.DataGridTextColumn();
+            LatestMatterNo = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterNo, Binding = new System.Windows.Data.Binding("MatterNo") };
+            LatestMatterDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterDesc, Binding = new System.Windows.Data.Binding("Description") };
+            LatestMatterClientDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterClientDesc };
             LatestMatters.Columns.Add(LatestMatterNo);
             LatestMatters.Columns.Add(LatestMatterDesc);
             LatestMatters.Columns.Add(LatestMatterClientDesc);
@@ -505,10 +511,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             TasksPanel = new System.Windows.Controls.StackPanel();
             TasksExpander = new System.Windows.Controls.Expander();
+            TasksExpander.Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_TasksExpander;
             System.Windows.Controls.StackPanel tasksContent = new System.Windows.Controls.StackPanel();
 
             CreateMail = new System.Windows.Controls.StackPanel();
             CreateMailExpander = new System.Windows.Controls.Expander();
+            CreateMailExpander.Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.CreateMailExpander;
             CreateMailPanel = new MainParts.CreateMailPanel();
             CreateMailExpander.Content = CreateMailPanel;
             CreateMail.Children.Add(CreateMailExpander);
@@ -521,12 +529,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             JournalizeStackPanel = new System.Windows.Controls.StackPanel();
             JournalizeMailItemsExpander = new System.Windows.Controls.Expander();
+            JournalizeMailItemsExpander.Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.JournalizeExpander;
             JournalizePanel = new MainParts.JournalizePanel();
             JournalizeMailItemsExpander.Content = JournalizePanel;
             JournalizeStackPanel.Children.Add(JournalizeMailItemsExpander);
             tasksContent.Children.Add(JournalizeStackPanel);
 
             btnTestConnection = new System.Windows.Controls.Button();
+            btnTestConnection.Content = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_ErrorMessage42;
             btnTestConnection.Click += btnTestConnection_Click;
             tasksContent.Children.Add(btnTestConnection);
 
@@ -543,14 +553,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             ContactInfoTab = new System.Windows.Controls.TabItem();
             imgUser = new System.Windows.Controls.Image();
-            ContactInfoTab.Header = CreateTabHeader(imgUser);
+            ContactInfoTab.Header = CreateTabHeader(imgUser, "Info.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_tittContactInfo);
             ContactInfoPanel = new MainParts.ContactInfoPanel();
             ContactInfoTab.Content = ContactInfoPanel;
             Tabs.Items.Add(ContactInfoTab);
 
             Users = new System.Windows.Controls.TabItem();
             imgUsers = new System.Windows.Controls.Image();
-            System.Windows.Controls.StackPanel usersHeader = CreateTabHeader(imgUsers);
+            System.Windows.Controls.StackPanel usersHeader = CreateTabHeader(imgUsers, "UsersSmall.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_tittRelation);
             usersHeader.MouseLeftButtonDown += Users_MouseLeftButtonDown;
             Users.Header = usersHeader;
             MyRelations = new MainParts.Relations();
@@ -559,7 +569,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             Document = new System.Windows.Controls.TabItem();
             imgDoc = new System.Windows.Controls.Image();
-            System.Windows.Controls.StackPanel documentHeader = CreateTabHeader(imgDoc);
+            System.Windows.Controls.StackPanel documentHeader = CreateTabHeader(imgDoc, "Blank Folder.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.gen_string_documents);
             documentHeader.MouseLeftButtonDown += Document_MouseLeftButtonDown;
             Document.Header = documentHeader;
             System.Windows.Controls.Grid documentGrid = new System.Windows.Controls.Grid();
@@ -578,11 +588,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             AddDocument = new System.Windows.Controls.TabItem();
             imgAddDoc = new System.Windows.Controls.Image();
-            System.Windows.Controls.StackPanel addDocumentHeader = CreateTabHeader(imgAddDoc);
+            System.Windows.Controls.StackPanel addDocumentHeader = CreateTabHeader(imgAddDoc, "Word.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.formRegionMain_btnOpenAddDocumentToolTip);
             addDocumentHeader.MouseLeftButtonDown += NewInteraction_MouseLeftButtonDown;
             AddDocument.Header = addDocumentHeader;
             System.Windows.Controls.StackPanel addDocumentPanel = new System.Windows.Controls.StackPanel();
             cbAllTemplates = new System.Windows.Controls.CheckBox();
+            cbAllTemplates.Content = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ShowAllTemplates;
             cbAllTemplates.Checked += cbAllTemplates_CheckedChanged;
             cbAllTemplates.Unchecked += cbAllTemplates_CheckedChanged;
             NewInteraction = new MainParts.NewInteraction();
@@ -593,7 +604,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             AddAppointment = new System.Windows.Controls.TabItem();
             imgAddAppointment = new System.Windows.Controls.Image();
-            System.Windows.Controls.StackPanel addAppointmentHeader = CreateTabHeader(imgAddAppointment);
+            System.Windows.Controls.StackPanel addAppointmentHeader = CreateTabHeader(imgAddAppointment, "TimeRegSmall.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_txtBlockTimeRegistrationToolTip);
             addAppointmentHeader.MouseLeftButtonDown += TimeRegistration_MouseLeftButtonDown;
             AddAppointment.Header = addAppointmentHeader;
             TimeRegistration = new MainParts.TimeRegistration();
@@ -602,7 +613,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             Calendar = new System.Windows.Controls.TabItem();
             imgCalendar = new System.Windows.Controls.Image();
-            System.Windows.Controls.StackPanel calendarHeader = CreateTabHeader(imgCalendar);
+            System.Windows.Controls.StackPanel calendarHeader = CreateTabHeader(imgCalendar, "Notepad.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_txtBlockCalendarToolTip);
             calendarHeader.MouseLeftButtonDown += MyTasks_MouseLeftButtonDown;
             Calendar.Header = calendarHeader;
             MyTasks = new MainParts.Tasks();
@@ -611,7 +622,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             Stats = new System.Windows.Controls.TabItem();
             imgStats = new System.Windows.Controls.Image();
-            System.Windows.Controls.StackPanel statsHeader = CreateTabHeader(imgStats);
+            System.Windows.Controls.StackPanel statsHeader = CreateTabHeader(imgStats, "Invoice.png", Cyvanor.Pritenia.Outlook.AddIn.Language.Language.txtBlockImgStatsToolTip);
             statsHeader.MouseLeftButtonDown += Stats_MouseLeftButtonDown;
             Stats.Header = statsHeader;
             CustLedgerEntries = new MainParts.CustLedgerEntries();
@@ -626,13 +637,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         }
 
         /// <summary>
-        /// Wraps a tab icon in a horizontal panel so that header clicks can be handled on the
-        /// panel.
+        /// Wraps a tab icon (an image of src/Resources) in a horizontal panel with the tab's tooltip
+        /// so that header clicks can be handled on the panel.
         /// </summary>
-        private static System.Windows.Controls.StackPanel CreateTabHeader(System.Windows.Controls.Image image)
+        private static System.Windows.Controls.StackPanel CreateTabHeader(System.Windows.Controls.Image image, string resourceName, string toolTip)
         {
             System.Windows.Controls.StackPanel header = new System.Windows.Controls.StackPanel();
             header.Orientation = System.Windows.Controls.Orientation.Horizontal;
+            header.ToolTip = toolTip;
+            image.Source = new PictureHelper().LoadBitmapFromResource(resourceName);
             header.Children.Add(image);
             return header;
         }

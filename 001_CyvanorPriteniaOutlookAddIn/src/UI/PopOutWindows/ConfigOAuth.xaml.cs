@@ -73,6 +73,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 
                 System.Threading.Thread.Sleep(1000);
                 companies = service.GetBCCompanies(uri, TenantID, ClientID, false, true); 
+                foreach (BCCompany company in companies ?? new List<BCCompany>())
+                {
+                    company.CompanySelectorName = string.IsNullOrEmpty(company.DisplayName) ? company.Name : company.DisplayName;
+                }
 
                 // The combo shows only companies with both a name and an id, but the count check
                 // and the first selection below use the unfiltered list, so the first company may
