@@ -5424,5 +5424,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Language {
                 return ResourceManager.GetString("JournalizeDropHint", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Connect.
+        /// </summary>
+        public static string Connect {
+            get {
+                return ResourceManager.GetString("Connect", resourceCulture);
+            }
+        }
     }
 }
