@@ -58,6 +58,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
             Assert.Equal("Nordisk Byg A/S", card.ClientName);
             JObject latest = store.Table("lastMatters").ToList().Where(r => r.Is("userId", "JD")).OrderByDescending(r => r.Str("timeStamp")).First();
             Assert.Equal("10000-0002", latest.Str("matterNo"));
+            NAVService.ReloadLastMatters = true;
+            Assert.Equal("Nordisk Byg A/S", nav.GetLastMatters().First(m => m.MatterNo == "10000-0002").ClientName);
 
             string companyNo = "", contactType = "";
             OperationResult empty = nav.GetContactCompanyNoAndType("", ref companyNo, ref contactType);

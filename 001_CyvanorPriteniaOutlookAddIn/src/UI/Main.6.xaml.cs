@@ -469,7 +469,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             MyMatters.ContextMenu = cmMyMatters;
             MyMatterNo = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterNo, Binding = new System.Windows.Data.Binding("MatterNo") };
             MyMatterDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterDesc, Binding = new System.Windows.Data.Binding("Description") };
-            MyMatterClientDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterClientDesc };
+            MyMatterClientDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterClientDesc, Binding = new System.Windows.Data.Binding("ClientName") };
             MyMatters.Columns.Add(MyMatterNo);
             MyMatters.Columns.Add(MyMatterDesc);
             MyMatters.Columns.Add(MyMatterClientDesc);
@@ -495,7 +495,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             LatestMatters.ContextMenu = cmLatestMatters;
             LatestMatterNo = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterNo, Binding = new System.Windows.Data.Binding("MatterNo") };
             LatestMatterDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterDesc, Binding = new System.Windows.Data.Binding("Description") };
-            LatestMatterClientDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterClientDesc };
+            LatestMatterClientDesc = new System.Windows.Controls.DataGridTextColumn { Header = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.MyMatterClientDesc, Binding = new System.Windows.Data.Binding("ClientName") };
             LatestMatters.Columns.Add(LatestMatterNo);
             LatestMatters.Columns.Add(LatestMatterDesc);
             LatestMatters.Columns.Add(LatestMatterClientDesc);

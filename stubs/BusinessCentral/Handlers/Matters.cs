@@ -36,7 +36,8 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
                 {
                     ["userId"] = user.Str("userId"),
                     ["matterNo"] = job.Str("no"),
-                    ["description"] = Description(request.Store, job)
+                    ["description"] = Description(request.Store, job),
+                    ["clientName"] = job.Str("clientName")
                 });
             }
             return null;
@@ -69,6 +70,7 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
                 ["userId"] = user.Str("userId"),
                 ["matterNo"] = contact.Str("no"),
                 ["description"] = contact.Str("name"),
+                ["clientName"] = (store.Find("jobs", "no", contact.Str("no")) ?? new JObject()).Str("clientName"),
                 ["timeStamp"] = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ")
             });
             foreach (JObject old in last.Where(r => r.Is("userId", user.Str("userId"))).OrderByDescending(r => r.Str("timeStamp")).Skip(LastMattersKept).ToList())

@@ -243,6 +243,7 @@ namespace Cyvanor.Pritenia.Shared.Data.Model
     {
         public string MatterNo { get; set; }
         public string Description { get; set; }
+        public string ClientName { get; set; }
     }
 
     [JsonObject(NamingStrategyType = typeof(CamelCaseNamingStrategy))]
@@ -250,6 +251,7 @@ namespace Cyvanor.Pritenia.Shared.Data.Model
     {
         public string MatterNo { get; set; }
         public string Description { get; set; }
+        public string ClientName { get; set; }
         public DateTime TimeStamp { get; set; }
     }
 
