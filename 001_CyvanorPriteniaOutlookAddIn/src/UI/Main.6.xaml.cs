@@ -416,6 +416,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             searchGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition { Width = GridLength.Auto });
             SearchBoxText = new System.Windows.Controls.TextBlock();
             SearchBoxText.Text = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.main_Default_SearchBox_Text;
+            // The hint lies over the empty search box, as in the report window, and lets clicks through to it.
+            System.Windows.Controls.Panel.SetZIndex(SearchBoxText, 1);
+            SearchBoxText.IsHitTestVisible = false;
             txtSearch = new System.Windows.Controls.TextBox();
             txtSearch.KeyDown += KeyDownHandler;
             txtSearch.TextChanged += txtSearch_TextChanged;
