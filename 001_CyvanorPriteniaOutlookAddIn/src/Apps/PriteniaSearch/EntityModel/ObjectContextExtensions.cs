@@ -27,17 +27,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Apps.PriteniaSearch.EntityModel
                     string searchKey, bool exactMatch)
             {
                     var parameterExpression = Expression.Parameter(typeof(T), "c");
-                    var contains = typeof(Byte[]).GetMethod("Contains", new[] { typeof(byte[]) });
+                    var contains = typeof(string).GetMethod("Contains", new[] { typeof(string) });
                     // T must expose a public property named exactly BinContent, because it is
                     // looked up by name at runtime.
                     var property = typeof(T).GetProperty("BinContent");
                     Expression binaryExpression = null;
 
-                    // In keyword mode "lease contract" gives two keywords. Double spaces give
-                    // empty keywords, because Split keeps empty entries.
+                    // In keyword mode "lease contract" gives two keywords. Double spaces give no
+                    // empty keywords, because Split drops empty entries.
                     var searchKeywords = exactMatch ?
                                         new[] { searchKey } :
-                                        searchKey.Split(new[] { ' ' });
+                                        searchKey.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                     Expression member = Expression.Property(parameterExpression, property);
                     foreach (var keyword in searchKeywords)
