@@ -35,10 +35,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Repository
 
                     var cacheItem = new CacheItem(cacheKey, cache);
                     // Add leaves an existing entry in place if another caller stored one first.
-                    MemoryCache.Default.Add(cacheItem, new CacheItemPolicy()
-                    {
-                        AbsoluteExpiration = DateTimeOffset.Now.AddMinutes(5)
-                    });
+                    if (cache != null)
+                        MemoryCache.Default.Add(cacheItem, new CacheItemPolicy()
+                        {
+                            AbsoluteExpiration = DateTimeOffset.Now.AddMinutes(5)
+                        });
                 }
 
                 return cache;
