@@ -53,9 +53,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                     }
                     else
                     {
-                        // A call within two seconds of the stored time gets the opposite result:
-                        // the panel is cancelled when FormRegionVisible is true.
-                        e.Cancel = UserSetupRepository.UserSetup.FormRegionVisible;
+                        // A call within two seconds of the stored time gets the same result:
+                        // the panel is cancelled when FormRegionVisible is false.
+                        e.Cancel = !UserSetupRepository.UserSetup.FormRegionVisible;
                         // Restamping here means each rapid call pushes the window forward, so a
                         // burst of calls keeps taking this branch.
                         cRunDate = DateTime.Now;
@@ -292,8 +292,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                         {
                         }
                         #endregion
-                        // The mail item is not used again in this method after release.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(oMailItem);
                     }
                 }
                 #endregion
