@@ -242,7 +242,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 	}
 
         /// <summary>
-        /// Repeats the search using GetMatterNo(). It only acts when there is exactly one hit.
+        /// Repeats the search using GetMatterNo(). With exactly one hit it selects that matter;
+        /// otherwise it shows the nothing-found entry. It returns true once the search is started.
         /// matterFound is set inside the completed handler, which runs after the worker finishes.
         /// </summary>
         private bool SearchByMatterNo()
@@ -274,12 +275,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             {
                 SearchSpinner(false, new object());
 
-                if (results == null)
-                {
-                    return;
-                }
-
-                if (results.Count() == 1)
+                if (results != null && results.Count() == 1)
                 {
                     matterSearchDone = false;
                     cbMatterNo.Items.Clear();
@@ -289,11 +285,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     matterFound = true;
                     return;
                 }                
+                cbMatterNo.Items.Clear();
+                cbMatterNo.Items.Add(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.nothingFound);
+                cbMatterNo.SelectedIndex = 0;
+                CheckMatterNoSelected(false);
             };
             bg.RunWorkerAsync();
 
             
-                return matterFound;
+                return true;
         }
 
         private void cbMatterNo_SelectionChanged(object sender, SelectionChangedEventArgs e)
