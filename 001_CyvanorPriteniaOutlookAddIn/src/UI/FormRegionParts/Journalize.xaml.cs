@@ -147,10 +147,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             {
                 try
                 {
-                    // A null selection is not counted as empty here; only a selected entry whose
-                    // path is empty counts. Any exception while reading the item also counts as
+                    // A null selection counts as empty for included rows; a selected entry whose
+                    // path is empty always counts. Any exception while reading the item also counts as
                     // empty, which keeps the panel invalid.
-                    if (item.CbFolderFR != null && string.IsNullOrEmpty(item.CbFolderFR.FolderNameAndPath))
+                    if (item.CbFolderFR == null ? item.Include : string.IsNullOrEmpty(item.CbFolderFR.FolderNameAndPath))
                         cntItemsWithEmptyFolder++;
                 }
                 catch
@@ -324,7 +324,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             foreach (JournalizationItem item in _journalizationItemList)
             {
                 // With nothing chosen in the shared combo box every row's folder is cleared, which
-                // CountItemsWithEmptyFolder does not count as empty.
+                // CountItemsWithEmptyFolder counts as empty for included rows.
                 if (selectedSharedFolderItem == null)
                 {
                     item.CbFolderFR = null;
