@@ -416,7 +416,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             if (!ContactInfoPanel.Dispatcher.CheckAccess())
             {
-                await ContactInfoPanel.Dispatcher.BeginInvoke(new SimpleDelegateAsync(LoadContactInfo));
+                await await ContactInfoPanel.Dispatcher.InvokeAsync(new Func<Task>(LoadContactInfo));
                 return;
             }
 
