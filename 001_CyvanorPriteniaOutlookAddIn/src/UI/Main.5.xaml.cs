@@ -236,7 +236,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
           try
           {
-            foreach (var z in result)
+            foreach (var z in result ?? new ContactFolder[0])
             {
               this.NewInteraction.cbFolder.Items.Add(z);
             }
@@ -291,7 +291,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         }
 
         // When no entries remain after filtering, the folder array returned by the service is
-        // kept. The array is then sorted directly, so it must not be null at this point.
+        // kept. The array is then sorted only when it is not null.
         ContactFolder[] list = new ContactFolder[folderNamesList.Count];
 
         if (folderNamesList.Count > 0)
@@ -317,7 +317,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         // as "A/") sorts directly before its children "A/B" (compared as "A/B/"). Without the
         // suffix, names like "A-x" could fall between them, because '-' sorts before '/' in
         // ordinal order.
-        result = result
+        if (result != null)
+          result = result
                     .OrderBy(i => i.Name + "/")
                     .ToArray();
 
