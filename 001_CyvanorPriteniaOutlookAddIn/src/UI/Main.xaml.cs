@@ -23,7 +23,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
     {
         /// <summary>
         /// Posts a time registration for the current contact. It needs a contact, at least one of
-        /// hours or minutes, a description, a resource, a usage category and a work type. If any of
+        /// hours or minutes, a description, a resource, a usage category, a work type and a date. If any of
         /// these is missing, the code falls through to message 024 at the end.
         /// </summary>
         private void TimeRegOK()
@@ -31,6 +31,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             if (!TimeRegistration.txtHours.Dispatcher.CheckAccess())
             {
                 TimeRegistration.txtHours.Dispatcher.BeginInvoke(new SimpleDelegate(TimeRegOK));
+                return;
             }
 
             // OK stays disabled while the entry is checked and posted, so a second click cannot
@@ -43,7 +44,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 {
                     if (TimeRegistration.txtDescription.Text != "" && TimeRegistration.cbResNo.SelectedValue != null &&
                         TimeRegistration.cbUsageTypeCategory.SelectedValue != null &&
-                        TimeRegistration.cbWorkTypeCategory.SelectedValue != null)
+                        TimeRegistration.cbWorkTypeCategory.SelectedValue != null &&
+                        TimeRegistration.dpTimeReg.SelectedDate != null)
                     {
                         // Both the minutes and the hours checks run before anything is posted, so
                         // the user can get two messages in one click. This flag records whether
@@ -401,7 +403,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             {
                 var workTypes = (WorkTypes) workType.SelectedItem;
                 curSelWorkTypeValue = workType.SelectedValue.ToString();
-                if (TimeRegistration.cbUsageTypeCategory.SelectedValue.ToString() != workTypes.UsageCategoryCode)
+                if (TimeRegistration.cbUsageTypeCategory.SelectedValue?.ToString() != workTypes.UsageCategoryCode)
                 {
                     curSelUsageCategoryValueFromWorkType = workTypes.UsageCategoryCode;
                     TimeRegistration.cbUsageTypeCategory.SelectedValue = workTypes.UsageCategoryCode;
