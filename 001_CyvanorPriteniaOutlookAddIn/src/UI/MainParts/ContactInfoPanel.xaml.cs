@@ -85,12 +85,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 string contactReference = "";
 
                 var relations = new Shared.Data.Model.ContactRelations();
-                // The match compares a lowercased stored address with _email as set, so an address
-                // set with any capital letter never matches; a null stored address throws and the
-                // subject falls through to the catch, which leaves it empty.
+                // The match compares the stored address and _email both lowercased; a null stored
+                // address throws and the subject falls through to the catch, which leaves it empty.
                 relations =                
                     NAVServiceRepository.NAVService.GetRelationsFromContact(MainObjectHub.Main.ContactNo)
-                .Where(c => c.ContactEmail.ToLower() == _email)
+                .Where(c => c.ContactEmail.ToLower() == _email?.ToLower())
                 .FirstOrDefault();
 
                 if (relations != null)
