@@ -74,7 +74,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 return;
             }
             var util = new Utilities.Utilities();
-            if (curSender.Destination != Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.MailDestination.Attachment || !util.IsWordDoc(curSender.URL))
+            if (curSender.Destination != Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.MailDestination.Attachment || !util.IsWordDoc(curSender.URL) && !util.IsExcelDoc(curSender.URL))
             {
                 MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.CreateMailPanel_ErrorMessage1, "Message ID:071 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
             }
