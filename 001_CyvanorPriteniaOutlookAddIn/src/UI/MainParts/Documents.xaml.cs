@@ -206,7 +206,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             var fileDropList = new StringCollection();
             var utilities = new Utilities.Utilities();
 
-            foreach (AbaTreeViewItem tvitem in tvDocumentEntries.Items)
+            foreach (ItemsControl tvitem in ItemContainers(tvDocumentEntries))
             {
                 if (tvitem.Items.Count > 0)
                 {
@@ -243,9 +243,21 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             return fileDropList;
         }
 
+        private IEnumerable<ItemsControl> ItemContainers(ItemsControl parent)
+        {
+            yield return parent;
+            foreach (TreeViewItem child in parent.Items)
+            {
+                foreach (ItemsControl container in ItemContainers(child))
+                {
+                    yield return container;
+                }
+            }
+        }
+
         public void DeselectAllItems()
         {
-            foreach (AbaTreeViewItem tvitem in tvDocumentEntries.Items)
+            foreach (ItemsControl tvitem in ItemContainers(tvDocumentEntries))
             {
                 if (tvitem.Items.Count > 0)
                 {
