@@ -176,6 +176,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             // Brings the existing history window to the front instead of opening a second one.
             if (WPFutil.IsWindowOpen<JourWindow>(""))
             {
+                jWindow = Application.Current.Windows.OfType<JourWindow>().First();
                 jWindow.Focus();
             }
             else
