@@ -216,10 +216,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         /// <param name="e"></param>
         private void cbInclude_Click(object sender, RoutedEventArgs e)
         {
-            // The cell checkbox binds one way, so the value is copied to the item here; the row
-            // clicked has to be the selected row.
+            // The cell checkbox binds one way, so the value is copied to the item here; the item
+            // is taken from the clicked checkbox's row.
             bool includeMail = ((CheckBox)sender).IsChecked.Value;
-            ((JournalizationItem)dgJournalizeMails.SelectedItem).Include = includeMail;
+            ((JournalizationItem)((CheckBox)sender).DataContext).Include = includeMail;
 
             //if including all is not set, reset entire journalizeAll 
             if (!includeMail)
@@ -288,9 +288,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         }
 
 
-                        // Matching uses the shared item's description, not its path; an indented
-                        // description matches only an entry with the same padded description.
-                        ji.CbFolder = ji.cbFolders.FirstOrDefault(i => i.FolderNameAndPath == fcbi.FolderDescription || i.FolderDescription == fcbi.FolderDescription );
+                        // Matching uses the shared item's path, so folders sharing a leaf name at
+                        // the same depth are told apart.
+                        ji.CbFolder = ji.cbFolders.FirstOrDefault(i => i.FolderNameAndPath == fcbi.FolderNameAndPath );
                     
                 }
             }
