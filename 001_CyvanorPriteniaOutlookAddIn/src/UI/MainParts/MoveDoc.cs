@@ -132,8 +132,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         }
 
         /// <summary>
-        /// Fills the folder list for the chosen matter; any error is swallowed and the folder list
-        /// keeps what it had.
+        /// Fills the folder list for the chosen matter; any error is logged and the folder list
+        /// stays empty.
         /// </summary>
         private void NewMatterIdCb_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -146,6 +146,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     return;
 
                 string SelectedValue = cb.SelectedValue.ToString();
+                FolderCb.Items.Clear();
                 // For the prompt or "nothing found" row, GetJobNr returns the whole row text, and
                 // that text goes to the service as a matter number.
                 var entries = NAVServiceRepository.NAVService.GetContactEntries(this.GetJobNr(SelectedValue));
@@ -185,11 +186,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
                 // The list built from the entries is used only when GetContactFolder returns no
                 // folders; otherwise the service folders are used as they are.
-                if (folders.Count() == 0 && subFolders.Count() > 0)
+                if ((folders == null || folders.Count() == 0) && subFolders.Count() > 0)
                 {
                     folders = subFolders;
                 }
-                else
+                else if (folders != null)
                 {
                     // Same "/" suffix trick as for the entries, so nested folders follow their
                     // parent in the list.
@@ -232,8 +233,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     FolderCb.SelectedIndex = 0;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Logging.Error(ex.Message + ex.StackTrace);
 
             }
         }
@@ -437,7 +439,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
                     // When GetContactFolder returns no folders, the entry-based list is used
                     // unsorted in this method when sub-folders are hidden.
-                    if (folders.Count() == 0 && subFolders.Count() > 0)
+                    if ((folders == null || folders.Count() == 0) && subFolders.Count() > 0)
                     {
                         folders = subFolders;
                     }
@@ -478,8 +480,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         FolderCb.SelectedIndex = preselectedIndex;
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Logging.Error(ex.Message + ex.StackTrace);
 
                 }
             }
