@@ -106,7 +106,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             try
             {
                 // Clearing Items also raises this event with no selection, so SelectedValue is
-                // null and this throws into the empty catch below, leaving FolderCb as it was.
+                // null; that case returns here, leaving FolderCb as it was.
+                if (s.SelectedValue == null)
+                {
+                    return;
+                }
                 string SelectedValue = s.SelectedValue.ToString();
                 //Hent de kontakter, der er tilknyttet folderen - kun de første 
 
@@ -131,7 +135,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 cFolders = NAVServiceRepository.NAVService.GetContactFolder(GetJobNr(SelectedValue));
 
                 // Count() on a null result throws before the null check below is reached; that
-                // also ends in the empty catch.
+                // ends in the catch below.
                 if (cFolders.Count() == 0 && folderList.Count() > 0)
                 {
                     cFolders = folderList;
@@ -150,9 +154,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     this.FolderCb.SelectedIndex = 0;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Logging.Error(ex.Message + ex.StackTrace);
+                this.FolderCb.Items.Clear();
+                System.Windows.Forms.MessageBox.Show(ex.Message, Cyvanor.Pritenia.Outlook.AddIn.Language.Language.priteniaErrorMessage, System.Windows.Forms.MessageBoxButtons.OK,
+                                    System.Windows.Forms.MessageBoxIcon.Error);
             }
         }
 
