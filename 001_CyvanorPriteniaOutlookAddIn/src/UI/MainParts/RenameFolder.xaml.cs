@@ -103,10 +103,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         private void NewMatterIdCb_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var s = (System.Windows.Controls.ComboBox)sender;
+            // Clearing Items also raises this event with no selection; FolderCb is left as it was.
+            if (s.SelectedValue == null)
+            {
+                return;
+            }
             try
             {
-                // Clearing Items also raises this event with no selection, so SelectedValue is
-                // null and this throws into the empty catch below, leaving FolderCb as it was.
                 string SelectedValue = s.SelectedValue.ToString();
                 //Hent de kontakter, der er tilknyttet folderen - kun de første 
 
@@ -131,7 +134,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 cFolders = NAVServiceRepository.NAVService.GetContactFolder(GetJobNr(SelectedValue));
 
                 // Count() on a null result throws before the null check below is reached; that
-                // also ends in the empty catch.
+                // ends in the catch below, which empties FolderCb.
                 if (cFolders.Count() == 0 && folderList.Count() > 0)
                 {
                     cFolders = folderList;
@@ -150,9 +153,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     this.FolderCb.SelectedIndex = 0;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                this.FolderCb.Items.Clear();
+                Logging.Error(ex.Message + ex.StackTrace);
+                System.Windows.Forms.MessageBox.Show(ex.Message, Cyvanor.Pritenia.Outlook.AddIn.Language.Language.priteniaErrorMessage, System.Windows.Forms.MessageBoxButtons.OK,
+                                    System.Windows.Forms.MessageBoxIcon.Error);
             }
         }
 
