@@ -178,7 +178,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                     MessageBox.Show(result.MessageList.First(), "Message ID:147 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                 }
                 if (string.IsNullOrEmpty(contactType) || string.IsNullOrEmpty(companyNo))
+                {
                     System.Windows.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Sagsnr + matterNo + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.RibbonControl_ErrorMessage3, "Message ID:148 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 else
                 {
                     await Application.Current.Dispatcher.Invoke(() =>
@@ -187,8 +190,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                     });
                 }
             }
-            // Filing runs even when the matter lookup above failed; the mail is then filed against
-            // whatever matter the main object already holds.
+            // Filing runs only when the matter lookup above succeeded or the matter was already
+            // loaded.
             Application.Current.Dispatcher.Invoke(() => Repository.MainObjectHub.Main.HandleOutlookItems(null, true));
             Application.Current.Dispatcher.Invoke(() => Repository.MainObjectHub.Main.SwitchContactInfoExpander());
         }
@@ -221,7 +224,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                     MessageBox.Show(result.MessageList.First(), "Message ID:147 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
                 }
                 if (string.IsNullOrEmpty(contactType) || string.IsNullOrEmpty(companyNo))
+                {
                     System.Windows.MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Sagsnr + matterNo + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.RibbonControl_ErrorMessage3, "Message ID:148 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
                 else
                 {
                     await Application.Current.Dispatcher.Invoke(() =>
@@ -355,8 +361,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                 SearchMatter();
             }
 
-            // Moving focus away from the combo box closes its edit state after every key release.
-            SearchBoxText.Focus();
+            // Moving focus away from the combo box closes its edit state after Enter is released.
+            if (e.Key == Key.Return)
+                SearchBoxText.Focus();
 
         }
 
