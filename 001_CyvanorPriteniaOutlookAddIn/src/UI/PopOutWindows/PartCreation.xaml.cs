@@ -252,6 +252,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                     if (!NAVServiceRepository.NAVService.CreatePartyInformation(ref c, out errorMessageBuilder))
                     {
                         MessageBox.Show(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.partCreation_ErrorMessage5, "Message ID:393 " + global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Fail, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
                     }
                     else
                     {
@@ -276,6 +277,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                     {
                         MessageBox.Show(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.PartCreation_ErrorMessage2, global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Part, MessageBoxButton.OK, MessageBoxImage.Information);
                         UpdatePart = false;
+                    }
+                    else
+                    {
+                        MessageBox.Show(errorMessageBuilder, global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Fail, MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
@@ -383,6 +388,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
             {
                 // Create records if new.                
                 CreateUpdatePartyInfo();
+                if (string.IsNullOrEmpty(currentContactObj.ContactNo))
+                    return;
 
             }
             else
@@ -472,6 +479,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                         MainObjectHub.Main.GetRelationContent(MainObjectHub.Main.ContactNo, MainObjectHub.Main.CompanyNo, MainObjectHub.Main.ContactType);
                         this.Close();
                     }
+                    else
+                    {
+                        MessageBox.Show(result, "Message ID:100 " + global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Fail, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
 
                 }
                 else
@@ -486,6 +498,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                         // -1 clears the relation type, so the next relation requires a new choice;
                         // an empty choice stops at the check at the top.
                         cbRelationType.SelectedIndex = -1;
+                    }
+                    else
+                    {
+                        MessageBox.Show(result, "Message ID:100 " + global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Fail, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
                     }
                 }
 
@@ -575,7 +592,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 
             // Emphasized hits are listed first. The second ToList fixes the ordered list as the
             // grid's source.
-            var list = searchResult.ToList().OrderByDescending(o => o.Emphasize).ToList();
+            var list = searchResult == null ? null : searchResult.ToList().OrderByDescending(o => o.Emphasize).ToList();
 
             SearchResult.ItemsSource = list;                        
 
