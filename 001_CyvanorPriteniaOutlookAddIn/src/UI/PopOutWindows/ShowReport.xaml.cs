@@ -146,7 +146,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 
             string _matterNo = GetMatterNo();
 
-            if (_matterNo.Contains(defaultInitValue))
+            if (_matterNo.Contains(defaultInitValue)
+                || cbContactNo.Text == Lang.nothingFound
+                || cbContactNo.Text.EndsWith(Lang.ChooseWithDash))
             {
                 System.Windows.MessageBox.Show(Lang.ChooseClientOrMatter, "Message ID:108 " + Lang.msg_information_caption
                                         , System.Windows.MessageBoxButton.OK
