@@ -1342,15 +1342,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon
                     if (string.IsNullOrEmpty(contactType) || string.IsNullOrEmpty(companyNo))
                     {
                         System.Windows.MessageBox.Show(Language.Language.Sagsnr + matterNo + Language.Language.RibbonControl_ErrorMessage3, @"Message ID:148 " + Language.Language.msg_error_caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                        return;
                     }
                     else
                     {
                         await System.Windows.Application.Current.Dispatcher.Invoke(async () => { await MainObjectHub.Main.LoadPanes(matterNo, contactType, companyNo); });
                     }
                 }
-                // Filing runs after the optional reload and runs even when the reload was skipped
-                // because of a failed lookup, so items are then handled against whatever matter is
-                // already loaded.
+                // Filing runs after the optional reload; when the lookup gives no type or company
+                // the method returns before filing.
                 System.Windows.Application.Current.Dispatcher.Invoke(() => { MainObjectHub.Main.HandleOutlookItems(null, true); });
                 System.Windows.Application.Current.Dispatcher.Invoke(() => { MainObjectHub.Main.SwitchContactInfoExpander(); });
             }
@@ -1389,6 +1389,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon
                     if (string.IsNullOrEmpty(contactType) || string.IsNullOrEmpty(companyNo))
                     {
                         System.Windows.MessageBox.Show(Language.Language.Sagsnr + matterNo + Language.Language.RibbonControl_ErrorMessage3, @"Message ID:148 " + Language.Language.msg_error_caption, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
+                        return;
                     }
                     else
                     {
