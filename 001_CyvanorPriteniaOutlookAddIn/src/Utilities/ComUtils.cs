@@ -16,14 +16,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
 
         [DllImport(@"urlmon.dll", CharSet = CharSet.Auto)]
         static extern UInt32 FindMimeFromData(
-            UInt32 pBC,
+            IntPtr pBC,
             [MarshalAs(UnmanagedType.LPStr)] String pwzUrl,
             [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.I1, SizeParamIndex = 3)]
         byte[] pBuffer,
             UInt32 cbSize,
             [MarshalAs(UnmanagedType.LPStr)] String pwzMimeProposed,
             UInt32 dwMimeFlags,
-            out UInt32 ppwzMimeOut,
+            out IntPtr ppwzMimeOut,
             UInt32 dwReserverd
         );
 
@@ -62,7 +62,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
                     throw new FileNotFoundException(filename + " not found");
 
                 byte[] buffer = new byte[256];
-                using (var fs = new FileStream(filename, FileMode.Open))
+                using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                     if (fs.Length >= 256)
                         fs.Read(buffer, 0, 256);
                     else
@@ -71,11 +71,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
 
                 try
                 {
-                    UInt32 mimetype;
-                    FindMimeFromData(0, null, buffer, 256, null, 0, out mimetype, 0);
+                    IntPtr mimetype;
+                    FindMimeFromData(IntPtr.Zero, null, buffer, 256, null, 0, out mimetype, 0);
                     // The returned string lives in COM task memory, so it is copied before being
                     // freed.
-                    System.IntPtr mimeTypePtr = new IntPtr(mimetype);
+                    System.IntPtr mimeTypePtr = mimetype;
                     string mime = Marshal.PtrToStringUni(mimeTypePtr);
                     Marshal.FreeCoTaskMem(mimeTypePtr);
 
