@@ -168,7 +168,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			{
 				if (oMail.Subject != null)
 				{
-					description = oMail.Subject;
+					description = utilities.RemoveIllegalCharacters(oMail.Subject);
 				}
 				else
 				{
