@@ -92,8 +92,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			{
 				text3 = text3.Replace("\n", "").Replace("\r", "");
 				// Keeps only the text after "Message-ID: <" up to the next ">". If the marker is
-				// missing, IndexOf returns -1 and the substring starts at offset 12.
-				text3 = text3.Substring(text3.IndexOf("Message-ID: <") + "Message-ID: <".Length);
+				// missing, the identifier is left empty.
+				int num = text3.IndexOf("Message-ID: <", StringComparison.OrdinalIgnoreCase);
+				text3 = (num < 0) ? "" : text3.Substring(num + "Message-ID: <".Length);
 				text3 = text3.Split(new char[]
 				{
 					'>'
