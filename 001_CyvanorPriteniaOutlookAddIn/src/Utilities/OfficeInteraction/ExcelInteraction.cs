@@ -27,9 +27,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.OfficeInteraction
             // A new Excel instance is started with alerts switched off so that opening and
             // exporting need no user input.
             excelApp = new ExcelApp();
-            excelApp.ScreenUpdating = false;
-            excelApp.DisplayAlerts = false;
-            excelDocument = excelApp.Workbooks.Open(filePath);
+            try
+            {
+                excelApp.ScreenUpdating = false;
+                excelApp.DisplayAlerts = false;
+                excelDocument = excelApp.Workbooks.Open(filePath);
+            }
+            catch
+            {
+                excelApp.Quit();
+                throw;
+            }
             if (excelDocument == null)
             {
                 excelApp.Quit();
