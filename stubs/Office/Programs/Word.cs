@@ -11,9 +11,15 @@ namespace Microsoft.Office.Interop.Word
     public enum WdExportCreateBookmarks { wdExportCreateNoBookmarks = 0, wdExportCreateHeadingBookmarks = 1 }
     public enum WdViewType { wdNormalView = 1, wdPrintView = 3 }
     public enum WdWindowState { wdWindowStateNormal = 0, wdWindowStateMaximize = 1, wdWindowStateMinimize = 2 }
+    public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdSaveChanges = -1, wdPromptToSaveChanges = -2 }
+
+    public interface _Application
+    {
+        void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument);
+    }
 
     /// <summary>Word itself. Opening a document only records its path.</summary>
-    public class Application
+    public class Application : _Application
     {
         public Application()
         {
@@ -27,6 +33,13 @@ namespace Microsoft.Office.Interop.Word
         public Documents Documents { get; private set; }
         public Document ActiveDocument { get; internal set; }
         public Window ActiveWindow { get; private set; }
+
+        /// <summary>Ends this Word: its documents are closed unsaved.</summary>
+        public void Quit(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
+        {
+            ActiveDocument = null;
+            Visible = false;
+        }
     }
 
     /// <summary>The creatable Word class (<c>new ApplicationClass()</c>).</summary>

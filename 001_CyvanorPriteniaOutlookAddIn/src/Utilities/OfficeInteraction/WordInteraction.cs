@@ -87,6 +87,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.OfficeInteraction
                     operationResult.Succes = false;
                     operationResult.AddMessage("Worddoc is null!!.");
                     Logging.Info("Worddoc is null!!.");
+                    QuitWordApplication(word_app);
                     return operationResult;
                 }
 
@@ -98,6 +99,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.OfficeInteraction
                     operationResult.AddMessage(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.PdfFileName + convertedFilePath + global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.CouldNotBeCreated);
                     Logging.Info("pdffilename:" + convertedFilePath + "kunne ikke blive oprettet.");
                     doc.Close(ref missing, ref missing, ref missing);
+                    QuitWordApplication(word_app);
                     return operationResult;
                 }
 
@@ -120,6 +122,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.OfficeInteraction
                 doc.Close(ref missing, ref missing, ref missing);
             }
 
+            QuitWordApplication(word_app);
             return operationResult;
         }
 
@@ -155,6 +158,22 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.OfficeInteraction
             {
                 o = null;
             }
+        }
+
+        private void QuitWordApplication(Word.Application wordApp)
+        {
+            if (wordApp == null) return;
+            try
+            {
+                object doNotSave = Word.WdSaveOptions.wdDoNotSaveChanges;
+                object missing = Type.Missing;
+                ((Word._Application)wordApp).Quit(ref doNotSave, ref missing, ref missing);
+            }
+            catch (Exception x)
+            {
+                Logging.Error("quit word error:" + x.Message);
+            }
+            ReleaseComObject(wordApp);
         }
 
         /// <summary>
