@@ -70,9 +70,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
               encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(new Uri(myImage.Source.ToString(),UriKind.RelativeOrAbsolute)));
               encoder.Save(memoryStream);
 
-              Image image = System.Drawing.Image.FromStream(memoryStream);
-
-              return image;
+              using (Image image = System.Drawing.Image.FromStream(memoryStream))
+              {
+                  return new Bitmap(image);
+              }
           }
 
        }
