@@ -54,8 +54,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Wrappers
 
 		private string lastAttachmentFilename = "";
 
-		private delegate void m_Mail_SendDelegate(ref bool cancel);
-
 		public MailItem Item
 		{
 			get { return item; }
@@ -107,14 +105,18 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Wrappers
                     }
                     catch { }
 
-                    // Off the form region's dispatcher thread the handler is queued again on that
-                    // thread, and the current call goes on as well.
+                    if (formReg == null) { return; }
+
+                    // Off the form region's dispatcher thread the handler is run on that thread
+                    // and its cancel value is passed back.
                     if (!formReg.formRegionMain1.Dispatcher.CheckAccess())
                     {
-                        formReg.formRegionMain1.Dispatcher.BeginInvoke(new m_Mail_SendDelegate(m_Mail_Send), cancel);
+                        bool dispatchedCancel = cancel;
+                        formReg.formRegionMain1.Dispatcher.Invoke(new System.Action(() => m_Mail_Send(ref dispatchedCancel)));
+                        cancel = dispatchedCancel;
+                        return;
                     }
 
-                    if (formReg == null) { return; }
                     Logging.Info("Form Region is not NULL.");
 
                     if (!formReg.formRegionMain1.ExpandersEnabled) { return; }
