@@ -39,7 +39,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (Helpers.IsUnauthorized(response))
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetMattersFromEmail(email, subject);
+                    request = new RestRequest(Method.POST);
+                    AddAuthHeaderToClient(request);
+                    request.AddParameter("application/json", JsonConvert.SerializeObject(_params), ParameterType.RequestBody);
+                    response = client.Execute(request);
                 }
                 // A failed response is expected to carry an OData error body. If it does not,
                 // deserialising it throws, and the catch below reports that exception instead.
