@@ -460,7 +460,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 // The second query fetches the customer's entries so that they can be merged with
                 // the job's own entries.
-                response = GetPageApiResponse("customerLedgerEntries", "?$filter = customerNo eq '" + (companyNo ?? string.Empty).Replace("'", "''") + "'");
+                response = GetPageApiResponse("customerLedgerEntries", "?$filter=customerNo eq '" + (companyNo ?? string.Empty).Replace("'", "''") + "'");
                 if (Helpers.IsUnauthorized(response))
                 {
                     token = new UserSetupHandler().GetToken(true);
