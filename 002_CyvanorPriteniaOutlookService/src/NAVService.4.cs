@@ -576,13 +576,13 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 }
             }
             // If the request failed, jsonString is still empty, and deserializing it yields null,
-            // so reading Payload throws outside the try block.
-            var hosCubeInteractionTemplates = JsonConvert.DeserializeObject<OdataResponse<InteractionTemplates>>(jsonString).Payload;
+            // so an empty list is used instead.
+            var hosCubeInteractionTemplates = JsonConvert.DeserializeObject<OdataResponse<InteractionTemplates>>(jsonString ?? "")?.Payload ?? new List<InteractionTemplates>();
             if (hosCubeInteractionTemplates.Count() > 0)
             {
                 // When a filter is given but no template has that merge group, InteractionTemplate
-                // is left unchanged and its previous value is returned.
-                if (!string.IsNullOrEmpty(MergeGroupFilter) && hosCubeInteractionTemplates.Where(i => i.MergeGroupCode == MergeGroupFilter).Count() > 0)
+                // becomes an empty array.
+                if (!string.IsNullOrEmpty(MergeGroupFilter))
                 {
                     InteractionTemplate = hosCubeInteractionTemplates.Where(i => i.MergeGroupCode == MergeGroupFilter).ToArray();
                 }
