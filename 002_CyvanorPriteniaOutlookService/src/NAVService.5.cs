@@ -19,7 +19,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         /// <summary>
         /// The filtered result is stored in the InteractionTemplate field and that field is
         /// returned. When nothing new matches, the caller gets whatever an earlier call left there.
-        /// This includes a non-empty filter that matches no template, and an empty payload.
+        /// This includes an empty payload.
         /// </summary>
         public InteractionTemplates[] GetInteractionTemplate(string MergeGroupFilter = null, bool filter_isused = false, bool show_all = false)
         {
@@ -50,9 +50,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 var interactionTemplates = JsonConvert.DeserializeObject<OdataResponse<InteractionTemplates>>(cacheKey).Payload;
                 if (interactionTemplates.Count() > 0)
                 {
-                    // The filter is applied only when at least one template has that exact
-                    // MergeGroupCode. The comparison is ordinal and case-sensitive.
-                    if (!string.IsNullOrEmpty(MergeGroupFilter) && interactionTemplates.Where(i => i.MergeGroupCode == MergeGroupFilter).Count() > 0)
+                    // A non-empty filter keeps only templates with that exact MergeGroupCode, and
+                    // yields an empty array when none match. The comparison is ordinal and case-sensitive.
+                    if (!string.IsNullOrEmpty(MergeGroupFilter))
                     {
                         InteractionTemplate = interactionTemplates.Where(i => i.MergeGroupCode == MergeGroupFilter).ToArray();
                     }
