@@ -12,6 +12,7 @@ using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.User;
 using Cyvanor.Pritenia.Shared.Data.Model;
 using System.Threading;
+using System.Globalization;
 using System.Windows.Forms;
 using Cyvanor.Pritenia.Shared.Data.Cache;
 
@@ -245,7 +246,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         if (Helpers.IsUnauthorized(response))
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          this.CreateJobJournalLine(resNo, postingDate, jobno, usagecategory, worktype, description, qtyinhours, qtyinmin, dimensionValue);
+          return this.CreateJobJournalLine(resNo, postingDate, jobno, usagecategory, worktype, description, qtyinhours, qtyinmin, dimensionValue);
         }
         else if (!response.IsSuccessful)
         {
@@ -454,9 +455,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
           EmailFrom = emailFrom,
           EmailSubject = subject,
           EmailFileName = emailFileName,
-          EmailCreatedDate = receivedTime.ToString("yyyy-MM-dd") + "T" + receivedTime.TimeOfDay.ToString() + ".00Z",
+          EmailCreatedDate = receivedTime.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + ".00Z",
           FolderName = folderName,
-          EmailSentOn = sentOn.ToString("yyyy-MM-dd") + "T" + sentOn.TimeOfDay.ToString() + ".00Z",
+          EmailSentOn = sentOn.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + ".00Z",
           EmailTo = emailTo,
           EmailBCC = emailBCC,
           EmailCC = emailCC,
@@ -525,9 +526,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
           EmailFrom = emailFrom,
           EmailSubject = subject,
           EmailFileName = emailFileName,
-          EmailCreatedDate = receivedTime.ToString("yyyy-MM-dd") + "T" + receivedTime.TimeOfDay.ToString() + ".00Z",
+          EmailCreatedDate = receivedTime.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + ".00Z",
           FolderName = folderName,
-          EmailSentOn = sentOn.ToString("yyyy-MM-dd") + "T" + sentOn.TimeOfDay.ToString() + ".00Z",
+          EmailSentOn = sentOn.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + ".00Z",
           EmailTo = emailTo,
           EmailBCC = emailBCC,
           EmailCC = emailCC,
