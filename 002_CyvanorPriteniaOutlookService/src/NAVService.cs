@@ -7,6 +7,7 @@ using Cyvanor.Pritenia.Shared.Data.Model;
 using Cyvanor.Pritenia.Shared.Data.User;
 using Cyvanor.Pritenia.Shared.Data.Helpers;
 using Cyvanor.Pritenia.Shared.Data.Cache;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 
@@ -39,6 +40,23 @@ namespace Cyvanor.Pritenia.Outlook.Service
         public string TimeRegJobJnlTmplt;
         public string TimeDimensionString;
         public bool HideEmployee;
+
+        /// <summary>
+        /// Set while a call runs again after a forced token, so a second 401 is treated as an error.
+        /// </summary>
+        private static readonly AsyncLocal<bool> renewingAfterUnauthorized = new AsyncLocal<bool>();
+
+        private static T RetryAfterUnauthorized<T>(Func<T> retry)
+        {
+            renewingAfterUnauthorized.Value = true;
+            try { return retry(); } finally { renewingAfterUnauthorized.Value = false; }
+        }
+
+        private static void RetryAfterUnauthorized(Action retry)
+        {
+            renewingAfterUnauthorized.Value = true;
+            try { retry(); } finally { renewingAfterUnauthorized.Value = false; }
+        }
 
         public string OutlookUserId
         {
@@ -80,10 +98,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 // On a 401 a fresh token is forced and the whole call runs again, building a new
                 // request after the token field is replaced.
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetSharePointPath(contactNo);
+                    return RetryAfterUnauthorized(() => GetSharePointPath(contactNo));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -140,10 +158,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 IRestResponse response = restClient.Execute(request);
 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return RefreshDMS(contactNo);
+                    return RetryAfterUnauthorized(() => RefreshDMS(contactNo));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -196,10 +214,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 IRestResponse response = restClient.Execute(request);
 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return UpdateToDoSalesPerson(todoNo, salesPersonCode);
+                    return RetryAfterUnauthorized(() => UpdateToDoSalesPerson(todoNo, salesPersonCode));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -245,10 +263,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 IRestResponse response = restClient.Execute(request);
 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return UpdateToDoStartDate(todoNo, startDate);
+                    return RetryAfterUnauthorized(() => UpdateToDoStartDate(todoNo, startDate));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -287,10 +305,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 IRestResponse response = restClient.Execute(request);
 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return UpdateToDoDescription(todoNo, description);
+                    return RetryAfterUnauthorized(() => UpdateToDoDescription(todoNo, description));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -368,10 +386,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 request.AddParameter("application/json", JsonConvert.SerializeObject(searchFunction), ParameterType.RequestBody);
                 IRestResponse response = restClient.Execute(request);
                 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return SearchMatter(SearchWord, JobsOnly, jobContactType, archivedJobContactType);
+                    return RetryAfterUnauthorized(() => SearchMatter(SearchWord, JobsOnly, jobContactType, archivedJobContactType));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -389,10 +407,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     
                     // A 401 on the results page restarts the whole search, so DoSearch runs again
                     // before the page is re-read.
-                    if (Helpers.IsUnauthorized(response_))
+                    if (Helpers.IsUnauthorized(response_) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
-                        return SearchMatter(SearchWord, JobsOnly, jobContactType, archivedJobContactType);
+                        return RetryAfterUnauthorized(() => SearchMatter(SearchWord, JobsOnly, jobContactType, archivedJobContactType));
                     }
                     else if (!response_.IsSuccessful)
                     {
@@ -452,10 +470,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 IRestResponse response = await restClient.ExecuteAsync(request);
                 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return await SearchMatterAsync(SearchWord, JobsOnly, jobContactType, archivedJobContactType);
+                    return await RetryAfterUnauthorized(() => SearchMatterAsync(SearchWord, JobsOnly, jobContactType, archivedJobContactType));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -471,10 +489,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     //###### Get Page
                     IRestResponse response_ = GetPageApiResponse("searchResults", "?$filter=myUserId eq '" + (ShortUserId ?? "").Replace("'", "''") + "'", "");
                     
-                    if (Helpers.IsUnauthorized(response_))
+                    if (Helpers.IsUnauthorized(response_) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
-                        return await SearchMatterAsync(SearchWord, JobsOnly, jobContactType, archivedJobContactType);
+                        return await RetryAfterUnauthorized(() => SearchMatterAsync(SearchWord, JobsOnly, jobContactType, archivedJobContactType));
                     }
                     else if (!response_.IsSuccessful)
                     {
@@ -541,10 +559,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 IRestResponse response = restClient.Execute(request);
                 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetMatterNoFromFileName(fileName);
+                    return RetryAfterUnauthorized(() => GetMatterNoFromFileName(fileName));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -605,10 +623,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                         //Then try to get from service
                         IRestResponse response = await GetPageApiResponseAsync(functionName);
                         
-                        if (Helpers.IsUnauthorized(response))
+                        if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken(true);
-                            return await TimeDimensionValueAsync();
+                            return await RetryAfterUnauthorized(() => TimeDimensionValueAsync());
                         }
                         else if (!response.IsSuccessful)
                         {
@@ -653,10 +671,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                         //Then try to get from service
                         IRestResponse response = GetPageApiResponse(functionName, "", "");
                         
-                        if (Helpers.IsUnauthorized(response))
+                        if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken(true);
-                            return TimeDimensionValue();
+                            return RetryAfterUnauthorized(() => TimeDimensionValue());
                         }
                         else if (!response.IsSuccessful)
                         {
@@ -698,10 +716,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 IRestResponse response = GetCompaniesApiResponse(companyApiUrl + "(" + companyID + ")", setup.GetTenantID(), setup.GetClientID());
                 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetCompanyDisplayname(companyID);
+                    return RetryAfterUnauthorized(() => GetCompanyDisplayname(companyID));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -736,12 +754,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                     IRestResponse response = GetCompaniesApiResponse(url, tenantID, clientID);
                     
-                    if (Helpers.IsUnauthorized(response))
+                    if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true, tenantID, clientID);
                         // The retry passes neither checkConnection nor refresh, so it may be
                         // served from the cache and will log its own errors.
-                        return GetBCCompanies(url, tenantID, clientID);
+                        return RetryAfterUnauthorized(() => GetBCCompanies(url, tenantID, clientID));
                     }
                     else if (!response.IsSuccessful)
                     {
