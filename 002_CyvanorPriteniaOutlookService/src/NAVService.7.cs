@@ -16,6 +16,7 @@ using System.Xml.Serialization;
 using System.ServiceModel;
 using System.Xml.XPath;
 using System.Threading.Tasks;
+using System.Globalization;
 
 namespace Cyvanor.Pritenia.Outlook.Service
 {
@@ -60,9 +61,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
 					EmailFrom = emailFrom,
 					EmailSubject = subject,
 					EmailFileName = emailFileName,
-					EmailCreatedDate = receivedTime.ToString("yyyy-MM-dd") + "T" + receivedTime.TimeOfDay.ToString() + ".00Z",
+					EmailCreatedDate = receivedTime.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + ".00Z",
 					FolderName = folderName,
-					EmailSentOn = sentOn.ToString("yyyy-MM-dd") + "T" + sentOn.TimeOfDay.ToString() + ".00Z",
+					EmailSentOn = sentOn.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture) + ".00Z",
 					EmailTo = emailTo,
 					EmailBCC = emailBCC,
 					EmailCC = emailCC,
@@ -78,17 +79,16 @@ namespace Cyvanor.Pritenia.Outlook.Service
 				AddAuthHeaderToClient(request);
 				request.AddParameter("application/json", JsonConvert.SerializeObject(createContEntryInDMSwithID), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				// A 401 refreshes the token and re-runs the whole call with the same arguments.
-				// There is no retry limit, so if the server keeps rejecting the new token this
-				// recursion never ends.
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				// A 401 refreshes the token and re-runs the whole call once with the same arguments.
+				// If the retry is also rejected, the error is reported in the result.
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
 					// The arguments passed here are already normalised (file name cut to its last
 					// segment, ".msg" stripped from the subject, sentOn defaulted), so the retry
 					// sends the same payload.
-					return CreateContactEntryInDMSWithIDSmallFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC,
-						emailAttachmentCount, emailConversationTopic, contentB64, internetMessageId);
+					return RetryAfterUnauthorized(() => CreateContactEntryInDMSWithIDSmallFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC,
+						emailAttachmentCount, emailConversationTopic, contentB64, internetMessageId));
 				}
 
 				if (response.IsSuccessful)
@@ -153,10 +153,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
 				AddAuthHeaderToClient(request);
 				request.AddParameter("application/json", JsonConvert.SerializeObject(createToDo), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return CreateTask(ref contactNo, description, status, importance, closed, dueDate, dateCompleted, entryId, out errorMessage);
+					renewingAfterUnauthorized.Value = true;
+					try { return CreateTask(ref contactNo, description, status, importance, closed, dueDate, dateCompleted, entryId, out errorMessage); }
+					finally { renewingAfterUnauthorized.Value = false; }
 				}
 
 				if (response.IsSuccessful)
@@ -211,10 +213,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(uploadChunk), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return UploadChunk(uploadID, chunkString);
+					return RetryAfterUnauthorized(() => UploadChunk(uploadID, chunkString));
 				}
 
 				if (response.IsSuccessful)
@@ -258,10 +260,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 				AddAuthHeaderToClient(request);
 
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return GetUploadId();
+					return RetryAfterUnauthorized(() => GetUploadId());
 				}
 
 				if (response.IsSuccessful)
@@ -309,10 +311,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(createToDo), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return CreateShortTask(ref contactNo, user, description, dueDate);
+					renewingAfterUnauthorized.Value = true;
+					try { return CreateShortTask(ref contactNo, user, description, dueDate); }
+					finally { renewingAfterUnauthorized.Value = false; }
 				}
 
 				if (response.IsSuccessful)
@@ -361,10 +365,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				closeRequest.AddParameter("application/json", JsonConvert.SerializeObject(request), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(closeRequest);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return CloseTodo(number);
+					return RetryAfterUnauthorized(() => CloseTodo(number));
 				}
 
 				if (response.IsSuccessful)
@@ -411,10 +415,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(matter), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return GetClientLanguageWarning(matterNo);
+					return RetryAfterUnauthorized(() => GetClientLanguageWarning(matterNo));
 				}
 
 				// The payload is read before the success check. An error body therefore yields a
@@ -453,10 +457,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 				AddAuthHeaderToClient(request);
 
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return GetNavLanguageId();
+					return RetryAfterUnauthorized(() => GetNavLanguageId());
 				}
 
 				if (!response.IsSuccessful)
@@ -498,11 +502,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(getMinutes), ParameterType.RequestBody);
 				IRestResponse response = await client.ExecuteAsync(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					// The async variants retry the same way, also with no limit.
-					return await GetDailyMinutesAsync(userId);
+					// The async variants retry the same way, also only once.
+					return await RetryAfterUnauthorized(() => GetDailyMinutesAsync(userId));
 				}
 
 				if (!response.IsSuccessful)
@@ -547,11 +551,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(myMatter), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
 					// The retry does its own cache reset, so return here to avoid doing it twice.
-					AddMatterToMyMatters(matterNo, userId);
+					RetryAfterUnauthorized(() => AddMatterToMyMatters(matterNo, userId));
 					return;
 				}
 
@@ -596,10 +600,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(remove), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					RemoveMatterFromMyMatters(matterNo, userId);
+					RetryAfterUnauthorized(() => RemoveMatterFromMyMatters(matterNo, userId));
 					return;
 				}
 
@@ -660,10 +664,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(myMatters), ParameterType.RequestBody);
 				IRestResponse response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return IsMatterOnMyMatterList(matterNo, userId);
+					return RetryAfterUnauthorized(() => IsMatterOnMyMatterList(matterNo, userId));
 				}
 
 				if (!response.IsSuccessful)
@@ -716,10 +720,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(myMatters), ParameterType.RequestBody);
 				IRestResponse response = await client.ExecuteAsync(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return await IsMatterOnMyMatterListAsync(matterNo, userId);
+					return await RetryAfterUnauthorized(() => IsMatterOnMyMatterListAsync(matterNo, userId));
 				}
 
 				if (!response.IsSuccessful)
@@ -759,10 +763,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(touch), ParameterType.RequestBody);
 				var response = await client.ExecuteAsync(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					await TouchMatterAsync(matterNo, userId);
+					await RetryAfterUnauthorized(() => TouchMatterAsync(matterNo, userId));
 					return;
 				}
 
@@ -799,10 +803,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				request.AddParameter("application/json", JsonConvert.SerializeObject(touch), ParameterType.RequestBody);
 				var response = client.Execute(request);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					TouchMatter(matterNo, userId);
+					RetryAfterUnauthorized(() => TouchMatter(matterNo, userId));
 					return;
 				}
 
@@ -831,10 +835,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
 				var searches = string.Concat("?$filter=userId eq '", userId?.Replace("'", "''"), "'");
 
 				var response = GetPageApiResponse("contactSearches", searches);
-				if (IsUnauthorized(response, onlyShowOnce: false))
+				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
-					return GetContactSearches(userId);
+					return RetryAfterUnauthorized(() => GetContactSearches(userId));
 				}
 
 				if (!response.IsSuccessful)
