@@ -423,6 +423,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                         if (!createResponse.IsSuccessful)
                             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(createResponse.Content).Error.Message);
 
+                        // The page answers the new row, so the person carries its id from here
+                        // on, e.g. for a delete later in the same pass.
+                        contPer.Id = JsonConvert.DeserializeObject<ContactPersons>(createResponse.Content).Id;
+
                         string contactNo = "";
                         // The ContactNo of the new person comes only from the UpdateContPerson
                         // code unit, which is passed an empty contact number. If that call fails,
