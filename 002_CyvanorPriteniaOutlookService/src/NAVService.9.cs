@@ -105,13 +105,15 @@ namespace Cyvanor.Pritenia.Outlook.Service
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = await client.ExecuteAsync(request);
-            // On an unauthorized response a fresh token is forced and the whole call is rebuilt
-            // and repeated recursively. The caller only ever sees the response from the last
+            // On an unauthorized response a fresh token is forced and the request is sent once
+            // more. The caller only ever sees the response from the last
             // attempt.
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return await GetPageApiResponseAsync(apiName, filter);
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = await client.ExecuteAsync(request);
             }
             return response;
         }
@@ -154,7 +156,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return await GetPageApiResponseAsync(apiName);
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = await client.ExecuteAsync(request);
             }
             return response;
         }
@@ -207,7 +211,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return await GetPageApiResponseAsync(apiName, filterKey, filterValue, nextLink);
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = await client.ExecuteAsync(request);
             }
             return response;
         }
@@ -241,7 +247,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetPageApiDeleteResponseById(apiName, id); ;
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = client.Execute(request);
             }
             return response;
         }
@@ -298,7 +306,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetPageApiPatchResponseById(apiName, id, obj); ;
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = client.Execute(request);
             }
             return response;
         }
@@ -345,7 +355,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetPageApiPatchResponseById(apiName, id, obj); ;
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = client.Execute(request);
             }
             return response;
         }
@@ -400,7 +412,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetPageApiCreateResponseByObj(apiName, ref obj); ;
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = client.Execute(request);
             }
             return response;
         }
@@ -446,7 +460,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetPageApiCreateResponseByObj(apiName, ref obj); ;
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = client.Execute(request);
             }
             return response;
         }
@@ -478,7 +494,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetPageApiResponse(apiName, method);
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = client.Execute(request);
             }
             return response;
         }
@@ -562,7 +580,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return await GetBatchApiResponseAsync(pageNames);
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = await client.ExecuteAsync(request);
             }
             return response;
         }
@@ -613,7 +633,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             if (Helpers.IsUnauthorized(response, false))
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetBatchApiResponse(pageNames);
+                request.Parameters.RemoveAll(p => p.Name == "Authorization");
+                request.AddHeader("Authorization", "Bearer " + token);
+                response = client.Execute(request);
             }
             return response;
         }
