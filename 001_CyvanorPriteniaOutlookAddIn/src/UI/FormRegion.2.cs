@@ -114,7 +114,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                                 tmpMatter = string.Empty;
                             }
                     }
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mail);
                 }
                 //Check if mails subject contains Pritenia Email Subject
                 var subjectmail = mail.Subject;
@@ -365,8 +364,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             private void FormRegionFactory_FormRegionInitializing(object sender, FormRegionInitializingEventArgs e)
             {
                 // Outlook asks IsDisplayedForItem, which raises this event, to decide whether to
-                // show the region. Repeated calls within 2 seconds of cRunDate invert the
-                // decision, so a quick second open toggles visibility.
+                // show the region. Repeated calls within 2 seconds of cRunDate take the same
+                // decision.
                 if (cRunDate == DateTime.MinValue)
                 {
 
@@ -383,16 +382,16 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                     {
                         //if last call is more than 2 sec ago -> exit if FomRegionVisible = true  (NOT closed)
                         e.Cancel = !Repository.UserSetupRepository.UserSetup.FormRegionVisible;
-                        // Setting cRunDate one second back shortens the toggle window. For
+                        // Setting cRunDate one second back shortens the two-second window. For
                         // example, a call at t=10 sets cRunDate to 9, so a call at 10.5 (9 + 2 =
-                        // 11 > 10.5) takes the inverted branch, while one at 11 does not.
+                        // 11 > 10.5) takes the second branch, while one at 11 does not.
                         cRunDate = DateTime.Now.AddSeconds(-1);
                     }
-                    else //second call within 2 sec  - exit if FomRegionVisible = false  (closed)
+                    else //second call within 2 sec
                     {
-                        // Within the window the setting is inverted, so the region is cancelled
-                        // when FormRegionVisible is true.
-                        e.Cancel = Repository.UserSetupRepository.UserSetup.FormRegionVisible;
+                        // Within the window the region is also cancelled when FormRegionVisible
+                        // is false.
+                        e.Cancel = !Repository.UserSetupRepository.UserSetup.FormRegionVisible;
                         cRunDate = DateTime.Now;
                     }
                 }
