@@ -86,9 +86,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
         private void CheckedStateChanged(object sender, RoutedEventArgs e)
         {
             var include = ((CheckBox)sender).IsChecked.Value;
-            // Relies on the clicked row also being the grid's selected row; the item is looked up
-            // again by ItemGuid in the backing list.
-            var selectedJournalizationItem = (JournalizationItem)dgJournalizeMails.SelectedItem;
+            // The item is taken from the clicked checkbox's row and looked up again by ItemGuid in
+            // the backing list.
+            var selectedJournalizationItem = (JournalizationItem)((CheckBox)sender).DataContext;
             _journalizationItemList.First(x => x.ItemGuid == selectedJournalizationItem.ItemGuid).Include = include;
 
             if (!include)
@@ -336,10 +336,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     {
                         item.cbFoldersFR.Add(new FolderCbItem() { FolderNameAndPath = PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder, FolderDescription = PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultEmailfolder, Level = "0" });
                     }
-                    // Rows are matched to the shared choice by its description against both path
-                    // and description. With subfolders shown the description is the padded leaf
-                    // name, so a row may end up with no match.
-                    item.CbFolderFR = item.cbFoldersFR.FirstOrDefault(i => i.FolderNameAndPath == selectedSharedFolderItem.FolderDescription || i.FolderDescription == selectedSharedFolderItem.FolderDescription);
+                    // Rows are matched to the shared choice by its path, so folders sharing a leaf
+                    // name at the same depth are told apart.
+                    item.CbFolderFR = item.cbFoldersFR.FirstOrDefault(i => i.FolderNameAndPath == selectedSharedFolderItem.FolderNameAndPath);
                 }
             }
         }
