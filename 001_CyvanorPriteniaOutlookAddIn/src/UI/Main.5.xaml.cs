@@ -100,10 +100,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
     {
       var pictureHelper = new PictureHelper();
 
-      // The awaited value is the DispatcherOperation, which finishes when the delegate returns its
-      // Task. It does not wait for the template load itself to complete.
+      // Off the UI thread the load is re-posted to the dispatcher and awaited to its end.
       if (!NewInteraction.cbInteractionType.Dispatcher.CheckAccess())
-        await NewInteraction.cbInteractionType.Dispatcher.BeginInvoke(new SimpleDelegateAsync(GetInteractionTemplate));
+        await await NewInteraction.cbInteractionType.Dispatcher.InvokeAsync(new Func<Task>(GetInteractionTemplate));
       else
       {
         try
@@ -264,7 +263,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
     private async Task GetInteractionContactFolderAsync()
     {
       if (!NewInteraction.cbFolder.Dispatcher.CheckAccess())
-        await NewInteraction.cbFolder.Dispatcher.BeginInvoke(new SimpleDelegateAsync(GetInteractionContactFolderAsync));
+        await await NewInteraction.cbFolder.Dispatcher.InvokeAsync(new Func<Task>(GetInteractionContactFolderAsync));
       else
       {
         var navService = new NAVService();
@@ -378,7 +377,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
     private async Task GetJournalizeContactFolder()
     {
       if (!JournalizePanel.cbFolderShared.Dispatcher.CheckAccess())
-        await JournalizePanel.cbFolderShared.Dispatcher.BeginInvoke(new SimpleDelegateAsync(GetJournalizeContactFolder));
+        await await JournalizePanel.cbFolderShared.Dispatcher.InvokeAsync(new Func<Task>(GetJournalizeContactFolder));
       else
       {
         JournalizePanel.SetFolder(ContactNo);
@@ -391,7 +390,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
       var navService = new NAVService();
 
       if (!NewInteraction.cbDocSigner.Dispatcher.CheckAccess())
-        await NewInteraction.cbDocSigner.Dispatcher.BeginInvoke(new SimpleDelegateAsync(GetDocSigner));
+        await await NewInteraction.cbDocSigner.Dispatcher.InvokeAsync(new Func<Task>(GetDocSigner));
       else
       {
         this.NewInteraction.cbDocSigner.DisplayMemberPath = "EmpFullName";
@@ -409,7 +408,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
       var navService = new NAVService();
 
       if (!MyTasks.cbSalesPerson.Dispatcher.CheckAccess())
-        await MyTasks.cbSalesPerson.Dispatcher.BeginInvoke(new SimpleDelegateAsync(GetSalesPerson));
+        await await MyTasks.cbSalesPerson.Dispatcher.InvokeAsync(new Func<Task>(GetSalesPerson));
       else
       {
         this.MyTasks.cbSalesPerson.DisplayMemberPath = "DmDescription";
@@ -494,7 +493,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
       var navService = new NAVService();
 
       if (!TimeRegistration.cbResNo.Dispatcher.CheckAccess())
-        await TimeRegistration.cbResNo.Dispatcher.BeginInvoke(new SimpleDelegateAsync(GetResNo));
+        await await TimeRegistration.cbResNo.Dispatcher.InvokeAsync(new Func<Task>(GetResNo));
       else
       {
         this.TimeRegistration.cbResNo.DisplayMemberPath = "EmpInitialsAndFullName";

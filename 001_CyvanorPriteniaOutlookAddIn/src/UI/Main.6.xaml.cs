@@ -663,6 +663,5 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         private delegate void SetRenameDocVisibilityDelegate(List<Helpers.AbaTreeViewItem> SelectedItems);
         private delegate void ShowTimeRegDelegate(string hour, string min, object dummy);
         private delegate void SimpleDelegate();
-        private delegate Task SimpleDelegateAsync();
     }
 }

@@ -118,7 +118,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             var navService = new NAVService();
 
             if (!TimeRegistration.cbUsageTypeCategory.Dispatcher.CheckAccess())
-                await TimeRegistration.cbUsageTypeCategory.Dispatcher.BeginInvoke(new SimpleDelegateAsync(GetUsageType));
+                await await TimeRegistration.cbUsageTypeCategory.Dispatcher.InvokeAsync(new Func<Task>(GetUsageType));
             else
             {
                 try
