@@ -149,8 +149,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         }
 
         /// <summary>
-        /// J22: the New interaction tab lists the templates (message 030, shown when none is
-        /// chosen, has its text); a Word template merged for two recipients is filed as a Word
+        /// J22: the New interaction tab lists the templates, none for a merge group that has none
+        /// (message 030, shown when none is chosen, has its text); a Word template merged for two recipients is filed as a Word
         /// document in the chosen folder and answered by its url in the document list, an e-mail
         /// template is logged as an interaction, and an empty matter number is refused.
         /// </summary>
@@ -159,6 +159,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
         {
             InteractionTemplates[] templates = await service.GetInteractionTemplateAsync(null, false, true);
             Assert.Equal(new[] { "BREV", "FULDM", "MAILMP" }, templates.Select(t => t.Code).OrderBy(c => c));
+            Assert.Empty(await service.GetInteractionTemplateAsync("PERSON", true, false));
+            Assert.Empty(service.GetInteractionTemplate("PERSON", true, false));
             Assert.NotEmpty(Lang.main_ErrorMessage9 ?? "");
 
             string endFilename, templateFilename, mergeData, lineNo, outTemplate, outMerge;

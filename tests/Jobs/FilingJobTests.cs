@@ -41,7 +41,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
         /// <summary>
         /// J7: two Inbox mails filed with "OK and move" become .msg documents of the e-mail folder with
-        /// their Message-ID and recipients (To, CC, BCC), categorised and in Deleted Items; a cleared
+        /// their Message-ID (also from a header spelt Message-Id) and recipients (To, CC, BCC),
+        /// categorised and in Deleted Items; a cleared
         /// description falls back to the subject.
         /// </summary>
         [Fact]
@@ -51,6 +52,7 @@ namespace Cyvanor.Pritenia.Tests.Jobs
             MailItem survey = AddInHost.ReceivedMail("Syn og skøn " + id);
             reply.CC = "as@hansenholding.example";
             reply.BCC = "kl@cronus-advokater.example";
+            reply.PropertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E", "Subject: " + reply.Subject + "\r\nMessage-Id: <" + MessageId(reply) + ">\r\n");
             JournalizationItem cleared = FilingSteps.Mail(survey, MailFolder);
             cleared.Description = "";
             JournalizationRepository.AddItemToJournalizationItemList(FilingSteps.Mail(reply, MailFolder));

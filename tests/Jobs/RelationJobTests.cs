@@ -28,7 +28,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
 
         /// <summary>
         /// J18: as the party editor (PartCreation) and the Relations tab hand it on, a search
-        /// finds a party; a new party is created, then edited; it gets two contact persons, is
+        /// finds a party; a new party is created, then edited; it gets two contact persons (a third,
+        /// added and deleted in the same pass, is gone), is
         /// related to the matter (a second, identical relation is refused), the relation is
         /// changed, listed and deleted, and a contact person is deleted.
         /// </summary>
@@ -53,7 +54,8 @@ namespace Cyvanor.Pritenia.Tests.Jobs
             var persons = new ObservableCollection<ContactPerson>
             {
                 new ContactPerson { New = true, CompanyNo = party.ContactNo, Name = "Karen Vinther", Email = "kv@bygraad.example" },
-                new ContactPerson { New = true, CompanyNo = party.ContactNo, Name = "Ole Brandt", Email = "ob@bygraad.example" }
+                new ContactPerson { New = true, CompanyNo = party.ContactNo, Name = "Ole Brandt", Email = "ob@bygraad.example" },
+                new ContactPerson { New = true, Delete = true, CompanyNo = party.ContactNo, Name = "Ole Brant" }
             };
             bool changed;
             Assert.True(service.HandleContactPersons(ref persons, out changed, out error), error);

@@ -18,7 +18,7 @@ namespace Cyvanor.Pritenia.Tests.Rules
     [Collection("BusinessCentral")]
     public class LocalCacheRulesTests
     {
-        private const string Subject = "Emne fra mailen";
+        private const string Subject = "Møde 1/3 om sagen";
 
         public LocalCacheRulesTests(BusinessCentralFixture fixture)
         {
@@ -32,13 +32,13 @@ namespace Cyvanor.Pritenia.Tests.Rules
 
         /// <summary>
         /// A mail is saved alone in its queue folder under its description with illegal
-        /// characters replaced and trailing dots dropped, or under its subject when the
-        /// description is empty. (Whether the name ends in .msg is J7's check.)
+        /// characters replaced and trailing dots dropped, or under its subject, cleaned the same
+        /// way, when the description is empty. (Whether the name ends in .msg is J7's check.)
         /// </summary>
         [Theory]
         [InlineData("Svar (2), Hansen/Holding", "Svar _2__ Hansen_Holding")]
         [InlineData("Tilbud på syn og skøn...", "Tilbud på syn og skøn")]
-        [InlineData("", Subject)]
+        [InlineData("", "Møde 1_3 om sagen")]
         public void MailIsSavedInItsQueueFolderUnderItsCleanedDescription(string description, string expected)
         {
             var mail = new MailItem { Subject = Subject, Body = "Indhold" };
