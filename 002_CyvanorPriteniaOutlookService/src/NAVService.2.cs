@@ -75,12 +75,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     if (string.IsNullOrWhiteSpace(result))
                     {
                         var response = await GetPageApiResponseAsync(functionName);
-                        if (Helpers.IsUnauthorized(response))
+                        if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken(true);
                             // A 401 response fetches a forced new token and repeats the whole
-                            // call, including the cache read. Each further 401 recurses again.
-                            return await GetUsageCategoryAsync();
+                            // call once, including the cache read. A 401 in the repeat is an error.
+                            return await RetryAfterUnauthorized(() => GetUsageCategoryAsync());
                         }
                         if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                         result = response.Content;
@@ -116,10 +116,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     if (string.IsNullOrWhiteSpace(result))
                     {
                         var response = GetPageApiResponse(functionName);
-                        if (Helpers.IsUnauthorized(response))
+                        if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken(true);
-                            return GetUsageCategory();
+                            return RetryAfterUnauthorized(() => GetUsageCategory());
                         }
                         if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                         result = response.Content;
@@ -149,10 +149,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(result))
                 {
                     var response = GetPageApiResponse(functionName);
-                    if (Helpers.IsUnauthorized(response))
+                    if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
-                        return GetWorkTypes(usageCategoryfilter);
+                        return RetryAfterUnauthorized(() => GetWorkTypes(usageCategoryfilter));
                     }
                     if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                     result = response.Content;
@@ -189,10 +189,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(result))
                 {
                     var response = GetPageApiResponse(functionName);
-                    if (Helpers.IsUnauthorized(response))
+                    if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
-                        return GetAllWorkTypes();
+                        return RetryAfterUnauthorized(() => GetAllWorkTypes());
                     }
                     if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                     result = response.Content;
@@ -224,10 +224,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     if (string.IsNullOrWhiteSpace(result))
                     {
                         var response = await GetPageApiResponseAsync(functionName);
-                        if (Helpers.IsUnauthorized(response))
+                        if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken(true);
-                            return await GetSalespersonsAsync();
+                            return await RetryAfterUnauthorized(() => GetSalespersonsAsync());
                         }
                         if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                         result = response.Content;
@@ -261,10 +261,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     if (string.IsNullOrWhiteSpace(result))
                     {
                         var response = GetPageApiResponse(functionName);
-                        if (Helpers.IsUnauthorized(response))
+                        if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken(true);
-                            return GetSalespersons();
+                            return RetryAfterUnauthorized(() => GetSalespersons());
                         }
                         if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                         result = response.Content;
@@ -292,10 +292,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // it cannot close the filter early. A null filter asks for contacts whose number
                 // is empty.
                 var response = GetPageApiResponse("contacts", "?$filter=no eq '" + (contactNoFilter ?? "").Replace("'", "''") + "'");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetContacts(contactNoFilter);
+                    return RetryAfterUnauthorized(() => GetContacts(contactNoFilter));
                 }
                 if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                 var result = JsonConvert.DeserializeObject<OdataResponse<Contacts>>(response.Content);
@@ -331,10 +331,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     // example, o'neil@x becomes 'o''neil@x'. A null email turns into an empty
                     // literal rather than throwing.
                     var response = GetPageApiResponse(functionName, "?$filter=sharePointUserName eq '" + (userEmail ?? "").Replace("'", "''") + "'");
-                    if (Helpers.IsUnauthorized(response))
+                    if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
-                        return GetUserSetup();
+                        return RetryAfterUnauthorized(() => GetUserSetup());
                     }
                     if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                     result = response.Content;
@@ -402,10 +402,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 AddAuthHeaderToClient(request);
                 request.AddParameter("application/json", JsonConvert.SerializeObject(_params), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetAvailableCompanies(domainUserId);
+                    return RetryAfterUnauthorized(() => GetAvailableCompanies(domainUserId));
                 }
                 if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                 var result = JsonConvert.DeserializeObject<OdataResponseSingle<string>>(response.Content);
@@ -430,10 +430,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(result))
                 {
                     var response = GetPageApiResponse(functionName);
-                    if (Helpers.IsUnauthorized(response))
+                    if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
-                        return GetAvailableLanguages();
+                        return RetryAfterUnauthorized(() => GetAvailableLanguages());
                     }
                     if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                     result = response.Content;
@@ -468,13 +468,13 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 AddAuthHeaderToClient(request);
                 request.AddParameter("application/json", JsonConvert.SerializeObject(_params), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
                     // After the token is refreshed, the nested call performs the same update with
                     // the new token. The cache entry below is then cleared by both the nested call
                     // and this one.
-                    SetLogEnabled(domainUserId, enabled);
+                    RetryAfterUnauthorized(() => SetLogEnabled(domainUserId, enabled));
                 }
                 else if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                 // Writing an empty string under "outlookUserSetup" makes GetUserSetup treat the
@@ -505,10 +505,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 AddAuthHeaderToClient(request);
                 request.AddParameter("application/json", JsonConvert.SerializeObject(_params), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    SetTaskPaneVisible(domainUserId, taskPaneVisible);
+                    RetryAfterUnauthorized(() => SetTaskPaneVisible(domainUserId, taskPaneVisible));
                 }
                 else if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                 MemoryCacheForAddin.Instance.Set("outlookUserSetup", "", Helpers.GetExpireTime(ExpireTime.Month));
@@ -539,10 +539,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 AddAuthHeaderToClient(request);
                 request.AddParameter("application/json", JsonConvert.SerializeObject(_params), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    SetFormRegionVisible(domainUserId, formRegionVisible);
+                    RetryAfterUnauthorized(() => SetFormRegionVisible(domainUserId, formRegionVisible));
                 }
                 else if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                 MemoryCacheForAddin.Instance.Set("outlookUserSetup", "", Helpers.GetExpireTime(ExpireTime.Month));
@@ -574,12 +574,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 AddAuthHeaderToClient(request);
                 request.AddParameter("application/json", JsonConvert.SerializeObject(_params), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
                     // The retry's result is returned directly, so the cache clear below runs only
                     // once, inside the successful nested call.
-                    return SetCompany(domainUserId, companyName);
+                    return RetryAfterUnauthorized(() => SetCompany(domainUserId, companyName));
                 }
                 if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                 // This clear happens only after a successful response, so the next GetUserSetup
