@@ -44,10 +44,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 IRestResponse response = client.Execute(request);
                 // On an expired login, the token is renewed before the call is repeated, so the
                 // retry uses the new token.
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return SetTimeRegistrationSearchType(domainUserId, timeRegistrationSearchType);
+                    return RetryAfterUnauthorized(() => SetTimeRegistrationSearchType(domainUserId, timeRegistrationSearchType));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -90,10 +90,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 AddAuthHeaderToClient(request);
                 request.AddParameter("application/json", JsonConvert.SerializeObject(inputParamObj), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return SetTaskPaneWidth(domainUserId, taskPaneWidth);
+                    return RetryAfterUnauthorized(() => SetTaskPaneWidth(domainUserId, taskPaneWidth));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -129,10 +129,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 var response = client.Execute(request);
                 // Unlike the width and search-type setters, this retry is not returned. After the
                 // repeated call finishes, execution continues to the cache update below.
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    SetLanguage(domainUserId, isoLanguageCode);
+                    RetryAfterUnauthorized(() => SetLanguage(domainUserId, isoLanguageCode));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -170,11 +170,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 AddAuthHeaderToClient(request);
                 request.AddParameter("application/json", JsonConvert.SerializeObject(inputParamObj), ParameterType.RequestBody);
                 var response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
                     // After the repeated call, control also reaches the cache update below.
-                    SetTaskPaneDockPosition(domainUserId, taskPaneDockPostion);
+                    RetryAfterUnauthorized(() => SetTaskPaneDockPosition(domainUserId, taskPaneDockPostion));
                 }
                 else if (!response.IsSuccessful)
                 {
@@ -269,10 +269,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 IRestResponse response = GetPageApiResponse("contacts", "?$filter=no eq '" + (contactNo ?? string.Empty).Replace("'", "''") + "'");
                 // On an expired login, the token is renewed and the same lookup is repeated by
                 // calling this method again.
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetContact(contactNo);
+                    return RetryAfterUnauthorized(() => GetContact(contactNo));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -298,10 +298,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = await GetPageApiResponseAsync("contacts", "?$filter=no eq '" + (contactNo ?? string.Empty).Replace("'", "''") + "'");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return await GetContactAsync(contactNo);
+                    return await RetryAfterUnauthorized(() => GetContactAsync(contactNo));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -326,10 +326,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             {
                 // The job is looked up by its "no" field using the contact number passed in.
                 IRestResponse response = await GetPageApiResponseAsync("jobs", "no", contactNo);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return await GetJobDetail(contactNo);
+                    return await RetryAfterUnauthorized(() => GetJobDetail(contactNo));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -364,10 +364,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 request.AddParameter("application/json", JsonConvert.SerializeObject(inputParamObj), ParameterType.RequestBody);
 
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetClientText(clientNo);
+                    return RetryAfterUnauthorized(() => GetClientText(clientNo));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -409,10 +409,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(inputParamObj), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return SetClientText(clientNo, clientTxt);
+                    return RetryAfterUnauthorized(() => SetClientText(clientNo, clientTxt));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -441,12 +441,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // retry is awaited.
                 IRestResponse response = GetPageApiResponse("customerLedgerEntries", "?$filter=jobNo eq '" + (jobId ?? string.Empty).Replace("'", "''") + "'");
 
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     // After the token is renewed, the whole method restarts from the first query.
                     // Results already fetched are discarded.
                     token = new UserSetupHandler().GetToken(true);
-                    return await GetCustLedgerEntriesAsync(jobId, companyNo, clientContactType, jobContactType, archivedContactType);
+                    return await RetryAfterUnauthorized(() => GetCustLedgerEntriesAsync(jobId, companyNo, clientContactType, jobContactType, archivedContactType));
                 }
 
                 if (!response.IsSuccessful)
@@ -461,10 +461,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // The second query fetches the customer's entries so that they can be merged with
                 // the job's own entries.
                 response = GetPageApiResponse("customerLedgerEntries", "?$filter=customerNo eq '" + (companyNo ?? string.Empty).Replace("'", "''") + "'");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return await GetCustLedgerEntriesAsync(jobId, companyNo, clientContactType, jobContactType, archivedContactType);
+                    return await RetryAfterUnauthorized(() => GetCustLedgerEntriesAsync(jobId, companyNo, clientContactType, jobContactType, archivedContactType));
                 }
 
                 if (!response.IsSuccessful)
