@@ -37,13 +37,13 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // Single quotes are doubled so the value stays inside the OData string literal;
                 // for example O'Neil becomes 'O''Neil'.
                 var response = GetPageApiResponse("contactRelations", $"?$filter=contact1 eq '{contactNo?.Replace("'", "''")}'");
-                if (response.IsUnauthorized())
+                if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     // On 401 the token is renewed and the whole method is re-entered from the
-                    // start; each retry repeats both requests. There is no retry limit, so a token
-                    // that keeps being rejected recurses again.
+                    // start once; the retry repeats both requests. If the renewed token is
+                    // rejected too, the retry reports the error.
                     token = new UserSetupHandler().GetToken(true, "", "");
-                    return await GetRelationWithContactsAsync(JobId, CompanyNo, contactNo, contactType, jobContactType);
+                    return await RetryAfterUnauthorized(() => GetRelationWithContactsAsync(JobId, CompanyNo, contactNo, contactType, jobContactType));
                 }
 
                 if (!response.IsSuccessful)
@@ -58,10 +58,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 var resposeFromModulus = GetPageApiResponse("contacts", $"?$filter=no eq '{SearchNo?.Replace("'", "''")}'");
                 // The second request can also hit an expired token; the retry restarts from the
                 // first request, so the relations read above are fetched again.
-                if (resposeFromModulus.IsUnauthorized())
+                if (resposeFromModulus.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true, "", "");
-                    return await GetRelationWithContactsAsync(JobId, CompanyNo, contactNo, contactType, jobContactType);
+                    return await RetryAfterUnauthorized(() => GetRelationWithContactsAsync(JobId, CompanyNo, contactNo, contactType, jobContactType));
                 }
 
                 if (!resposeFromModulus.IsSuccessful)
@@ -239,10 +239,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 try
                 {
                     IRestResponse response = GetPageApiResponse("contactRelations", $"?$filter=contact1 eq '{contactNo?.Replace("'", "''")}'");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true, "", "");
-                        return GetRelationsFromContact(contactNo);
+                        return RetryAfterUnauthorized(() => GetRelationsFromContact(contactNo));
                     }
 
                     if (!response.IsSuccessful)
@@ -288,10 +288,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // This path does not read or write the cache used by the synchronous version, so
                 // it always hits the server.
                 IRestResponse response = await GetPageApiResponseAsync("contactRelations", "contact1", contactNo);
-                if (response.IsUnauthorized())
+                if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true, "", "");
-                    return await GetRelationsFromContactAsync(contactNo);
+                    return await RetryAfterUnauthorized(() => GetRelationsFromContactAsync(contactNo));
                 }
 
                 if (!response.IsSuccessful)
@@ -333,12 +333,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(deleteRel), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (response.IsUnauthorized())
+                if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true, "", "");
                     // The retry returns its own result, so the caller gets the outcome of the call
                     // made with the renewed token.
-                    return DeleteRelation(relationNo);
+                    return RetryAfterUnauthorized(() => DeleteRelation(relationNo));
                 }
 
                 if (!response.IsSuccessful)
@@ -371,10 +371,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // All to-dos are fetched without a server filter and narrowed by contact number on
                 // the client.
                 IRestResponse response = await GetPageApiResponseAsync("todo");
-                if (response.IsUnauthorized())
+                if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true, "", "");
-                    return await GetTodosAsync(contactNo);
+                    return await RetryAfterUnauthorized(() => GetTodosAsync(contactNo));
                 }
 
                 if (!response.IsSuccessful)
@@ -410,10 +410,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = GetPageApiResponse("todo", $"?$filter=contactNo eq '{contactNo?.Replace("'", "''")}'");
-                if (response.IsUnauthorized())
+                if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true, "", "");
-                    return GetTodos(contactNo);
+                    return RetryAfterUnauthorized(() => GetTodos(contactNo));
                 }
 
                 if (!response.IsSuccessful)
@@ -455,13 +455,13 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 {
                     firstIteration = false;
                     IRestResponse response = GetPageApiResponse("contactEntries", $"?$filter=contactNo eq '{contactNo?.Replace("'", "''")}'",nextUrl);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true, "", "");
                         // A 401 on any page restarts the whole traversal from page one with a
                         // fresh token; pages already in result are discarded, so nothing is
                         // duplicated.
-                        return GetContactEntries(contactNo);
+                        return RetryAfterUnauthorized(() => GetContactEntries(contactNo));
                     }
 
                     if (!response.IsSuccessful)
@@ -503,13 +503,13 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 {
                     firstIteration = false;
                     IRestResponse response = await GetPageApiResponseAsync("contactEntries", "contactNo", contactNo, nextUrl);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true, "", "");
                         // A 401 on any page restarts the whole traversal from page one with a
                         // fresh token, discarding pages already collected so nothing is
                         // duplicated.
-                        return await GetContactEntriesAsync(contactNo);
+                        return await RetryAfterUnauthorized(() => GetContactEntriesAsync(contactNo));
                     }
 
                     if (!response.IsSuccessful)
@@ -554,10 +554,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 try
                 {
                     IRestResponse response = await GetPageApiResponseAsync(functionName);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true, "", "");
-                        return await GetInteractionTemplateAsync(MergeGroupFilter, filter_isused, show_all);
+                        return await RetryAfterUnauthorized(() => GetInteractionTemplateAsync(MergeGroupFilter, filter_isused, show_all));
                     }
 
                     if (!response.IsSuccessful)
