@@ -33,12 +33,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(cacheKey))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
                         // All three arguments are passed on, so the retry applies the same filter
                         // after the token is renewed.
-                        return GetInteractionTemplate(MergeGroupFilter, filter_isused, show_all);
+                        return RetryAfterUnauthorized(() => GetInteractionTemplate(MergeGroupFilter, filter_isused, show_all));
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -85,10 +85,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrEmpty(cacheKey))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetPriteniaSetup();
+                        return RetryAfterUnauthorized(() => GetPriteniaSetup());
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -131,10 +131,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(cacheKey))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetTimeRegJobJnlTmplt();
+                        return RetryAfterUnauthorized(() => GetTimeRegJobJnlTmplt());
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -178,10 +178,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 {
                     // The async path calls GetPageApiResponseAsync with only the function name.
                     var response = await GetPageApiResponseAsync(functionName);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return await GetTimeDimensionDefaultAsync();
+                        return await RetryAfterUnauthorized(() => GetTimeDimensionDefaultAsync());
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -224,10 +224,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(cacheKey))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetShowSubFolders();
+                        return RetryAfterUnauthorized(() => GetShowSubFolders());
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -270,10 +270,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(cacheKey))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetTimeDimensionDefault();
+                        return RetryAfterUnauthorized(() => GetTimeDimensionDefault());
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -314,10 +314,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(cacheKey))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetHideEmployeTimeReg();
+                        return RetryAfterUnauthorized(() => GetHideEmployeTimeReg());
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -355,10 +355,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(cacheKey))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetPriteniaOutlookSetup();
+                        return RetryAfterUnauthorized(() => GetPriteniaOutlookSetup());
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -438,10 +438,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     // doubles any embedded quote so the literal stays closed. For example, O'Brien
                     // is sent as 'O''Brien'.
                     response = GetPageApiResponse("contFolders", "?$filter=contactNo eq \'" + EscapeFilterValue(contactNo) + "\'", nextLink);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetContactFolderAndEntries(contactNo);
+                        return RetryAfterUnauthorized(() => GetContactFolderAndEntries(contactNo));
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -459,12 +459,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 {
                     firstCall = false;
                     response = GetPageApiResponse("contactEntries", "?$filter=contactNo eq \'" + EscapeFilterValue(contactNo) + "\'", nextLink);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
                         // An unauthorized reply while reading entries restarts the whole method,
                         // so the folder pages are fetched again as well.
-                        return GetContactFolderAndEntries(contactNo);
+                        return RetryAfterUnauthorized(() => GetContactFolderAndEntries(contactNo));
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -506,10 +506,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     // Paging here uses the synchronous GetPageApiResponse, so the thread is
                     // blocked for each page even inside this async method.
                     response = GetPageApiResponse("contFolders", "?$filter=contactNo eq \'" + EscapeFilterValue(contactNo) + "\'", nextLink);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return await GetContactFolderAndEntriesAsync(contactNo);
+                        return await RetryAfterUnauthorized(() => GetContactFolderAndEntriesAsync(contactNo));
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -524,10 +524,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 {
                     firstCall = false;
                     response = GetPageApiResponse("contactEntries", "?$filter=contactNo eq \'" + EscapeFilterValue(contactNo) + "\'", nextLink);
-                    if (response.IsUnauthorized())
+                    if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return await GetContactFolderAndEntriesAsync(contactNo);
+                        return await RetryAfterUnauthorized(() => GetContactFolderAndEntriesAsync(contactNo));
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -556,10 +556,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // Only the first page is read, with no NextLink loop. Folders beyond the service's
                 // page size are not returned.
                 var response = await GetPageApiResponseAsync("contFolders", "?$filter=contactNo eq \'" + EscapeFilterValue(contactNo) + "\'");
-                if (response.IsUnauthorized())
+                if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return await GetContactFolderAsync(contactNo);
+                    return await RetryAfterUnauthorized(() => GetContactFolderAsync(contactNo));
                 }
                 if (!response.IsSuccessful)
                     throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -588,10 +588,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // This is the synchronous twin of GetContactFolderAsync and also reads only the
                 // first page.
                 var response = GetPageApiResponse("contFolders", "?$filter=contactNo eq \'" + EscapeFilterValue(contactNo) + "\'", "");
-                if (response.IsUnauthorized())
+                if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return GetContactFolder(contactNo);
+                    return RetryAfterUnauthorized(() => GetContactFolder(contactNo));
                 }
                 if (!response.IsSuccessful)
                     throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
