@@ -37,10 +37,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
           IRestResponse response = await this.GetPageApiResponseAsync(key, "status", "active", "");
           // An expired login is renewed by forcing a new token and then calling this method again
           // from the top. The retry rereads the cache and the static list first.
-          if (Helpers.IsUnauthorized(response))
+          if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
           {
             NAVService.token = new UserSetupHandler().GetToken(true);
-            return await this.GetEmployeesAsync();
+            return await NAVService.RetryAfterUnauthorized(() => this.GetEmployeesAsync());
           }
           if (!response.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -75,10 +75,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
           // The sync version passes the filter as a ready-made OData query string. The async
           // version passes the field and value separately.
           IRestResponse apiResponse = this.GetPageApiResponse(key, "?$filter=status eq 'active'", "");
-          if (Helpers.IsUnauthorized(apiResponse))
+          if (Helpers.IsUnauthorized(apiResponse) && !NAVService.renewingAfterUnauthorized.Value)
           {
             NAVService.token = new UserSetupHandler().GetToken(true);
-            return this.GetEmployees();
+            return NAVService.RetryAfterUnauthorized(() => this.GetEmployees());
           }
           if (!apiResponse.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
@@ -109,10 +109,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
         if (string.IsNullOrWhiteSpace(str))
         {
           IRestResponse apiResponse = this.GetPageApiResponse(key, "", "");
-          if (Helpers.IsUnauthorized(apiResponse))
+          if (Helpers.IsUnauthorized(apiResponse) && !NAVService.renewingAfterUnauthorized.Value)
           {
             NAVService.token = new UserSetupHandler().GetToken(true);
-            return this.GetMyMatters();
+            return NAVService.RetryAfterUnauthorized(() => this.GetMyMatters());
           }
           if (!apiResponse.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
@@ -140,10 +140,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
         if (string.IsNullOrWhiteSpace(str))
         {
           IRestResponse pageApiResponseAsync = await this.GetPageApiResponseAsync(key);
-          if (Helpers.IsUnauthorized(pageApiResponseAsync))
+          if (Helpers.IsUnauthorized(pageApiResponseAsync) && !NAVService.renewingAfterUnauthorized.Value)
           {
             NAVService.token = new UserSetupHandler().GetToken(true);
-            return await this.GetMyMattersAsync();
+            return await NAVService.RetryAfterUnauthorized(() => this.GetMyMattersAsync());
           }
           if (!pageApiResponseAsync.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(pageApiResponseAsync.Content).Error.Message);
@@ -168,10 +168,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
       try
       {
         IRestResponse pageApiResponseAsync = await this.GetPageApiResponseAsync("lastMatters");
-        if (Helpers.IsUnauthorized(pageApiResponseAsync))
+        if (Helpers.IsUnauthorized(pageApiResponseAsync) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          return await this.GetLastMattersAsync();
+          return await NAVService.RetryAfterUnauthorized(() => this.GetLastMattersAsync());
         }
         if (!pageApiResponseAsync.IsSuccessful)
           throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(pageApiResponseAsync.Content).Error.Message);
@@ -198,10 +198,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
       try
       {
         IRestResponse apiResponse = this.GetPageApiResponse("lastMatters", "", "");
-        if (Helpers.IsUnauthorized(apiResponse))
+        if (Helpers.IsUnauthorized(apiResponse) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          return this.GetLastMatters();
+          return NAVService.RetryAfterUnauthorized(() => this.GetLastMatters());
         }
         if (!apiResponse.IsSuccessful)
           throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
@@ -243,10 +243,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
         NAVService.AddAuthHeaderToClient(request);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
-        if (Helpers.IsUnauthorized(response))
+        if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          return this.CreateJobJournalLine(resNo, postingDate, jobno, usagecategory, worktype, description, qtyinhours, qtyinmin, dimensionValue);
+          return NAVService.RetryAfterUnauthorized(() => this.CreateJobJournalLine(resNo, postingDate, jobno, usagecategory, worktype, description, qtyinhours, qtyinmin, dimensionValue));
         }
         else if (!response.IsSuccessful)
         {
@@ -291,10 +291,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
         request.AddHeader("Accept-Language", this.GetUserSetup().Language);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
-        if (Helpers.IsUnauthorized(response))
+        if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          this.GetMergeDataDocument(contactNo, templateCode, ToContactXML, description, folderName, signer, out endFilename, out templateFilename, out mergeData, out documentJournalLineNo);
+          NAVService.renewingAfterUnauthorized.Value = true;
+          try { this.GetMergeDataDocument(contactNo, templateCode, ToContactXML, description, folderName, signer, out endFilename, out templateFilename, out mergeData, out documentJournalLineNo); }
+          finally { NAVService.renewingAfterUnauthorized.Value = false; }
         }
         else
         {
@@ -335,10 +337,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
         NAVService.AddAuthHeaderToClient(request);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
-        if (Helpers.IsUnauthorized(response))
+        if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          return this.CreateMail(aboutContactNo, templateCode, toContactXML, desc, signer, out outTemplateFilename, out outMergeData);
+          NAVService.renewingAfterUnauthorized.Value = true;
+          try { return this.CreateMail(aboutContactNo, templateCode, toContactXML, desc, signer, out outTemplateFilename, out outMergeData); }
+          finally { NAVService.renewingAfterUnauthorized.Value = false; }
         }
         if (!response.IsSuccessful)
           throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
@@ -473,10 +477,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
         IRestResponse response = restClient.Execute(request);
         // When the login has expired, a new token is fetched and the whole upload is repeated from
         // the start, including a new upload id and every chunk.
-        if (Helpers.IsUnauthorized(response))
+        if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          return this.CreateContactEntryInDMSLargeFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC, emailAttachmentCount, emailConversationTopic, contentB64);
+          return NAVService.RetryAfterUnauthorized(() => this.CreateContactEntryInDMSLargeFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC, emailAttachmentCount, emailConversationTopic, contentB64));
         }
         if (response.IsSuccessful)
         {
@@ -542,10 +546,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
         NAVService.AddAuthHeaderToClient(request);
         request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
-        if (Helpers.IsUnauthorized(response))
+        if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
-          return this.CreateContactEntryInDMSSmallFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC, emailAttachmentCount, emailConversationTopic, contentB64);
+          return NAVService.RetryAfterUnauthorized(() => this.CreateContactEntryInDMSSmallFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC, emailAttachmentCount, emailConversationTopic, contentB64));
         }
         if (response.IsSuccessful)
         {
