@@ -28,13 +28,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 var restResponse = this.GetPageApiResponse("dmsSearchLines", "?$filter=searchEntryNo eq " + searchEntryNo, "");
-                if (Helpers.IsUnauthorized(restResponse))
+                if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                 {
-                    // On a refused call the token is renewed and the whole method is called again.
-                    // There is no retry limit, so if the renewed token is also refused the method
-                    // keeps recursing.
+                    // On a refused call the token is renewed and the whole method is called again,
+                    // once. If the renewed token is also refused, the retry reports the error.
                     token = new UserSetupHandler().GetToken();
-                    return DMSSearchLines(searchEntryNo);
+                    return RetryAfterUnauthorized(() => DMSSearchLines(searchEntryNo));
                 }
 
                 if (restResponse.IsSuccessful)
@@ -63,10 +62,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 request.AddParameter("application/json", JsonConvert.SerializeObject(searchDMS), ParameterType.RequestBody);
 
                 var restResponse = client.Execute(request);
-                if (Helpers.IsUnauthorized(restResponse))
+                if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return SearchDMS(searchDMS);
+                    return RetryAfterUnauthorized(() => SearchDMS(searchDMS));
                 }
 
                 if (restResponse.IsSuccessful)
@@ -97,10 +96,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(doContactsSearch), ParameterType.RequestBody);
                 var restResponse = client.Execute(request);
-                if (Helpers.IsUnauthorized(restResponse))
+                if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return SearchContact(searchCriteria, searchSwitch);
+                    return RetryAfterUnauthorized(() => SearchContact(searchCriteria, searchSwitch));
                 }
 
                 if (!restResponse.IsSuccessful)
@@ -141,10 +140,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(resultString))
                 {
                     var restResponse = this.GetPageApiResponse(name, "", "");
-                    if (Helpers.IsUnauthorized(restResponse))
+                    if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return GetCountryCodes();
+                        return RetryAfterUnauthorized(() => GetCountryCodes());
                     }
 
                     if (!restResponse.IsSuccessful)
@@ -184,10 +183,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             request.AddParameter("application/json", JsonConvert.SerializeObject(stringContents), ParameterType.RequestBody);
 
             var restResponse = client.Execute(request);
-            if (Helpers.IsUnauthorized(restResponse))
+            if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
             {
                 token = new UserSetupHandler().GetToken();
-                return GetContactPersons(contactNo);
+                return RetryAfterUnauthorized(() => GetContactPersons(contactNo));
             }
 
             try
@@ -200,10 +199,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // doubled so the value stays inside the OData string literal.
                 var contactsResponse = this.GetPageApiResponse("contactPersons", "?$filter=contactNo eq '" + EscapeODataLiteral(contactNo) + "'", "");
 
-                if (Helpers.IsUnauthorized(contactsResponse))
+                if (Helpers.IsUnauthorized(contactsResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return GetContactPersons(contactNo);
+                    return RetryAfterUnauthorized(() => GetContactPersons(contactNo));
                 }
 
                 if (!contactsResponse.IsSuccessful)
@@ -212,10 +211,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 List<ContactPersons> response1 = JsonConvert.DeserializeObject<OdataResponse<ContactPersons>>(contactsResponse.Content).Payload;
 
                 contactsResponse = this.GetPageApiResponse("contactPersons", "?$filter=companyNo eq '" + EscapeODataLiteral(contactNo) + "'", "");
-                if (Helpers.IsUnauthorized(contactsResponse))
+                if (Helpers.IsUnauthorized(contactsResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return GetContactPersons(contactNo);
+                    return RetryAfterUnauthorized(() => GetContactPersons(contactNo));
                 }
 
                 if (!contactsResponse.IsSuccessful)
@@ -245,10 +244,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // Every contactSearches row for the current short user id is deleted before the
                 // new one is created, so that user keeps at most one search row.
                 var response = this.GetPageApiResponse("contactSearches", "?$filter=userId eq '" + EscapeODataLiteral(ShortUserId) + "'", "");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return CreatePartyInformation(ref contactObj, out errorMessage);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return CreatePartyInformation(ref contactObj, out errorMessage); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
 
                 if (!response.IsSuccessful)
@@ -303,10 +304,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
             {
                 var response = this.GetPageApiResponse("contactSearches", string.Format("?$filter=userId eq '{0}' and lineNo eq {1}",
                     (object)EscapeODataLiteral(ShortUserId), (object)lineNo), "");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return UpdatePartyInformation(contactObj, lineNo, out errorMessage);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return UpdatePartyInformation(contactObj, lineNo, out errorMessage); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
 
                 if (!response.IsSuccessful)
@@ -346,10 +349,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                     var patchResponse = this.GetPageApiPatchResponseById("contactSearches", contactSearch.Id, contactSearch);
 
-                    if (Helpers.IsUnauthorized(patchResponse))
+                    if (Helpers.IsUnauthorized(patchResponse) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken();
-                        return UpdatePartyInformation(contactObj, lineNo, out errorMessage);
+                        renewingAfterUnauthorized.Value = true;
+                        try { return UpdatePartyInformation(contactObj, lineNo, out errorMessage); }
+                        finally { renewingAfterUnauthorized.Value = false; }
                     }
 
                     if (!patchResponse.IsSuccessful)
@@ -414,10 +419,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                         var createResponse = this.GetPageApiCreateResponseByObj("contactPersons", ref contactPerson);
 
-                        if (Helpers.IsUnauthorized(createResponse))
+                        if (Helpers.IsUnauthorized(createResponse) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken();
-                            return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage);
+                            renewingAfterUnauthorized.Value = true;
+                            try { return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage); }
+                            finally { renewingAfterUnauthorized.Value = false; }
                         }
 
                         if (!createResponse.IsSuccessful)
@@ -459,10 +466,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                             this.DeleteContactPerson(contPer.ContactNo);
                             var deleteResponse = this.GetPageApiDeleteResponseById("contactPersons", contPer.Id);
 
-                            if (Helpers.IsUnauthorized(deleteResponse))
+                            if (Helpers.IsUnauthorized(deleteResponse) && !renewingAfterUnauthorized.Value)
                             {
                                 token = new UserSetupHandler().GetToken();
-                                return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage);
+                                renewingAfterUnauthorized.Value = true;
+                                try { return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage); }
+                                finally { renewingAfterUnauthorized.Value = false; }
                             }
 
                             if (!deleteResponse.IsSuccessful)
@@ -487,10 +496,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                         // gives null when nothing matches, and the property copy below then
                         // throws, which is reported under message id 067.
                         IRestResponse contResult = this.GetPageApiResponse("contactPersons", "?$filter=companyNo eq '" + EscapeODataLiteral(contPer.CompanyNo) + "' and contactNo eq '" + EscapeODataLiteral(contPer.ContactNo) + "'", "");
-                        if (Helpers.IsUnauthorized(contResult))
+                        if (Helpers.IsUnauthorized(contResult) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken();
-                            return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage);
+                            renewingAfterUnauthorized.Value = true;
+                            try { return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage); }
+                            finally { renewingAfterUnauthorized.Value = false; }
                         }
 
                         if (!contResult.IsSuccessful)
@@ -512,10 +523,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                         contResult = this.GetPageApiPatchResponseById("contactPersons", contPer.Id, contPersonToUpdate);
 
-                        if (Helpers.IsUnauthorized(contResult))
+                        if (Helpers.IsUnauthorized(contResult) && !renewingAfterUnauthorized.Value)
                         {
                             token = new UserSetupHandler().GetToken();
-                            return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage);
+                            renewingAfterUnauthorized.Value = true;
+                            try { return HandleContactPersons(ref contactPersons, out changesMade, out errorMessage); }
+                            finally { renewingAfterUnauthorized.Value = false; }
                         }
                         if (!contResult.IsSuccessful)
                             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(contResult.Content).Error.Message);
@@ -563,10 +576,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 request.AddParameter("application/json", JsonConvert.SerializeObject(content), ParameterType.RequestBody);
 
                 var restResponse = client.Execute(request);
-                if (Helpers.IsUnauthorized(restResponse))
+                if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return DeleteContactPerson(contactPerson, out errorMessage);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return DeleteContactPerson(contactPerson, out errorMessage); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
                 if (!restResponse.IsSuccessful)
                     throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(restResponse.Content).Error.Message);
@@ -575,10 +590,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // row with the same Id.
                 restResponse = this.GetPageApiDeleteResponseById("contactPersons", contactPerson.Id);
 
-                if (Helpers.IsUnauthorized(restResponse))
+                if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return DeleteContactPerson(contactPerson, out errorMessage);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return DeleteContactPerson(contactPerson, out errorMessage); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
 
                 if (!restResponse.IsSuccessful)
@@ -609,10 +626,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 request.AddParameter("application/json", JsonConvert.SerializeObject(content), ParameterType.RequestBody);
 
                 var restResponse = client.Execute(request);
-                if (Helpers.IsUnauthorized(restResponse))
+                if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
-                    return UpdateContact(lineNo);
+                    return RetryAfterUnauthorized(() => UpdateContact(lineNo));
                 }
 
                 if (restResponse.IsSuccessful)
@@ -660,12 +677,14 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 var restResponse = client.Execute(request);
 
-                if (Helpers.IsUnauthorized(restResponse))
+                if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
                     // After the retry the method returns at once, so contactNo keeps the value the
                     // recursive call set.
-                    UpdateContactPerson(companyNo, ref contactNo);
+                    renewingAfterUnauthorized.Value = true;
+                    try { UpdateContactPerson(companyNo, ref contactNo); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                     return;
                 }
                 if (restResponse.IsSuccessful)
