@@ -30,10 +30,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetSharePointFile(fileUrl);
+                    return RetryAfterUnauthorized(() => GetSharePointFile(fileUrl));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -69,10 +69,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return DeleteDocument(externalDocumentId);
+                    return RetryAfterUnauthorized(() => DeleteDocument(externalDocumentId));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -110,10 +110,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return CreateFolderInDMS(contactNo, folderPath);
+                    return RetryAfterUnauthorized(() => CreateFolderInDMS(contactNo, folderPath));
                 }
                 if (!response.IsSuccessful)
                 {
