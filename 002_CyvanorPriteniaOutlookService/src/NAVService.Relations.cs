@@ -25,10 +25,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (string.IsNullOrWhiteSpace(payload))
                 {
                     IRestResponse response = GetPageApiResponse(functionName, "", "");
-                    if (Helpers.IsUnauthorized(response))
+                    if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
-                        return GetRelationTypes();
+                        return RetryAfterUnauthorized(() => GetRelationTypes());
                     }
                     if (!response.IsSuccessful)
                     {
@@ -66,10 +66,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetContactSearch(contactNo);
+                    return RetryAfterUnauthorized(() => GetContactSearch(contactNo));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -79,10 +79,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 int lineNo = JsonConvert.DeserializeObject<OdataResponseSingle<int>>(response.Content).Payload;
 
                 IRestResponse pageResponse = GetPageApiResponse("contactSearches", "?$filter=userId eq '" + (ShortUserId ?? "").Replace("'", "''") + "' and lineNo eq " + lineNo, "");
-                if (Helpers.IsUnauthorized(pageResponse))
+                if (Helpers.IsUnauthorized(pageResponse) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetContactSearch(contactNo);
+                    return RetryAfterUnauthorized(() => GetContactSearch(contactNo));
                 }
                 if (!pageResponse.IsSuccessful)
                 {
@@ -120,10 +120,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return CreateContactRelation(matterNo, contactNo, contactPersonNo, relationType, out errorMessage);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return CreateContactRelation(matterNo, contactNo, contactPersonNo, relationType, out errorMessage); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
                 if (!response.IsSuccessful)
                 {
@@ -165,10 +167,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return UpdateContactRelation(matterNo, contactNo, contactPersonNo, relationType, relationNo, out errorMessage);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return UpdateContactRelation(matterNo, contactNo, contactPersonNo, relationType, relationNo, out errorMessage); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
                 if (!response.IsSuccessful)
                 {
