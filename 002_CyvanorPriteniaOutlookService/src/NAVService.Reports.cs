@@ -21,10 +21,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = GetPageApiResponse("reports", "", "");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetReportList(userName);
+                    return RetryAfterUnauthorized(() => GetReportList(userName));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -64,10 +64,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetReport(reportId, matterNo, fromDate, toDate, resourceNo, ref validation, ref b64File);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return GetReport(reportId, matterNo, fromDate, toDate, resourceNo, ref validation, ref b64File); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
                 if (!response.IsSuccessful)
                 {
