@@ -48,10 +48,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = GetPageApiResponse("contacts", "?$filter=no eq '" + (contactNo ?? "").Replace("'", "''") + "'", "");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetContactCompanyNoAndType(contactNo, ref companyNo, ref contactType);
+                    renewingAfterUnauthorized.Value = true;
+                    try { return GetContactCompanyNoAndType(contactNo, ref companyNo, ref contactType); }
+                    finally { renewingAfterUnauthorized.Value = false; }
                 }
                 if (!response.IsSuccessful)
                 {
@@ -85,10 +87,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = await GetPageApiResponseAsync("contacts", "no", contactNo);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return await GetContactCompanyNoAndTypeAsync(contactNo);
+                    return await RetryAfterUnauthorized(() => GetContactCompanyNoAndTypeAsync(contactNo));
                 }
                 if (!response.IsSuccessful)
                 {
