@@ -21,10 +21,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = GetPageApiResponse("timerLines", "?$filter=jobNo eq '" + (contactNo ?? "").Replace("'", "''") + "' and date eq " + date + " and transferred eq false", "");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetTimerLines(contactNo, date);
+                    return RetryAfterUnauthorized(() => GetTimerLines(contactNo, date));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -50,10 +50,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = GetPageApiResponse("timerLines", "?$filter=date eq " + date, "");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetTimerLinesOfDay(date);
+                    return RetryAfterUnauthorized(() => GetTimerLinesOfDay(date));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -78,10 +78,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 IRestResponse response = GetPageApiResponse("timerLines(" + entryNo + ")", "", "");
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return GetTimerLine(entryNo);
+                    return RetryAfterUnauthorized(() => GetTimerLine(entryNo));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -121,10 +121,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return CreateTimerLineForMatter(matterNo, description);
+                    return RetryAfterUnauthorized(() => CreateTimerLineForMatter(matterNo, description));
                 }
                 if (!response.IsSuccessful)
                 {
@@ -196,10 +196,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     request.AddParameter("application/json", JsonConvert.SerializeObject(body), ParameterType.RequestBody);
                 }
                 IRestResponse response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return SendToTimerLine(method, entryNo, path, body, messageId, functionName);
+                    return RetryAfterUnauthorized(() => SendToTimerLine(method, entryNo, path, body, messageId, functionName));
                 }
                 if (!response.IsSuccessful)
                 {
