@@ -96,10 +96,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             request.AddHeader("Authorization", "Bearer " + token);
 
             var response = client.Execute(request);
-            if (Helpers.IsUnauthorized(response, false))
+            if (Helpers.IsUnauthorized(response, false) && !renewingAfterUnauthorized.Value)
             {
                 token = new UserSetupHandler().GetToken(true);
-                return GetPageApiResponse(apiName, filter, nextLink);
+                return RetryAfterUnauthorized(() => GetPageApiResponse(apiName, filter, nextLink));
             }
             return response;
         }
@@ -154,10 +154,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 };
                 request.AddParameter("application/json", JsonConvert.SerializeObject(content), ParameterType.RequestBody);
                 var response = client.Execute(request);
-                if (Helpers.IsUnauthorized(response))
+                if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken(true);
-                    return DeleteContactPerson(contactPersonNo);
+                    return RetryAfterUnauthorized(() => DeleteContactPerson(contactPersonNo));
                 }
                 if (!response.IsSuccessful)
                 {
