@@ -21,6 +21,13 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral
             this.store = store;
         }
 
+        /// <summary>
+        /// Test hook: the next this many calls are refused whatever their token, even a new one, as
+        /// when the account lacks permission. Each refusal counts it down; 0 (the default) refuses
+        /// none this way.
+        /// </summary>
+        public int RefuseNextCalls { get; set; }
+
         public BcResponse Token(string tenant, string formBody)
         {
             var form = BcRequest.ParseQuery(formBody ?? "");
@@ -57,10 +64,15 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral
 
         /// <summary>
         /// The account a valid "Bearer …" header belongs to; null when the token was not issued
-        /// here or has been revoked.
+        /// here or has been revoked, or while RefuseNextCalls is above 0.
         /// </summary>
         public string UserOf(string authorization)
         {
+            if (RefuseNextCalls > 0)
+            {
+                RefuseNextCalls--;
+                return null;
+            }
             if (authorization == null || !authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase))
             {
                 return null;

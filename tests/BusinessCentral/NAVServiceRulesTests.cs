@@ -39,6 +39,28 @@ namespace Cyvanor.Pritenia.Tests.BusinessCentral
         }
 
         [Fact]
+        public void TokenRefusedEvenWhenNewIsRenewedOnceAndTheCallFails()
+        {
+            const int refusals = 50;
+            fixture.Server.SignIn.RefuseNextCalls = refusals;
+            try
+            {
+                Assert.Empty(NAVService.Instance.GetContacts("10000"));
+                // The page read and its one re-send with a new token, then GetContacts once more,
+                // whose page read no longer renews.
+                Assert.Equal(3, refusals - fixture.Server.SignIn.RefuseNextCalls);
+
+                // A time entry whose one retry is refused as well is reported as not made.
+                fixture.Server.SignIn.RefuseNextCalls = 2;
+                Assert.False(NAVService.Instance.CreateJobJournalLine("JD", DateTime.Today, "10000-0001", "FAKT", "MOEDE", "Afvist", "1", "0").Succes);
+            }
+            finally
+            {
+                fixture.Server.SignIn.RefuseNextCalls = 0;
+            }
+        }
+
+        [Fact]
         public void ListLongerThanOnePageIsReadWholeThroughNextLink()
         {
             Store store = fixture.Server.Store;
