@@ -139,7 +139,7 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral
         }
 
         /// <summary>
-        /// Query or form fields. Names are trimmed, since one caller sends "$filter = …".
+        /// Query or form fields.
         /// </summary>
         public static Dictionary<string, string> ParseQuery(string query)
         {
@@ -149,7 +149,7 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral
                 int eq = part.IndexOf('=');
                 string name = eq < 0 ? part : part.Substring(0, eq);
                 string value = eq < 0 ? "" : part.Substring(eq + 1);
-                result[Decode(name).Trim()] = Decode(value).Trim();
+                result[Decode(name)] = Decode(value);
             }
             return result;
         }
