@@ -75,7 +75,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
             }
 
             var fileName = TargetFileName(document.FileName, newFileName);
-            var date = ServiceTime(keepDate ? document.CreationTime.ToUniversalTime() : DateTime.UtcNow);
+            var date = keepDate ? document.CreationTime.ToUniversalTime() : DateTime.UtcNow;
 
             return _navService.CreateContactEntryInDMS(targetContactNo, string.Empty, Path.GetFileNameWithoutExtension(fileName), fileName,
                 date, targetFolder, date, string.Empty, string.Empty, string.Empty, 0, string.Empty, file.MessageList.First(), string.Empty);
@@ -147,14 +147,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
             }
 
             return new Utilities().GetNewFileName(currentFileName, newFileName.Trim());
-        }
-
-        /// <summary>
-        /// The service writes the time of day with ".00Z" after it, so whole seconds are sent.
-        /// </summary>
-        private static DateTime ServiceTime(DateTime time)
-        {
-            return new DateTime(time.Ticks - time.Ticks % TimeSpan.TicksPerSecond, time.Kind);
         }
     }
 }
