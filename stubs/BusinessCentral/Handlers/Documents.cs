@@ -183,9 +183,9 @@ namespace Cyvanor.Pritenia.Stubs.BusinessCentral.Handlers
         {
             string fileName = Path.GetFileName(request.Required("EmailFileName").Replace('\\', '/'));
             DateTime created;
-            if (!DateTime.TryParse(request.Str("EmailCreatedDate").Replace(".00Z", "Z"), null, System.Globalization.DateTimeStyles.AdjustToUniversal, out created))
+            if (!DateTime.TryParse(request.Str("EmailCreatedDate"), null, System.Globalization.DateTimeStyles.AdjustToUniversal, out created))
             {
-                created = DateTime.UtcNow;
+                throw BcException.BadRequest("'" + request.Str("EmailCreatedDate") + "' is not a valid date and time.");
             }
             JObject entry = AddDocument(request.Store, request.Required("MatterId"), request.Str("FolderName"), fileName, content, created);
             entry.Put("emailFrom", request.Str("EmailFrom"));
