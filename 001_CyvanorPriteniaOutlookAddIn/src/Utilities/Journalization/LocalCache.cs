@@ -29,7 +29,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 		{
 			OperationResult operationResult = new OperationResult();
 			Utilities utilities = new Utilities();
-			string text = string.Empty;
+			string fileName = string.Empty;
 			if (!string.IsNullOrEmpty(journalizationItem.Description))
 			{
 				// If the description has no extension, the original file's extension is appended
@@ -37,19 +37,19 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				operationResult = utilities.ExtensionExists(journalizationItem.Description);
 				if (!operationResult.Succes)
 				{
-					text = journalizationItem.Description + WPFutil.GetExtensionFromFileName(journalizationItem.OriginalTxt);
+					fileName = journalizationItem.Description + WPFutil.GetExtensionFromFileName(journalizationItem.OriginalTxt);
 				}
 				else
 				{
-					text = journalizationItem.Description;
+					fileName = journalizationItem.Description;
 				}
 			}
 			else
 			{
-				text = journalizationItem.OriginalTxt;
+				fileName = journalizationItem.OriginalTxt;
 			}
 			Utilities utilities2 = new Utilities();
-			text = utilities2.RemoveIllegalCharacters(text);
+			fileName = utilities2.RemoveIllegalCharacters(fileName);
 			// The cast throws if Object is not an Attachment. The null check below only covers a
 			// null Object.
 			Microsoft.Office.Interop.Outlook.Attachment attachment = (Microsoft.Office.Interop.Outlook.Attachment)journalizationItem.Object;
@@ -57,17 +57,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			{
 				throw new ArgumentNullException("oAttachement");
 			}
-			string text2 = LocalCache.LocalCacheDirectory + "\\" + queueId;
-			if (!Directory.Exists(text2))
+			string queueFolder = LocalCache.LocalCacheDirectory + "\\" + queueId;
+			if (!Directory.Exists(queueFolder))
 			{
-				Directory.CreateDirectory(text2);
+				Directory.CreateDirectory(queueFolder);
 			}
 			// The path is trimmed after joining, so the final path can be shorter than folder plus
 			// name.
-			string text3 = text2 + "\\" + text;
-			utilities.TrimFilePathAndName(ref text3);
-			attachment.SaveAsFile(text3);
-			journalizationItem.TempFileName = text3;
+			string filePath = queueFolder + "\\" + fileName;
+			utilities.TrimFilePathAndName(ref filePath);
+			attachment.SaveAsFile(filePath);
+			journalizationItem.TempFileName = filePath;
 			operationResult.Succes = true;
 			return operationResult;
 		}
@@ -81,24 +81,24 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 		{
 			OperationResult operationResult = new OperationResult();
 			Utilities utilities = new Utilities();
-			string text = LocalCache.LocalCacheDirectory + "\\" + queueId;
-			string text2 = text + "\\" + fileName;
-			utilities.TrimFilePathAndName(ref text2);
-			if (!Directory.Exists(text))
+			string queueFolder = LocalCache.LocalCacheDirectory + "\\" + queueId;
+			string targetPath = queueFolder + "\\" + fileName;
+			utilities.TrimFilePathAndName(ref targetPath);
+			if (!Directory.Exists(queueFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(queueFolder);
 			}
-			journalizationItem.TempFileName = text2;
-			FileInfo fileInfo = new FileInfo(orgFileFullName);
-			FileInfo fileInfo2 = new FileInfo(text2);
-			if (fileInfo2.Exists)
+			journalizationItem.TempFileName = targetPath;
+			FileInfo sourceFileInfo = new FileInfo(orgFileFullName);
+			FileInfo targetFileInfo = new FileInfo(targetPath);
+			if (targetFileInfo.Exists)
 			{
-				if (System.Windows.Forms.MessageBox.Show(Language.Language.OutlookNavInteraction_QuestionDialog1 + fileInfo2.Name + Language.Language.OutlookNavInteraction_QuestionDialog2, "Message ID:158 " + Language.Language.msg_information_caption, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
+				if (System.Windows.Forms.MessageBox.Show(Language.Language.OutlookNavInteraction_QuestionDialog1 + targetFileInfo.Name + Language.Language.OutlookNavInteraction_QuestionDialog2, "Message ID:158 " + Language.Language.msg_information_caption, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
 				{
-					fileInfo.CopyTo(text2, true);
+					sourceFileInfo.CopyTo(targetPath, true);
 					// The creation time is set after the copy because the target file has to exist
 					// first.
-					fileInfo2.CreationTime = fileInfo.CreationTime;
+					targetFileInfo.CreationTime = sourceFileInfo.CreationTime;
 				}
 				else
 				{
@@ -109,8 +109,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			}
 			else
 			{
-				fileInfo.CopyTo(text2, false);
-				fileInfo2.CreationTime = fileInfo.CreationTime;
+				sourceFileInfo.CopyTo(targetPath, false);
+				targetFileInfo.CreationTime = sourceFileInfo.CreationTime;
 			}
 			operationResult.Succes = true;
 			return operationResult;
@@ -131,14 +131,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				operationResult.AddMessage(Language.Language.OutlookNavInteractionErrorMessage4);
 				return operationResult;
 			}
-			string text = LocalCache.LocalCacheDirectory + "\\" + queueId;
-			if (!Directory.Exists(text))
+			string queueFolder = LocalCache.LocalCacheDirectory + "\\" + queueId;
+			if (!Directory.Exists(queueFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(queueFolder);
 			}
-			string text2 = text + "\\" + DateTime.Now.Ticks.ToString() + "_" + contactNo + ".msg";
-			utilities.TrimFilePathAndName(ref text2);
-			objReport.SaveAs(text2, OlSaveAsType.olMSG);
+			string filePath = queueFolder + "\\" + DateTime.Now.Ticks.ToString() + "_" + contactNo + ".msg";
+			utilities.TrimFilePathAndName(ref filePath);
+			objReport.SaveAs(filePath, OlSaveAsType.olMSG);
 			operationResult.Succes = true;
 			return operationResult;
 		}
@@ -157,10 +157,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				return operationResult;
 			}
 			string localCacheDirectory = LocalCache.LocalCacheDirectory;
-			string text = localCacheDirectory + "\\" + queueId;
-			if (!Directory.Exists(text))
+			string queueFolder = localCacheDirectory + "\\" + queueId;
+			if (!Directory.Exists(queueFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(queueFolder);
 			}
 			Utilities utilities = new Utilities();
 			description = utilities.RemoveIllegalCharacters(description);
@@ -175,24 +175,24 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 					description = Language.Language.MailEmptySubject;
 				}
 			}
-			string text2 = description;
+			string fileName = description;
 			// Trailing dots are removed. For example, "Re: offer..." becomes "Re: offer", so
 			// ".msg" is not appended after dots.
-			while (text2.EndsWith("."))
+			while (fileName.EndsWith("."))
 			{
-				text2 = text2.Substring(0, text2.Length - 1);
+				fileName = fileName.Substring(0, fileName.Length - 1);
 			}
-			string text3 = text + "\\" + text2;
+			string filePath = queueFolder + "\\" + fileName;
 			// The ".msg" extension is only added for Email items. Other types are saved without an
 			// extension.
 			if (journalizationItem.Type == JournalizationItem.ItemType.Email)
 			{
-				text3 += ".msg";
+				filePath += ".msg";
 			}
-			utilities.TrimFilePathAndName(ref text3);
-			journalizationItem.TempFileName = text3;
+			utilities.TrimFilePathAndName(ref filePath);
+			journalizationItem.TempFileName = filePath;
 			journalizationItem.AuthorFullName = oMail.SenderName;
-			oMail.SaveAs(text3, Type.Missing);
+			oMail.SaveAs(filePath, Type.Missing);
 			OutlookUtilies outlookUtilies = new OutlookUtilies();
 			outlookUtilies.NoOfEmailAttachments(oMail);
 			operationResult.Succes = true;
@@ -206,12 +206,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 		internal static OperationResult PersistQueueItem(JournalizationQueueItem queueItem)
 		{
 			OperationResult operationResult = new OperationResult();
-			string text = LocalCache.LocalCacheDirectory + "\\" + queueItem.QueueId;
-			if (!Directory.Exists(text))
+			string queueFolder = LocalCache.LocalCacheDirectory + "\\" + queueItem.QueueId;
+			if (!Directory.Exists(queueFolder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(queueFolder);
 			}
-			string text2 = text + "\\qitem.xml";
+			string filePath = queueFolder + "\\qitem.xml";
 			try
 			{
 				XmlDocument xmlDocument = new XmlDocument();
@@ -224,7 +224,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 					xmlSerializer.Serialize(memoryStream, queueItem);
 					memoryStream.Position = 0L;
 					xmlDocument.Load(memoryStream);
-					xmlDocument.Save(text2);
+					xmlDocument.Save(filePath);
 					memoryStream.Close();
 				}
 			}
@@ -242,7 +242,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 		internal static OperationResult PersistQueue()
 		{
 			OperationResult operationResult = new OperationResult();
-			string text = LocalCache.AppDataCacheDirectory + "\\queue.xml";
+			string filePath = LocalCache.AppDataCacheDirectory + "\\queue.xml";
 			Directory.CreateDirectory(LocalCache.AppDataCacheDirectory);
 			try
 			{
@@ -253,7 +253,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 					xmlSerializer.Serialize(memoryStream, JournalizationQueue.Instance);
 					memoryStream.Position = 0L;
 					xmlDocument.Load(memoryStream);
-					xmlDocument.Save(text);
+					xmlDocument.Save(filePath);
 					memoryStream.Close();
 				}
 			}
@@ -297,21 +297,21 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			try
 			{
 				string[] directories = Directory.GetDirectories(LocalCache.LocalCacheDirectory);
-				List<string> list = new List<string>();
+				List<string> queueIds = new List<string>();
 				if (items != null && items.Count<JournalizationQueueItem>() > 0)
 				{
-					list = (from i in items
+					queueIds = (from i in items
 					select i.QueueId).ToList<string>();
 				}
-				foreach (string text in directories)
+				foreach (string directory in directories)
 				{
 					// The folder name is the last path segment, which is compared with QueueId.
-					string directoryName = Path.GetFileName(text);
-					if (!list.Contains(directoryName) || items == null || items.Where((JournalizationQueueItem i) => i.QueueId == directoryName && i.Status == QueueItemStatus.Transferred).Count<JournalizationQueueItem>() > 0)
+					string directoryName = Path.GetFileName(directory);
+					if (!queueIds.Contains(directoryName) || items == null || items.Where((JournalizationQueueItem i) => i.QueueId == directoryName && i.Status == QueueItemStatus.Transferred).Count<JournalizationQueueItem>() > 0)
 					{
-						if (Directory.Exists(text))
+						if (Directory.Exists(directory))
 						{
-							Directory.Delete(text, true);
+							Directory.Delete(directory, true);
 						}
 					}
 				}
@@ -327,10 +327,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 		/// </summary>
 		internal static void DeleteDirectory(JournalizationQueueItem qItem)
 		{
-			string text = LocalCache.LocalCacheDirectory + "\\" + qItem.QueueId;
-			if (Directory.Exists(text))
+			string queueFolder = LocalCache.LocalCacheDirectory + "\\" + qItem.QueueId;
+			if (Directory.Exists(queueFolder))
 			{
-				Directory.Delete(text, true);
+				Directory.Delete(queueFolder, true);
 			}
 		}
 
