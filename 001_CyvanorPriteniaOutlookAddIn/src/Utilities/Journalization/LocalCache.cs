@@ -48,8 +48,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			{
 				fileName = journalizationItem.OriginalTxt;
 			}
-			Utilities utilities2 = new Utilities();
-			fileName = utilities2.RemoveIllegalCharacters(fileName);
+			fileName = utilities.RemoveIllegalCharacters(fileName);
 			// The cast throws if Object is not an Attachment. The null check below only covers a
 			// null Object.
 			Microsoft.Office.Interop.Outlook.Attachment attachment = (Microsoft.Office.Interop.Outlook.Attachment)journalizationItem.Object;
@@ -156,8 +155,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				operationResult.AddMessage("Mail Item is empty.");
 				return operationResult;
 			}
-			string localCacheDirectory = LocalCache.LocalCacheDirectory;
-			string queueFolder = localCacheDirectory + "\\" + queueId;
+			string queueFolder = LocalCache.LocalCacheDirectory + "\\" + queueId;
 			if (!Directory.Exists(queueFolder))
 			{
 				Directory.CreateDirectory(queueFolder);
@@ -193,8 +191,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			journalizationItem.TempFileName = filePath;
 			journalizationItem.AuthorFullName = oMail.SenderName;
 			oMail.SaveAs(filePath, Type.Missing);
-			OutlookUtilies outlookUtilies = new OutlookUtilies();
-			outlookUtilies.NoOfEmailAttachments(oMail);
+			new OutlookUtilies().NoOfEmailAttachments(oMail);
 			operationResult.Succes = true;
 			return operationResult;
 		}
@@ -273,8 +270,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			OperationResult operationResult = new OperationResult();
 			try
 			{
-				SharePointAsynch sharePointAsynch = new SharePointAsynch();
-				operationResult = sharePointAsynch.SaveFromQueue(qItem.CurrentItem);
+				operationResult = new SharePointAsynch().SaveFromQueue(qItem.CurrentItem);
 				// If MessageList is empty, First throws here. The exception is caught below and
 				// turned into a failed result.
 				qItem.CurrentItem.Destination = operationResult.MessageList.First<string>();
