@@ -273,7 +273,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				operationResult = new SharePointAsynch().SaveFromQueue(qItem.CurrentItem);
 				// If MessageList is empty, First throws here. The exception is caught below and
 				// turned into a failed result.
-				qItem.CurrentItem.Destination = operationResult.MessageList.First<string>();
+				qItem.CurrentItem.Destination = operationResult.MessageList.First();
 			}
 			catch (System.Exception ex)
 			{
@@ -294,16 +294,16 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			{
 				string[] directories = Directory.GetDirectories(LocalCache.LocalCacheDirectory);
 				List<string> queueIds = new List<string>();
-				if (items != null && items.Count<JournalizationQueueItem>() > 0)
+				if (items != null && items.Count() > 0)
 				{
 					queueIds = (from i in items
-					select i.QueueId).ToList<string>();
+					select i.QueueId).ToList();
 				}
 				foreach (string directory in directories)
 				{
 					// The folder name is the last path segment, which is compared with QueueId.
 					string directoryName = Path.GetFileName(directory);
-					if (!queueIds.Contains(directoryName) || items == null || items.Where((JournalizationQueueItem i) => i.QueueId == directoryName && i.Status == QueueItemStatus.Transferred).Count<JournalizationQueueItem>() > 0)
+					if (!queueIds.Contains(directoryName) || items == null || items.Where(i => i.QueueId == directoryName && i.Status == QueueItemStatus.Transferred).Count() > 0)
 					{
 						if (Directory.Exists(directory))
 						{
