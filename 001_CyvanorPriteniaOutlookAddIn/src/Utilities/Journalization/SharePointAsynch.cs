@@ -28,42 +28,42 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 				return operationResult;
 			}
 			Utilities utilities = new Utilities();
-			string text = "";
+			string queuedFilePath = "";
 			if (item.Type == JournalizationItem.ItemType.File)
 			{
 				// File items are first copied into the temp folder. The old queue path is kept in
-				// text so its folder can be removed after a successful upload.
-				string text2 = utilities.GetTempPriteniaDirectory() + utilities.GetJournalizationItemFilename(item);
-				utilities.TrimFilePathAndName(ref text2);
-				text = item.TempFileName;
-				FileInfo fileInfo = new FileInfo(item.TempFileName);
-				FileInfo fileInfo2 = new FileInfo(text2);
-				item.TempFileName = text2;
-				if (fileInfo2.Exists && string.Equals(fileInfo.FullName, fileInfo2.FullName, StringComparison.OrdinalIgnoreCase))
+				// queuedFilePath so its folder can be removed after a successful upload.
+				string tempFilePath = utilities.GetTempPriteniaDirectory() + utilities.GetJournalizationItemFilename(item);
+				utilities.TrimFilePathAndName(ref tempFilePath);
+				queuedFilePath = item.TempFileName;
+				FileInfo sourceFileInfo = new FileInfo(item.TempFileName);
+				FileInfo targetFileInfo = new FileInfo(tempFilePath);
+				item.TempFileName = tempFilePath;
+				if (targetFileInfo.Exists && string.Equals(sourceFileInfo.FullName, targetFileInfo.FullName, StringComparison.OrdinalIgnoreCase))
 				{
 					// The file is already in place.
 				}
-				else if (fileInfo2.Exists)
+				else if (targetFileInfo.Exists)
 				{
-					if (System.Windows.Forms.MessageBox.Show(Language.Language.OutlookNavInteraction_QuestionDialog1 + fileInfo2.Name + Language.Language.OutlookNavInteraction_QuestionDialog2, Language.Language.msg_information_caption, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
+					if (System.Windows.Forms.MessageBox.Show(Language.Language.OutlookNavInteraction_QuestionDialog1 + targetFileInfo.Name + Language.Language.OutlookNavInteraction_QuestionDialog2, Language.Language.msg_information_caption, System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
 					{
-						fileInfo.CopyTo(text2, true);
-						fileInfo2.CreationTime = fileInfo.CreationTime;
+						sourceFileInfo.CopyTo(tempFilePath, true);
+						targetFileInfo.CreationTime = sourceFileInfo.CreationTime;
 					}
 					else
 					{
 						operationResult.Succes = false;
-						operationResult.AddMessage(Language.Language.OutlookNavInteraction_QuestionDialog1 + fileInfo2.Name + Language.Language.OutlookNavInteractionErrorMessage3);
+						operationResult.AddMessage(Language.Language.OutlookNavInteraction_QuestionDialog1 + targetFileInfo.Name + Language.Language.OutlookNavInteractionErrorMessage3);
 						return operationResult;
 					}
 				}
 				else
 				{
-					fileInfo.CopyTo(text2);
-					fileInfo2.CreationTime = fileInfo.CreationTime;
+					sourceFileInfo.CopyTo(tempFilePath);
+					targetFileInfo.CreationTime = sourceFileInfo.CreationTime;
 				}
 			}
-			string text3 = "";
+			string internetMessageId = "";
 			try
 			{
 				if (item.Type == JournalizationItem.ItemType.Email)
@@ -73,29 +73,29 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 					{
 						// This reads the transport headers. Failures are ignored, and the stored
 						// mail item is then tried as a fallback.
-						text3 = (string)mailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E");
+						internetMessageId = (string)mailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E");
 					}
 				}
 			}
 			catch
 			{
 			}
-			if (string.IsNullOrEmpty(text3) && item.Type == JournalizationItem.ItemType.Email && JournalizationRepository.IsJournalizationMail(item))
+			if (string.IsNullOrEmpty(internetMessageId) && item.Type == JournalizationItem.ItemType.Email && JournalizationRepository.IsJournalizationMail(item))
 			{
-				MailItem mailItem2 = JournalizationRepository.GetMailItem(item);
-				if (mailItem2 != null)
+				MailItem storedMailItem = JournalizationRepository.GetMailItem(item);
+				if (storedMailItem != null)
 				{
-					text3 = (string)mailItem2.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E");
+					internetMessageId = (string)storedMailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x007D001E");
 				}
 			}
-			if (!string.IsNullOrEmpty(text3))
+			if (!string.IsNullOrEmpty(internetMessageId))
 			{
-				text3 = text3.Replace("\n", "").Replace("\r", "");
+				internetMessageId = internetMessageId.Replace("\n", "").Replace("\r", "");
 				// Keeps only the text after "Message-ID: <" up to the next ">". If the marker is
 				// missing, the identifier is left empty.
-				int num = text3.IndexOf("Message-ID: <", StringComparison.OrdinalIgnoreCase);
-				text3 = (num < 0) ? "" : text3.Substring(num + "Message-ID: <".Length);
-				text3 = text3.Split(new char[]
+				int markerIndex = internetMessageId.IndexOf("Message-ID: <", StringComparison.OrdinalIgnoreCase);
+				internetMessageId = (markerIndex < 0) ? "" : internetMessageId.Substring(markerIndex + "Message-ID: <".Length);
+				internetMessageId = internetMessageId.Split(new char[]
 				{
 					'>'
 				})[0];
@@ -130,24 +130,24 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			LocalCache.PersistQueue();
 			try
 			{
-				string text4 = Convert.ToBase64String(File.ReadAllBytes(item.TempFileName));
+				string contentB64 = Convert.ToBase64String(File.ReadAllBytes(item.TempFileName));
 				NAVService navservice = new NAVService();
 				if (item.Subject == null)
 				{
 					item.Subject = "";
 				}
-				string text5 = item.Subject;
-				if (text5.Length > 248)
+				string subject = item.Subject;
+				if (subject.Length > 248)
 				{
-					text5 = text5.Substring(0, 248);
+					subject = subject.Substring(0, 248);
 				}
 				DateTime dateTime = item.ReceivedDateTime.ToLocalTime();
 				// Formatting and then parsing the date drops sub-second precision. For example,
 				// 10:15:30.750 becomes 10:15:30.
-				DateTime dateTime2 = DateTime.ParseExact(dateTime.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), "dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture);
+				DateTime receivedTime = DateTime.ParseExact(dateTime.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), "dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture);
 				dateTime = item.SentOn;
-				DateTime dateTime3 = DateTime.ParseExact(dateTime.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), "dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture);
-				operationResult = navservice.CreateContactEntryInDMS(item.ContactNo, item.SenderEmailAddress, text5, item.TempFileName, dateTime2, item.ContactFolder, dateTime3, item.To, item.BCC, item.CC, item.NoOfEmailAttachments, item.ConversationtionTopic, text4, text3);
+				DateTime sentOn = DateTime.ParseExact(dateTime.ToString("dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture), "dd-MM-yy HH:mm:ss", CultureInfo.InvariantCulture);
+				operationResult = navservice.CreateContactEntryInDMS(item.ContactNo, item.SenderEmailAddress, subject, item.TempFileName, receivedTime, item.ContactFolder, sentOn, item.To, item.BCC, item.CC, item.NoOfEmailAttachments, item.ConversationtionTopic, contentB64, internetMessageId);
 			}
 			catch (System.Exception ex)
 			{
@@ -165,18 +165,18 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 					// failure here makes the result fail even though the upload succeeded.
 					Directory.GetParent(item.TempFileName).Delete(true);
 				}
-				catch (System.Exception ex2)
+				catch (System.Exception ex)
 				{
-					Helpers.TrackEvent("Error 528", ex2.Message);
+					Helpers.TrackEvent("Error 528", ex.Message);
 					operationResult = new OperationResult();
 					operationResult.Succes = false;
 					operationResult.AddMessage("Can't delete temp file local, file has been uploaded to sharepoint.");
 				}
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(queuedFilePath))
 				{
 					try
 					{
-						Directory.GetParent(text).Delete(true);
+						Directory.GetParent(queuedFilePath).Delete(true);
 					}
 					catch { }
 				}
