@@ -158,7 +158,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 			}
 			if (operationResult.Succes)
 			{
-				item.Destination = operationResult.MessageList.First<string>();
+				item.Destination = operationResult.MessageList.First();
 				try
 				{
 					// Removes the whole parent folder of the uploaded file, not just the file. A
