@@ -63,37 +63,37 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                                 // below then keeps the current instance and skips PersistQueue.
                                 using (FileStream myStream = new FileStream(xmlFilePath, FileMode.Open, FileAccess.Read))
                                 {
-                                    JournalizationQueue settings = (JournalizationQueue)mySerializer.Deserialize(myStream);
+                                    JournalizationQueue loadedQueue = (JournalizationQueue)mySerializer.Deserialize(myStream);
 
 
-                                    if (settings.Items.Where(i => i.Status == QueueItemStatus.Transferred) != null)
+                                    if (loadedQueue.Items.Where(i => i.Status == QueueItemStatus.Transferred) != null)
                                     {
                                         // Retention rule. With fewer than 100 transferred items,
                                         // those transferred more than 15 days ago are removed.
                                         // With 100 or more, every item transferred on an earlier
                                         // calendar day is removed. Example: an item transferred
                                         // yesterday at 23:59 goes in the second case.
-                                        if ( settings.Items.Where(i => i.Status == QueueItemStatus.Transferred).Count() < 100) //Slet alle transferreder der er ældre end 15 dage
+                                        if ( loadedQueue.Items.Where(i => i.Status == QueueItemStatus.Transferred).Count() < 100) //Slet alle transferreder der er ældre end 15 dage
                                         {
-                                            if (settings.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.AddDays(15) < DateTime.Now) != null)
+                                            if (loadedQueue.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.AddDays(15) < DateTime.Now) != null)
                                             {
                                                 // ToList takes a copy first, because removing from
                                                 // the collection while the live query enumerates it
                                                 // would throw.
-                                                foreach (JournalizationQueueItem itemToRemove in settings.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.AddDays(15) < DateTime.Now).ToList())
+                                                foreach (JournalizationQueueItem itemToRemove in loadedQueue.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.AddDays(15) < DateTime.Now).ToList())
                                                 {
-                                                    settings.Items.Remove(itemToRemove);
+                                                    loadedQueue.Items.Remove(itemToRemove);
                                                     LocalCache.DeleteDirectory(itemToRemove); //Fjern thumbnail med
                                                 }
                                             }
                                         }
                                         else // Slet alle transferreder der er ældre end 1 dag
                                         {
-                                            if (settings.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.Date.AddDays(1) <= DateTime.Today) != null)
+                                            if (loadedQueue.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.Date.AddDays(1) <= DateTime.Today) != null)
                                             {
-                                                foreach (JournalizationQueueItem itemToRemove in settings.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.Date.AddDays(1) <= DateTime.Today).ToList())
+                                                foreach (JournalizationQueueItem itemToRemove in loadedQueue.Items.Where(i => i.Status == QueueItemStatus.Transferred && i.Transferred.Date.AddDays(1) <= DateTime.Today).ToList())
                                                 {
-                                                    settings.Items.Remove(itemToRemove);
+                                                    loadedQueue.Items.Remove(itemToRemove);
                                                     LocalCache.DeleteDirectory(itemToRemove); //Fjern thumbnail med
                                                 }
                                             }
@@ -102,7 +102,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 
                                     // Replaces the instance, so code still holding the previous
                                     // instance keeps the old items.
-                                    instance = settings;
+                                    instance = loadedQueue;
                                 }
 
                                 // Saved straight after trimming, so removed entries do not
