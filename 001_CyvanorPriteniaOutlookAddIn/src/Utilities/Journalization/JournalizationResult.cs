@@ -16,22 +16,22 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
         /// </summary>
         public void ShowResult(string matterNo, string contactFolder, bool showTimeRegMsg, bool showTodoCreationMsg, bool showJournalizeMsg, bool journalized, string inErrorMessage)
         {
-            var strBuilder = new StringBuilder();
+            var message = new StringBuilder();
             if (!string.IsNullOrEmpty(matterNo))
             {
-                strBuilder.Append(Language.Language.Sagnr + matterNo + "\r\n");
-                strBuilder.Append("\r\n");
+                message.Append(Language.Language.Sagnr + matterNo + "\r\n");
+                message.Append("\r\n");
             }
 
             if (showTimeRegMsg)
-                strBuilder.Append(Language.Language.timeRegOK);
+                message.Append(Language.Language.timeRegOK);
             else
-                strBuilder.Append(Language.Language.timeRegNotSent);
+                message.Append(Language.Language.timeRegNotSent);
 
             if (showTodoCreationMsg)
-                strBuilder.Append(Language.Language.taskCreatedOk);
+                message.Append(Language.Language.taskCreatedOk);
             else
-                strBuilder.Append(Language.Language.taskCreatedNotSent);
+                message.Append(Language.Language.taskCreatedNotSent);
 
             if (showJournalizeMsg)
             {
@@ -39,20 +39,20 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                 {
                     if (string.IsNullOrEmpty(contactFolder))
                     {
-                        strBuilder.Append(Language.Language.JournalizingOk);
+                        message.Append(Language.Language.JournalizingOk);
                     }
                     else
                     {
-                        strBuilder.Append(Language.Language.JournalizingOkAndMoving + contactFolder + ".\r\n");
+                        message.Append(Language.Language.JournalizingOkAndMoving + contactFolder + ".\r\n");
                     }
                 }
                 else
                 {
-                    strBuilder.Append(Language.Language.OutlookNavInteraction_ErrorMessage1 + Environment.NewLine);
-                    strBuilder.Append(Language.Language.OutlookNavInteraction_ErrorMessage2 + Environment.NewLine + Environment.NewLine);
+                    message.Append(Language.Language.OutlookNavInteraction_ErrorMessage1 + Environment.NewLine);
+                    message.Append(Language.Language.OutlookNavInteraction_ErrorMessage2 + Environment.NewLine + Environment.NewLine);
 
                     if (!string.IsNullOrEmpty(inErrorMessage))
-                        strBuilder.Append(inErrorMessage);
+                        message.Append(inErrorMessage);
                 }
             }
 
@@ -60,7 +60,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
             // three flags false and an error message given, nothing is shown.
             if ((showTimeRegMsg || showTodoCreationMsg || showJournalizeMsg) || string.IsNullOrEmpty(inErrorMessage))
             {
-                MessageBox.Show(strBuilder.ToString(), "Message ID:157 " + Language.Language.Pritenia, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                MessageBox.Show(message.ToString(), "Message ID:157 " + Language.Language.Pritenia, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
     }
