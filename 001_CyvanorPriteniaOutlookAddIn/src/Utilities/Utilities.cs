@@ -151,7 +151,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
         {
             // With no description, the original text is used as it is, and both branches are then
             // cleaned of illegal characters.
-            string journalizationWordFilename = "";
+            string fileName = "";
 
             if (!string.IsNullOrEmpty(journalizationItem.Description))
             {
@@ -161,22 +161,22 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
                 if (!ExtensionExists(journalizationItem.Description).Succes)
                 {
                     var extension = WPFutil.GetExtensionFromFileName(journalizationItem.OriginalTxt);
-                    journalizationWordFilename = journalizationItem.Description + extension;
+                    fileName = journalizationItem.Description + extension;
                 }
                 else
                 {
-                    journalizationWordFilename = journalizationItem.Description;
+                    fileName = journalizationItem.Description;
                 }
             }
             else
             {
-                journalizationWordFilename = journalizationItem.OriginalTxt;
+                fileName = journalizationItem.OriginalTxt;
             }
 
             //Clean filename
-            journalizationWordFilename = RemoveIllegalCharacters(journalizationWordFilename);
+            fileName = RemoveIllegalCharacters(fileName);
 
-            return journalizationWordFilename;
+            return fileName;
         }
 
 
@@ -377,8 +377,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
 
             try
             {
-                var extension = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(fileExtension);
-                if (extension == null)
+                var extensionKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(fileExtension);
+                if (extensionKey == null)
                 {
                     result.Succes = false;
                     result.AddMessage(Language.Language.ExtensionMsgNoRecordInRegistry);
@@ -576,8 +576,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
 
             try
             {
-                string foundkey = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\" + ProgName;
-                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(foundkey))
+                string keyPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\" + ProgName;
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(keyPath))
                 {
                     if (key != null)
                     {
