@@ -102,10 +102,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities
                     Logging.Info("save attachement to newfilename");
 
                     oAttachement.SaveAsFile(tempattachmentfilename);
-                    FileInfo fileinf1 = new FileInfo(tempattachmentfilename);
-                    FileInfo fileinf2 = new FileInfo(newfilename);
+                    FileInfo savedAttachmentInfo = new FileInfo(tempattachmentfilename);
+                    FileInfo existingFileInfo = new FileInfo(newfilename);
 
-                    bool ret = fileinf1.Length != fileinf2.Length;
+                    bool ret = savedAttachmentInfo.Length != existingFileInfo.Length;
 
 
                     if (File.Exists(tempattachmentfilename))
