@@ -193,9 +193,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                             File.Copy(item, newFilePath, true);
                             eMail = app.Session.OpenSharedItem(newFilePath);
                             var jourItemList = EmailToJournalizationItemList(eMail, false, false);
-                            foreach (var journalizationItem1 in jourItemList)
+                            foreach (var mailOrAttachment in jourItemList)
                             {
-                                journalizationItemList.Add(journalizationItem1);
+                                journalizationItemList.Add(mailOrAttachment);
                             }
                             // On success the mail and its attachments replace the file entry. Any
                             // failure falls through to the catch and adds the file as a plain File
@@ -695,7 +695,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
         private void SaveMail(MailItem oMail, JournalizationItem journalizationItem, out string errorMsg, out bool journalized, bool useAsync = false, string queueId = "")
         {
             errorMsg = string.Empty;
-            var journalizationItemDescription2 = "";
+            var mailDescription = "";
 
             try
             {
@@ -714,42 +714,42 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                         // description keeps characters 0–247.
                         if (journalizationItem.Description.Length > 248)
                         {
-                            journalizationItemDescription2 = journalizationItem.Description.Substring(0, 248);
+                            mailDescription = journalizationItem.Description.Substring(0, 248);
                         }
                         else
                         {
-                            journalizationItemDescription2 = journalizationItem.Description;
+                            mailDescription = journalizationItem.Description;
                         }
                     }
                     else
                     {
                         if (oMail.Subject.Length > 248)
                         {
-                            journalizationItemDescription2 = oMail.Subject.Substring(0, 248);
+                            mailDescription = oMail.Subject.Substring(0, 248);
                         }
                         else
                         {
-                            journalizationItemDescription2 = oMail.Subject;
+                            mailDescription = oMail.Subject;
                         }
                     }
 
                     //Subject should not be a default value of description (new/attachment)
-                    if (journalizationItemDescription2 == Language.Language.main_MAILSDTXT)
+                    if (mailDescription == Language.Language.main_MAILSDTXT)
                     {
-                        journalizationItemDescription2 = oMail.Subject;
+                        mailDescription = oMail.Subject;
                     }
                 }
                 catch (Exception ex)
                 {
-                    journalizationItemDescription2 = Language.Language.MailEmptySubject;
+                    mailDescription = Language.Language.MailEmptySubject;
                 }
 
                 //Make sure that email subject is set
-                if (string.IsNullOrEmpty(journalizationItemDescription2))
-                    journalizationItemDescription2 = Language.Language.MailEmptySubject;
+                if (string.IsNullOrEmpty(mailDescription))
+                    mailDescription = Language.Language.MailEmptySubject;
 
                 var operationResult = new OperationResult();
-                operationResult = LocalCache.QueueMail(journalizationItem, oMail, journalizationItemDescription2, journalizationItem.ContactNo, journalizationItem.SaveOnMatter, journalizationItem.ContactFolder, queueId);
+                operationResult = LocalCache.QueueMail(journalizationItem, oMail, mailDescription, journalizationItem.ContactNo, journalizationItem.SaveOnMatter, journalizationItem.ContactFolder, queueId);
 
                 journalized = operationResult.Succes;
 
