@@ -42,7 +42,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Repository
         {
             if (usageCategory != null)
             {
-                IEnumerable<WorkTypes> IEWorkTypes = WorkTypes.Cast<WorkTypes>().Where(wt => wt.UsageCategoryCode == usageCategory);
+                IEnumerable<WorkTypes> IEWorkTypes = WorkTypes.Where(wt => wt.UsageCategoryCode == usageCategory);
                 List<WorkTypes> workTypes = new List<WorkTypes>();
                 workTypes.AddRange(IEWorkTypes);
 
