@@ -55,8 +55,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
 
                             try
                             {
-                                XmlDocument doc = new XmlDocument();
-
                                 XmlSerializer mySerializer = new XmlSerializer(typeof(JournalizationQueue));
 
                                 // FileMode.Open throws when queue.xml does not exist. The catch
