@@ -27,12 +27,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
       if (NAVService.Employees != null)
         return NAVService.Employees;
       string key = "employees";
-      string str = MemoryCacheForAddin.Instance.Get<string>(key);
+      string jsonString = MemoryCacheForAddin.Instance.Get<string>(key);
       try
       {
         // The raw JSON string is cached rather than the parsed list, so a cache hit skips only the
         // HTTP call and not the parsing.
-        if (string.IsNullOrWhiteSpace(str))
+        if (string.IsNullOrWhiteSpace(jsonString))
         {
           IRestResponse response = await this.GetPageApiResponseAsync(key, "status", "active", "");
           // An expired login is renewed by forcing a new token and then calling this method again
@@ -44,10 +44,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
           }
           if (!response.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-          str = response.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) str, Helpers.GetExpireTime(ExpireTime.Minutes30));
+          jsonString = response.Content;
+          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes30));
         }
-        List<Employee> payload = JsonConvert.DeserializeObject<OdataResponse<Employee>>(str).Payload;
+        List<Employee> payload = JsonConvert.DeserializeObject<OdataResponse<Employee>>(jsonString).Payload;
         // An empty result never replaces the static list. That keeps the previous employees, or
         // null on the first call, so the next call asks the server again.
         if (payload.Count<Employee>() > 0)
@@ -67,10 +67,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
       if (NAVService.Employees != null)
         return NAVService.Employees;
       string key = "employees";
-      string str = MemoryCacheForAddin.Instance.Get<string>(key);
+      string jsonString = MemoryCacheForAddin.Instance.Get<string>(key);
       try
       {
-        if (string.IsNullOrWhiteSpace(str))
+        if (string.IsNullOrWhiteSpace(jsonString))
         {
           // The sync version passes the filter as a ready-made OData query string. The async
           // version passes the field and value separately.
@@ -82,10 +82,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
           }
           if (!apiResponse.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
-          str = apiResponse.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) str, Helpers.GetExpireTime(ExpireTime.Minutes30));
+          jsonString = apiResponse.Content;
+          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes30));
         }
-        List<Employee> payload = JsonConvert.DeserializeObject<OdataResponse<Employee>>(str).Payload;
+        List<Employee> payload = JsonConvert.DeserializeObject<OdataResponse<Employee>>(jsonString).Payload;
         if (payload.Count<Employee>() > 0)
           NAVService.Employees = payload;
       }
@@ -103,10 +103,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
       if (NAVService.MyMatters != null && !NAVService.ReloadMyMatters)
         return NAVService.MyMatters;
       string key = "myMatters";
-      string str = MemoryCacheForAddin.Instance.Get<string>(key);
+      string jsonString = MemoryCacheForAddin.Instance.Get<string>(key);
       try
       {
-        if (string.IsNullOrWhiteSpace(str))
+        if (string.IsNullOrWhiteSpace(jsonString))
         {
           IRestResponse apiResponse = this.GetPageApiResponse(key, "", "");
           if (Helpers.IsUnauthorized(apiResponse) && !NAVService.renewingAfterUnauthorized.Value)
@@ -116,11 +116,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
           }
           if (!apiResponse.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
-          str = apiResponse.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) str, Helpers.GetExpireTime(ExpireTime.Minutes10));
+          jsonString = apiResponse.Content;
+          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes10));
         }
         // Unlike employees, an empty matter list does replace the static list.
-        NAVService.MyMatters = JsonConvert.DeserializeObject<OdataResponse<MyMatter>>(str).Payload;
+        NAVService.MyMatters = JsonConvert.DeserializeObject<OdataResponse<MyMatter>>(jsonString).Payload;
       }
       catch (Exception ex)
       {
@@ -134,23 +134,23 @@ namespace Cyvanor.Pritenia.Outlook.Service
       if (NAVService.MyMatters != null && !NAVService.ReloadMyMatters)
         return NAVService.MyMatters;
       string key = "myMatters";
-      string str = MemoryCacheForAddin.Instance.Get<string>(key);
+      string jsonString = MemoryCacheForAddin.Instance.Get<string>(key);
       try
       {
-        if (string.IsNullOrWhiteSpace(str))
+        if (string.IsNullOrWhiteSpace(jsonString))
         {
-          IRestResponse pageApiResponseAsync = await this.GetPageApiResponseAsync(key);
-          if (Helpers.IsUnauthorized(pageApiResponseAsync) && !NAVService.renewingAfterUnauthorized.Value)
+          IRestResponse response = await this.GetPageApiResponseAsync(key);
+          if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
           {
             NAVService.token = new UserSetupHandler().GetToken(true);
             return await NAVService.RetryAfterUnauthorized(() => this.GetMyMattersAsync());
           }
-          if (!pageApiResponseAsync.IsSuccessful)
-            throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(pageApiResponseAsync.Content).Error.Message);
-          str = pageApiResponseAsync.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) str, Helpers.GetExpireTime(ExpireTime.Minutes10));
+          if (!response.IsSuccessful)
+            throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
+          jsonString = response.Content;
+          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes10));
         }
-        NAVService.MyMatters = JsonConvert.DeserializeObject<OdataResponse<MyMatter>>(str).Payload;
+        NAVService.MyMatters = JsonConvert.DeserializeObject<OdataResponse<MyMatter>>(jsonString).Payload;
       }
       catch (Exception ex)
       {
@@ -167,19 +167,19 @@ namespace Cyvanor.Pritenia.Outlook.Service
         return NAVService.LastMatters;
       try
       {
-        IRestResponse pageApiResponseAsync = await this.GetPageApiResponseAsync("lastMatters");
-        if (Helpers.IsUnauthorized(pageApiResponseAsync) && !NAVService.renewingAfterUnauthorized.Value)
+        IRestResponse response = await this.GetPageApiResponseAsync("lastMatters");
+        if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
           NAVService.token = new UserSetupHandler().GetToken(true);
           return await NAVService.RetryAfterUnauthorized(() => this.GetLastMattersAsync());
         }
-        if (!pageApiResponseAsync.IsSuccessful)
-          throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(pageApiResponseAsync.Content).Error.Message);
+        if (!response.IsSuccessful)
+          throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
         // The list is sorted newest first by TimeStamp, so callers can take the head of the list
         // as the most recent matter.
-        List<LastMatters> list = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(pageApiResponseAsync.Content).Payload.OrderByDescending<LastMatters, DateTime>((Func<LastMatters, DateTime>) (o => o.TimeStamp)).ToList<LastMatters>();
-        if (list.Count<LastMatters>() > 0)
-          NAVService.LastMatters = list;
+        List<LastMatters> lastMatters = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(response.Content).Payload.OrderByDescending<LastMatters, DateTime>((Func<LastMatters, DateTime>) (o => o.TimeStamp)).ToList<LastMatters>();
+        if (lastMatters.Count<LastMatters>() > 0)
+          NAVService.LastMatters = lastMatters;
         // The reload flag is cleared even when the server returns no rows, so an empty answer
         // keeps the old list until a reload is flagged again.
         NAVService.ReloadLastMatters = false;
@@ -205,9 +205,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
         }
         if (!apiResponse.IsSuccessful)
           throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
-        List<LastMatters> list = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(apiResponse.Content).Payload.OrderByDescending<LastMatters, DateTime>((Func<LastMatters, DateTime>) (o => o.TimeStamp)).ToList<LastMatters>();
-        if (list.Count<LastMatters>() > 0)
-          NAVService.LastMatters = list;
+        List<LastMatters> lastMatters = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(apiResponse.Content).Payload.OrderByDescending<LastMatters, DateTime>((Func<LastMatters, DateTime>) (o => o.TimeStamp)).ToList<LastMatters>();
+        if (lastMatters.Count<LastMatters>() > 0)
+          NAVService.LastMatters = lastMatters;
         NAVService.ReloadLastMatters = false;
       }
       catch (Exception ex)
@@ -411,32 +411,32 @@ namespace Cyvanor.Pritenia.Outlook.Service
           throw new Exception("Get UploadID failed");
         // Each chunk is 800,000 Base64 characters, which is about 600,000 decoded bytes. This is a
         // different measure from the 800,000-byte limit that chose this path.
-        int num = 800000;
+        int chunkSize = 800000;
         _ = new System.IO.BinaryReader((Stream) new MemoryStream(Convert.FromBase64String(contentB64))).BaseStream.Length;
         string Chunk = string.Empty;
         // The chunk count is a ceiling division over the Base64 text, not the decoded bytes. For
         // 1,900,000 characters: 1,900,000 / 800,000 = 2 with 300,000 left over, so three chunks
         // are sent.
-        long num1 = (long) (contentB64.Length / num);
-        if (contentB64.Length % num > 0)
-          ++num1;
-        for (int index = 0; (long) index < num1; ++index)
+        long chunkCount = (long) (contentB64.Length / chunkSize);
+        if (contentB64.Length % chunkSize > 0)
+          ++chunkCount;
+        for (int index = 0; (long) index < chunkCount; ++index)
         {
-          // val1 is how far the end of this chunk would run past the end of the string. If it is
+          // overrun is how far the end of this chunk would run past the end of the string. If it is
           // zero or negative, a full 800,000-character chunk fits. For 1,900,000 characters, index
           // 0 gives -1,100,000 (full chunk) and index 2 gives 500,000 (short chunk).
-          int val1 = num * (index + 1) - contentB64.Length;
-          if (Math.Min(num, val1) <= 0)
+          int overrun = chunkSize * (index + 1) - contentB64.Length;
+          if (Math.Min(chunkSize, overrun) <= 0)
           {
-            Chunk = contentB64.Substring(index * num, num);
+            Chunk = contentB64.Substring(index * chunkSize, chunkSize);
           }
           else
           {
             // The last chunk takes whatever is left. For 1,900,000 characters at index 2, that is
             // 1,900,000 - 1,600,000 = 300,000 characters. When the length is an exact multiple of
-            // 800,000, val1 is 0 on the last pass, so this branch is never reached.
-            int num2 = contentB64.Length - num * index;
-            Chunk = contentB64.Substring(index * num, num2);
+            // 800,000, overrun is 0 on the last pass, so this branch is never reached.
+            int lastChunkLength = contentB64.Length - chunkSize * index;
+            Chunk = contentB64.Substring(index * chunkSize, lastChunkLength);
           }
           // Chunks must go up in order under one upload id, because the final request refers to
           // the upload only by that id. One failed chunk aborts the whole filing, and no entry is
