@@ -45,12 +45,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
           if (!response.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
           jsonString = response.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes30));
+          MemoryCacheForAddin.Instance.Set(key, jsonString, Helpers.GetExpireTime(ExpireTime.Minutes30));
         }
         List<Employee> payload = JsonConvert.DeserializeObject<OdataResponse<Employee>>(jsonString).Payload;
         // An empty result never replaces the static list. That keeps the previous employees, or
         // null on the first call, so the next call asks the server again.
-        if (payload.Count<Employee>() > 0)
+        if (payload.Count() > 0)
           NAVService.Employees = payload;
       }
       catch (Exception ex)
@@ -83,10 +83,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
           if (!apiResponse.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
           jsonString = apiResponse.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes30));
+          MemoryCacheForAddin.Instance.Set(key, jsonString, Helpers.GetExpireTime(ExpireTime.Minutes30));
         }
         List<Employee> payload = JsonConvert.DeserializeObject<OdataResponse<Employee>>(jsonString).Payload;
-        if (payload.Count<Employee>() > 0)
+        if (payload.Count() > 0)
           NAVService.Employees = payload;
       }
       catch (Exception ex)
@@ -117,7 +117,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
           if (!apiResponse.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
           jsonString = apiResponse.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes10));
+          MemoryCacheForAddin.Instance.Set(key, jsonString, Helpers.GetExpireTime(ExpireTime.Minutes10));
         }
         // Unlike employees, an empty matter list does replace the static list.
         NAVService.MyMatters = JsonConvert.DeserializeObject<OdataResponse<MyMatter>>(jsonString).Payload;
@@ -148,7 +148,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
           if (!response.IsSuccessful)
             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
           jsonString = response.Content;
-          MemoryCacheForAddin.Instance.Set(key, (object) jsonString, Helpers.GetExpireTime(ExpireTime.Minutes10));
+          MemoryCacheForAddin.Instance.Set(key, jsonString, Helpers.GetExpireTime(ExpireTime.Minutes10));
         }
         NAVService.MyMatters = JsonConvert.DeserializeObject<OdataResponse<MyMatter>>(jsonString).Payload;
       }
@@ -177,8 +177,8 @@ namespace Cyvanor.Pritenia.Outlook.Service
           throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
         // The list is sorted newest first by TimeStamp, so callers can take the head of the list
         // as the most recent matter.
-        List<LastMatters> lastMatters = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(response.Content).Payload.OrderByDescending<LastMatters, DateTime>((Func<LastMatters, DateTime>) (o => o.TimeStamp)).ToList<LastMatters>();
-        if (lastMatters.Count<LastMatters>() > 0)
+        List<LastMatters> lastMatters = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(response.Content).Payload.OrderByDescending(o => o.TimeStamp).ToList();
+        if (lastMatters.Count() > 0)
           NAVService.LastMatters = lastMatters;
         // The reload flag is cleared even when the server returns no rows, so an empty answer
         // keeps the old list until a reload is flagged again.
@@ -205,8 +205,8 @@ namespace Cyvanor.Pritenia.Outlook.Service
         }
         if (!apiResponse.IsSuccessful)
           throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(apiResponse.Content).Error.Message);
-        List<LastMatters> lastMatters = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(apiResponse.Content).Payload.OrderByDescending<LastMatters, DateTime>((Func<LastMatters, DateTime>) (o => o.TimeStamp)).ToList<LastMatters>();
-        if (lastMatters.Count<LastMatters>() > 0)
+        List<LastMatters> lastMatters = JsonConvert.DeserializeObject<OdataResponse<LastMatters>>(apiResponse.Content).Payload.OrderByDescending(o => o.TimeStamp).ToList();
+        if (lastMatters.Count() > 0)
           NAVService.LastMatters = lastMatters;
         NAVService.ReloadLastMatters = false;
       }
@@ -241,7 +241,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
         NAVService.AddAuthHeaderToClient(request);
-        request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
+        request.AddParameter("application/json", JsonConvert.SerializeObject(data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
@@ -289,7 +289,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         // The user's language is sent so that the server can produce language-dependent document
         // content.
         request.AddHeader("Accept-Language", this.GetUserSetup().Language);
-        request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
+        request.AddParameter("application/json", JsonConvert.SerializeObject(data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
@@ -335,7 +335,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
         NAVService.AddAuthHeaderToClient(request);
-        request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
+        request.AddParameter("application/json", JsonConvert.SerializeObject(data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
@@ -377,7 +377,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
       // The size test decodes the Base64 and compares the byte count, so a payload of exactly
       // 800,000 bytes still goes the single-request route. Invalid Base64 throws a FormatException
       // here, before either route is tried.
-      if ((long) Convert.FromBase64String(contentB64).Length <= 800000L)
+      if (Convert.FromBase64String(contentB64).Length <= 800000L)
         return this.CreateContactEntryInDMSWithIDSmallFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC, emailAttachmentCount, emailConversationTopic, contentB64, internetMessageId);
       return this.CreateContactEntryInDMSLargeFiles(contactNo, emailFrom, subject, emailFileName, receivedTime, folderName, sentOn, emailTo, emailBCC, emailCC, emailAttachmentCount, emailConversationTopic, contentB64);
     }
@@ -400,8 +400,8 @@ namespace Cyvanor.Pritenia.Outlook.Service
       OperationResult operationResult = new OperationResult();
       // Only the part after the last backslash is kept, so a full Windows path becomes a bare file
       // name. A name with no backslash is sent unchanged.
-      if (emailFileName.Contains<char>('\\'))
-        emailFileName = emailFileName.Split('\\').Last<string>();
+      if (emailFileName.Contains('\\'))
+        emailFileName = emailFileName.Split('\\').Last();
       try
       {
         // The chunks and the final entry are all tied to this id. A negative value means no upload
@@ -412,15 +412,15 @@ namespace Cyvanor.Pritenia.Outlook.Service
         // Each chunk is 800,000 Base64 characters, which is about 600,000 decoded bytes. This is a
         // different measure from the 800,000-byte limit that chose this path.
         int chunkSize = 800000;
-        _ = new System.IO.BinaryReader((Stream) new MemoryStream(Convert.FromBase64String(contentB64))).BaseStream.Length;
+        _ = new System.IO.BinaryReader(new MemoryStream(Convert.FromBase64String(contentB64))).BaseStream.Length;
         string Chunk = string.Empty;
         // The chunk count is a ceiling division over the Base64 text, not the decoded bytes. For
         // 1,900,000 characters: 1,900,000 / 800,000 = 2 with 300,000 left over, so three chunks
         // are sent.
-        long chunkCount = (long) (contentB64.Length / chunkSize);
+        long chunkCount = contentB64.Length / chunkSize;
         if (contentB64.Length % chunkSize > 0)
           ++chunkCount;
-        for (int index = 0; (long) index < chunkCount; ++index)
+        for (int index = 0; index < chunkCount; ++index)
         {
           // overrun is how far the end of this chunk would run past the end of the string. If it is
           // zero or negative, a full 800,000-character chunk fits. For 1,900,000 characters, index
@@ -473,7 +473,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
         NAVService.AddAuthHeaderToClient(request);
-        request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
+        request.AddParameter("application/json", JsonConvert.SerializeObject(data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         // When the login has expired, a new token is fetched and the whole upload is repeated from
         // the start, including a new upload id and every chunk.
@@ -515,8 +515,8 @@ namespace Cyvanor.Pritenia.Outlook.Service
       string contentB64)
     {
       OperationResult operationResult = new OperationResult();
-      if (emailFileName.Contains<char>('\\'))
-        emailFileName = emailFileName.Split('\\').Last<string>();
+      if (emailFileName.Contains('\\'))
+        emailFileName = emailFileName.Split('\\').Last();
       try
       {
         if (subject.EndsWith(".msg"))
@@ -544,7 +544,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
         restClient.Timeout = -1;
         RestRequest request = new RestRequest(Method.POST);
         NAVService.AddAuthHeaderToClient(request);
-        request.AddParameter("application/json", (object) JsonConvert.SerializeObject((object) data), ParameterType.RequestBody);
+        request.AddParameter("application/json", JsonConvert.SerializeObject(data), ParameterType.RequestBody);
         IRestResponse response = restClient.Execute(request);
         if (Helpers.IsUnauthorized(response) && !NAVService.renewingAfterUnauthorized.Value)
         {
@@ -558,7 +558,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
           // After a successful filing, the cached "contactEntriesInDMS" entry is overwritten with
           // an empty string. Readers that treat an empty string as a cache miss will then fetch
           // fresh data.
-          MemoryCacheForAddin.Instance.Set("contactEntriesInDMS", (object) "", Helpers.GetExpireTime(ExpireTime.Minutes60));
+          MemoryCacheForAddin.Instance.Set("contactEntriesInDMS", "", Helpers.GetExpireTime(ExpireTime.Minutes60));
           return operationResult;
         }
         operationResult.Succes = false;
