@@ -24,7 +24,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
         public List<DMSSearchLine> DMSSearchLines(int searchEntryNo)
         {
-            List<DMSSearchLine> serial = new List<DMSSearchLine>();
+            List<DMSSearchLine> searchLines = new List<DMSSearchLine>();
             try
             {
                 var restResponse = this.GetPageApiResponse("dmsSearchLines", "?$filter=searchEntryNo eq " + searchEntryNo, "");
@@ -46,7 +46,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 Helpers.ErrorMessage(e.Message, "728", "dmsSearchLines");
             }
 
-            return serial;
+            return searchLines;
         }
 
         public int SearchDMS(SearchDMS searchDMS)
@@ -169,18 +169,18 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
         public List<ContactPersons> GetContactPersons(string contactNo)
         {
-            List<ContactPersons> obj = new List<ContactPersons>();
+            List<ContactPersons> contactPersons = new List<ContactPersons>();
 
             var client = new RestClient(GetBCCodeUnitUrl("PriteniaWSContactFunctions", "BuildContactPersons"));
             client.Timeout = -1;
             var request = new RestRequest(Method.POST);
             AddAuthHeaderToClient(request);
-            BuildContactPersons stringContents = new BuildContactPersons
+            BuildContactPersons postBody = new BuildContactPersons
             {
                 ContactNo = contactNo
             };
 
-            request.AddParameter("application/json", JsonConvert.SerializeObject(stringContents), ParameterType.RequestBody);
+            request.AddParameter("application/json", JsonConvert.SerializeObject(postBody), ParameterType.RequestBody);
 
             var restResponse = client.Execute(request);
             if (Helpers.IsUnauthorized(restResponse) && !renewingAfterUnauthorized.Value)
@@ -208,7 +208,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (!contactsResponse.IsSuccessful)
                     throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(contactsResponse.Content).Error.Message);
 
-                List<ContactPersons> response1 = JsonConvert.DeserializeObject<OdataResponse<ContactPersons>>(contactsResponse.Content).Payload;
+                List<ContactPersons> personsByContactNo = JsonConvert.DeserializeObject<OdataResponse<ContactPersons>>(contactsResponse.Content).Payload;
 
                 contactsResponse = this.GetPageApiResponse("contactPersons", "?$filter=companyNo eq '" + EscapeODataLiteral(contactNo) + "'", "");
                 if (Helpers.IsUnauthorized(contactsResponse) && !renewingAfterUnauthorized.Value)
@@ -220,21 +220,21 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (!contactsResponse.IsSuccessful)
                     throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(contactsResponse.Content).Error.Message);
 
-                List<ContactPersons> response2 = JsonConvert.DeserializeObject<OdataResponse<ContactPersons>>(contactsResponse.Content).Payload;
+                List<ContactPersons> personsByCompanyNo = JsonConvert.DeserializeObject<OdataResponse<ContactPersons>>(contactsResponse.Content).Payload;
 
                 // Merges the two lookups without duplicates: rows found by contactNo are kept only
                 // if their Id is not also in the companyNo result, then every companyNo row is
                 // appended. For example, contactNo rows {A, B} and companyNo rows {B, C} give {A,
                 // B, C}, with B taken from the companyNo result.
-                List<ContactPersons> list = response1.Where<ContactPersons>((Func<ContactPersons, bool>)(i => !((IEnumerable<string>)response2.Select<ContactPersons, string>((Func<ContactPersons, string>)(x => x.Id)).ToArray<string>()).Contains<string>(i.Id))).Concat<ContactPersons>((IEnumerable<ContactPersons>)response2).ToList<ContactPersons>();
-                if (list.Count > 0)
-                    obj = list;
+                List<ContactPersons> merged = personsByContactNo.Where<ContactPersons>((Func<ContactPersons, bool>)(i => !((IEnumerable<string>)personsByCompanyNo.Select<ContactPersons, string>((Func<ContactPersons, string>)(x => x.Id)).ToArray<string>()).Contains<string>(i.Id))).Concat<ContactPersons>((IEnumerable<ContactPersons>)personsByCompanyNo).ToList<ContactPersons>();
+                if (merged.Count > 0)
+                    contactPersons = merged;
             }
             catch (Exception e)
             {
                 Helpers.ErrorMessage(e.Message, "060", "BuildContactPersons");
             }
-            return obj;
+            return contactPersons;
         }
         public bool CreatePartyInformation(ref ContactSearch contactObj, out string errorMessage)
         {
@@ -390,9 +390,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
             // The people are first copied to a second list, because Remove can't be called on
             // contactPersons while the foreach below is walking through it. Rows marked Delete are
             // removed from the caller's collection only after the loop ends.
-            ObservableCollection<Pritenia.Outlook.Service.Factory.ContactPerson> removedPeople = new ObservableCollection<Pritenia.Outlook.Service.Factory.ContactPerson>();
+            ObservableCollection<Pritenia.Outlook.Service.Factory.ContactPerson> peopleCopy = new ObservableCollection<Pritenia.Outlook.Service.Factory.ContactPerson>();
             foreach (var contPer in contactPersons)
-                removedPeople.Add(contPer);
+                peopleCopy.Add(contPer);
 
             foreach (Pritenia.Outlook.Service.Factory.ContactPerson contPer in contactPersons)
             {
@@ -547,7 +547,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 }
             }
 
-            foreach (var contPer in removedPeople)
+            foreach (var contPer in peopleCopy)
             {
                 if (contPer.Delete)
                 {
