@@ -226,7 +226,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // if their Id is not also in the companyNo result, then every companyNo row is
                 // appended. For example, contactNo rows {A, B} and companyNo rows {B, C} give {A,
                 // B, C}, with B taken from the companyNo result.
-                List<ContactPersons> merged = personsByContactNo.Where<ContactPersons>((Func<ContactPersons, bool>)(i => !((IEnumerable<string>)personsByCompanyNo.Select<ContactPersons, string>((Func<ContactPersons, string>)(x => x.Id)).ToArray<string>()).Contains<string>(i.Id))).Concat<ContactPersons>((IEnumerable<ContactPersons>)personsByCompanyNo).ToList<ContactPersons>();
+                List<ContactPersons> merged = personsByContactNo.Where(i => !personsByCompanyNo.Select(x => x.Id).ToArray().Contains(i.Id)).Concat(personsByCompanyNo).ToList();
                 if (merged.Count > 0)
                     contactPersons = merged;
             }
@@ -303,7 +303,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             try
             {
                 var response = this.GetPageApiResponse("contactSearches", string.Format("?$filter=userId eq '{0}' and lineNo eq {1}",
-                    (object)EscapeODataLiteral(ShortUserId), (object)lineNo), "");
+                    EscapeODataLiteral(ShortUserId), lineNo), "");
                 if (Helpers.IsUnauthorized(response) && !renewingAfterUnauthorized.Value)
                 {
                     token = new UserSetupHandler().GetToken();
@@ -507,7 +507,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                         if (!contResult.IsSuccessful)
                             throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(contResult.Content).Error.Message);
                         
-                        Pritenia.Outlook.Service.Factory.ContactPerson contPersonToUpdate = JsonConvert.DeserializeObject<OdataResponse<Pritenia.Outlook.Service.Factory.ContactPerson>>(contResult.Content).Payload.ToList<Pritenia.Outlook.Service.Factory.ContactPerson>().FirstOrDefault<Pritenia.Outlook.Service.Factory.ContactPerson>();
+                        Pritenia.Outlook.Service.Factory.ContactPerson contPersonToUpdate = JsonConvert.DeserializeObject<OdataResponse<Pritenia.Outlook.Service.Factory.ContactPerson>>(contResult.Content).Payload.ToList().FirstOrDefault();
 
                         contPersonToUpdate.Address = contPer.Address;
                         contPersonToUpdate.Address2 = contPer.Address2;
