@@ -278,8 +278,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     // UpdateContact returns string.Empty when it fails, and it shows its own
                     // message box. Here that empty value is still stored and the method returns
                     // true.
-                    string contactNo = UpdateContact(contactObj.LineNo);
-                    contactObj.ContactNo = contactNo;
+                    contactObj.ContactNo = UpdateContact(contactObj.LineNo);
 
                     return true;
                 }
