@@ -27,10 +27,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             // The raw JSON of the last response is cached under the function name. The cache is
             // shared by every caller that uses the same key. The value is parsed again on every
             // call.
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             try
             {
-                if (string.IsNullOrWhiteSpace(cacheKey))
+                if (string.IsNullOrWhiteSpace(jsonString))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
                     if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
@@ -42,12 +42,12 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
+                    jsonString = response.Content;
                     // The expiry comes from Helpers.GetExpireTime. Until then, later calls skip
                     // the web request and read this string.
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
-                var interactionTemplates = JsonConvert.DeserializeObject<OdataResponse<InteractionTemplates>>(cacheKey).Payload;
+                var interactionTemplates = JsonConvert.DeserializeObject<OdataResponse<InteractionTemplates>>(jsonString).Payload;
                 if (interactionTemplates.Count() > 0)
                 {
                     // A non-empty filter keeps only templates with that exact MergeGroupCode, and
@@ -76,13 +76,13 @@ namespace Cyvanor.Pritenia.Outlook.Service
         {
             var functionName = "cyvanorLegalSetup";
             PriteniaSetup returnVal = new PriteniaSetup();
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             try
             {
                 // This method uses IsNullOrEmpty, while the others use IsNullOrWhiteSpace. A
                 // whitespace-only cached value is therefore parsed here instead of being fetched
                 // again.
-                if (string.IsNullOrEmpty(cacheKey))
+                if (string.IsNullOrEmpty(jsonString))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
                     if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
@@ -92,11 +92,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    jsonString = response.Content;
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
 
-                var aSetup = JsonConvert.DeserializeObject<OdataResponse<CyvanorLegalSetup>>(cacheKey).Payload;
+                var aSetup = JsonConvert.DeserializeObject<OdataResponse<CyvanorLegalSetup>>(jsonString).Payload;
                 if (aSetup.Count() > 0)
                 {
                     // Each row overwrites the previous one, so with several setup rows the last
@@ -125,10 +125,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
             // first fills it, and the others reuse that JSON until it expires.
             var functionName = "outlookSetup";
             string returnVal = "";
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             try
             {
-                if (string.IsNullOrWhiteSpace(cacheKey))
+                if (string.IsNullOrWhiteSpace(jsonString))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
                     if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
@@ -138,10 +138,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    jsonString = response.Content;
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
-                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(cacheKey).Payload;
+                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(jsonString).Payload;
                 if (setupOutlook.Count > 0)
                 {
                     foreach (var item in setupOutlook)
@@ -170,11 +170,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 return TimeDimensionString;
             }
             var functionName = "outlookSetup";
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             try
             {
                 string returnVal = "";
-                if (string.IsNullOrWhiteSpace(cacheKey))
+                if (string.IsNullOrWhiteSpace(jsonString))
                 {
                     // The async path calls GetPageApiResponseAsync with only the function name.
                     var response = await GetPageApiResponseAsync(functionName);
@@ -185,10 +185,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    jsonString = response.Content;
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
-                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(cacheKey).Payload;
+                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(jsonString).Payload;
                 if (setupOutlook.Count > 0)
                 {
                     if (!String.IsNullOrEmpty(setupOutlook[0].TimeRegistrationDimension))
@@ -217,11 +217,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
         {
 
             var functionName = "outlookSetup";
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             bool showSubFolders = false;
             try
             {
-                if (string.IsNullOrWhiteSpace(cacheKey))
+                if (string.IsNullOrWhiteSpace(jsonString))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
                     if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
@@ -231,10 +231,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    jsonString = response.Content;
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
-                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(cacheKey).Payload;
+                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(jsonString).Payload;
                 if (setupOutlook.Count > 0)
                 {
                     // Only the first row is read. If no row is found or the call fails, the result
@@ -263,11 +263,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 return TimeDimensionString;
             }
             var functionName = "outlookSetup";
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             try
             {
                 string returnVal = "";
-                if (string.IsNullOrWhiteSpace(cacheKey))
+                if (string.IsNullOrWhiteSpace(jsonString))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
                     if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
@@ -277,10 +277,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    jsonString = response.Content;
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
-                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(cacheKey).Payload;
+                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(jsonString).Payload;
                 if (setupOutlook.Count > 0)
                 {
                     if (!String.IsNullOrEmpty(setupOutlook[0].TimeRegistrationDimension))
@@ -307,11 +307,11 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 return HideEmployee;
             }
             var functionName = "outlookSetup";
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             try
             {
                 bool returnVal = false;
-                if (string.IsNullOrWhiteSpace(cacheKey))
+                if (string.IsNullOrWhiteSpace(jsonString))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
                     if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
@@ -321,10 +321,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    jsonString = response.Content;
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
-                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(cacheKey).Payload;
+                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(jsonString).Payload;
                 // The result is true whenever at least one setup row exists. No field of the row
                 // is checked.
                 if (setupOutlook.Count > 0)
@@ -349,10 +349,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
         {
             PriteniaOutlookSetup returnVal = new PriteniaOutlookSetup();
             var functionName = "outlookSetup";
-            string cacheKey = MemoryCacheForAddin.Instance.Get<string>(functionName);
+            string jsonString = MemoryCacheForAddin.Instance.Get<string>(functionName);
             try
             {
-                if (string.IsNullOrWhiteSpace(cacheKey))
+                if (string.IsNullOrWhiteSpace(jsonString))
                 {
                     var response = GetPageApiResponse(functionName, "", "");
                     if (response.IsUnauthorized() && !renewingAfterUnauthorized.Value)
@@ -362,10 +362,10 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     }
                     if (!response.IsSuccessful)
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                    cacheKey = response.Content;
-                    MemoryCacheForAddin.Instance.Set(functionName, cacheKey, Helpers.GetExpireTime());
+                    jsonString = response.Content;
+                    MemoryCacheForAddin.Instance.Set(functionName, jsonString, Helpers.GetExpireTime());
                 }
-                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(cacheKey).Payload;
+                var setupOutlook = JsonConvert.DeserializeObject<OdataResponse<OutlookSetup>>(jsonString).Payload;
                 if (setupOutlook.Count > 0)
                 {
                     foreach (var item in setupOutlook)
