@@ -478,8 +478,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // Folders and entries are read one after the other under the same contact filter.
                 // A zero-row result still yields an empty array, not null.
                 ContactFolder[] returnFolders = returnValFolders.Count() > 0 ? returnValFolders.ToArray() : new ContactFolder[0];
-                List<ContactEntry> returnEntries = returnValEntries;
-                return new Tuple<ContactFolder[], List<ContactEntry>>(returnFolders, returnEntries);
+                return new Tuple<ContactFolder[], List<ContactEntry>>(returnFolders, returnValEntries);
             }
             catch (Exception ex)
             {
@@ -538,8 +537,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 }
 
                 ContactFolder[] returnFolders = returnValFolders.Count() > 0 ? returnValFolders.ToArray() : new ContactFolder[0];
-                List<ContactEntry> returnEntries = returnValEntries;
-                return new Tuple<ContactFolder[], List<ContactEntry>>(returnFolders, returnEntries);
+                return new Tuple<ContactFolder[], List<ContactEntry>>(returnFolders, returnValEntries);
             }
             catch (Exception ex)
             {
