@@ -456,7 +456,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 }
 
 
-                List<Model.CustomerLedgerEntries> CustLedgerEntriesList = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.OdataResponse<Model.CustomerLedgerEntries>>(response.Content).Payload;
+                List<Model.CustomerLedgerEntries> jobEntries = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.OdataResponse<Model.CustomerLedgerEntries>>(response.Content).Payload;
 
                 // The second query fetches the customer's entries so that they can be merged with
                 // the job's own entries.
@@ -473,15 +473,15 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     throw new Exception(errormessage.Error.Message);
                 }
 
-                List<Model.CustomerLedgerEntries> CustLedgerEntriesList2 = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.OdataResponse<Model.CustomerLedgerEntries>>(response.Content).Payload;
+                List<Model.CustomerLedgerEntries> customerEntries = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.OdataResponse<Model.CustomerLedgerEntries>>(response.Content).Payload;
                 // Merge the two result sets keyed on Id. Job-query entries whose Id also appears
                 // in the customer query are dropped, and then every customer-query entry is
                 // appended, so a shared entry appears once, in its customer-query form. Example:
                 // job Ids {1, 2} and customer Ids {2, 3} give {1, 3, 2} in order 1, then 2 and 3
                 // from the customer list.
-                List<Model.CustomerLedgerEntries> CustLedgerEntriesList3 = CustLedgerEntriesList.Where(i => !CustLedgerEntriesList2.Select(x => x.Id).Contains(i.Id)).Concat(CustLedgerEntriesList2).ToList();
+                List<Model.CustomerLedgerEntries> mergedEntries = jobEntries.Where(i => !customerEntries.Select(x => x.Id).Contains(i.Id)).Concat(customerEntries).ToList();
 
-                if (CustLedgerEntriesList3.Count() > 0)
+                if (mergedEntries.Count() > 0)
                 {
                     var outlookSetup = GetUserSetup();
                     // Only a language of "da-dk" (compared case-insensitively) selects the
@@ -491,7 +491,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     if (outlookSetup.Language.ToLower() == "da-dk") dateFormat = "dd-mm-yyyy";
                     // The posting date is rewritten in place on each entry, so callers receive
                     // display strings rather than the raw value from the page.
-                    foreach (Model.CustomerLedgerEntries ent in CustLedgerEntriesList3)
+                    foreach (Model.CustomerLedgerEntries ent in mergedEntries)
                     {
                         // Entries with an empty or null posting date are left untouched, so no
                         // parse is attempted on them.
@@ -504,13 +504,13 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     // instead of the unfiltered list.
                     if (clientContactType == jobContactType || clientContactType == archivedContactType)
                     {
-                        if (CustLedgerEntriesList3.Where(i => i.JobNo == jobId).Count() > 0)
-                            return CustLedgerEntriesList3.Where(i => i.JobNo == jobId).ToArray();
+                        if (mergedEntries.Where(i => i.JobNo == jobId).Count() > 0)
+                            return mergedEntries.Where(i => i.JobNo == jobId).ToArray();
                     }
                     else
                     {
-                        if (CustLedgerEntriesList3.Where(i => i.CustomerNo == companyNo).Count() > 0)
-                            return CustLedgerEntriesList3.Where(i => i.CustomerNo == companyNo).ToArray();
+                        if (mergedEntries.Where(i => i.CustomerNo == companyNo).Count() > 0)
+                            return mergedEntries.Where(i => i.CustomerNo == companyNo).ToArray();
                     }
                 }
             }
