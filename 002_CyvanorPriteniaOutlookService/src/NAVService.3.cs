@@ -376,8 +376,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 }
                 // The codeunit wraps the note text in a single-value OData response, and only its
                 // payload string is returned.
-                var result = JsonConvert.DeserializeObject<OdataResponseSingle<string>>(response.Content);
-                return result.Payload;
+                return JsonConvert.DeserializeObject<OdataResponseSingle<string>>(response.Content).Payload;
             }
             catch (Exception ex)
             {
