@@ -47,10 +47,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // A failed response is expected to carry an OData error body. If it does not,
                 // deserialising it throws, and the catch below reports that exception instead.
                 if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                var temp = JsonConvert.DeserializeObject<OdataResponseSingle<string>>(response.Content);
                 // The codeunit returns one string value, which is passed back as a message rather
                 // than parsed here.
-                res.AddMessage(temp.Payload);
+                res.AddMessage(JsonConvert.DeserializeObject<OdataResponseSingle<string>>(response.Content).Payload);
             }
             catch (Exception ex)
             {
@@ -408,8 +407,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                     return RetryAfterUnauthorized(() => GetAvailableCompanies(domainUserId));
                 }
                 if (!response.IsSuccessful) throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
-                var result = JsonConvert.DeserializeObject<OdataResponseSingle<string>>(response.Content);
-                return result.Payload;
+                return JsonConvert.DeserializeObject<OdataResponseSingle<string>>(response.Content).Payload;
             }
             catch (Exception ex)
             {
