@@ -268,8 +268,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				if (response.IsSuccessful)
 				{
-					var returnValue = JsonConvert.DeserializeObject<OdataResponseSingle<Int32>>(response.Content).Payload;
-					return returnValue;
+					return JsonConvert.DeserializeObject<OdataResponseSingle<Int32>>(response.Content).Payload;
 				}
 				else
 				{
@@ -373,9 +372,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
 				if (response.IsSuccessful)
 				{
-					bool returnValue = JsonConvert.DeserializeObject<OdataResponseSingle<bool>>(response.Content).Payload;
-
-					return returnValue;
+					return JsonConvert.DeserializeObject<OdataResponseSingle<bool>>(response.Content).Payload;
 				}
 				else
 				{
@@ -469,9 +466,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 					throw new Exception(root.Error.Message);
 				}
 
-				int globalLanguageId = JsonConvert.DeserializeObject<OdataResponseSingle<int>>(response.Content).Payload;
-
-				return globalLanguageId;
+				return JsonConvert.DeserializeObject<OdataResponseSingle<int>>(response.Content).Payload;
 			}
 			catch (Exception ex)
 			{
@@ -676,8 +671,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 					throw new Exception(root.Error.Message);
 				}
 
-				bool result = JsonConvert.DeserializeObject<OdataResponseSingle<bool>>(response.Content).Payload;
-				return result;
+				return JsonConvert.DeserializeObject<OdataResponseSingle<bool>>(response.Content).Payload;
 			}
 			catch (Exception ex)
 			{
@@ -732,8 +726,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 					throw new Exception(root.Error.Message);
 				}
 
-				bool result = JsonConvert.DeserializeObject<OdataResponseSingle<bool>>(response.Content).Payload;
-				return result;
+				return JsonConvert.DeserializeObject<OdataResponseSingle<bool>>(response.Content).Payload;
 			}
 			catch (Exception ex)
 			{
