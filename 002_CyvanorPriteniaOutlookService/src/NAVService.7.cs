@@ -825,9 +825,9 @@ namespace Cyvanor.Pritenia.Outlook.Service
 			{
 
 				// Single quotes are doubled so the user id stays inside the OData string literal.
-				var searches = string.Concat("?$filter=userId eq '", userId?.Replace("'", "''"), "'");
+				var filter = string.Concat("?$filter=userId eq '", userId?.Replace("'", "''"), "'");
 
-				var response = GetPageApiResponse("contactSearches", searches);
+				var response = GetPageApiResponse("contactSearches", filter);
 				if (IsUnauthorized(response, onlyShowOnce: false) && !renewingAfterUnauthorized.Value)
 				{
 					token = new UserSetupHandler().GetToken(forceRefresh: true);
