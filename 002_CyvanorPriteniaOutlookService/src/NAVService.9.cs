@@ -253,7 +253,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             }
             return response;
         }
-        public IRestResponse GetPageApiPatchResponseById(string apiName, string id, ContactSearch obj)
+        public IRestResponse GetPageApiPatchResponseById(string apiName, string id, ContactSearch contactSearch)
         {
             var userSetup = new UserSetupHandler();
             var url = "";
@@ -279,26 +279,26 @@ namespace Cyvanor.Pritenia.Outlook.Service
             // Other members of ContactSearch are not sent.
             var createObj = new ContactSearchCreate
             {
-                UserId = obj.UserId,
-                ContactNo = obj.ContactNo,
-                ContactName = obj.ContactName,
-                ContactName2 = obj.ContactName2,
-                ContactType = obj.ContactType,
-                Address = obj.Address,
-                Address2 = obj.Address2,
-                PostCode = obj.PostCode,
-                City = obj.City,
-                CompanyNo = obj.CompanyNo,
-                CompanyName = obj.CompanyName,
-                VatNo = obj.VatNo,
-                CivilRegistrationNo = obj.CivilRegistrationNo,
-                CountryCode = obj.CountryCode,
-                KobNo = obj.KobNo,
-                Email = obj.Email,
-                MobilePhoneNo = obj.MobilePhoneNo,
-                Emphasize = obj.Emphasize,
-                DataWatch = obj.DataWatch,
-                PhoneNo = obj.PhoneNo
+                UserId = contactSearch.UserId,
+                ContactNo = contactSearch.ContactNo,
+                ContactName = contactSearch.ContactName,
+                ContactName2 = contactSearch.ContactName2,
+                ContactType = contactSearch.ContactType,
+                Address = contactSearch.Address,
+                Address2 = contactSearch.Address2,
+                PostCode = contactSearch.PostCode,
+                City = contactSearch.City,
+                CompanyNo = contactSearch.CompanyNo,
+                CompanyName = contactSearch.CompanyName,
+                VatNo = contactSearch.VatNo,
+                CivilRegistrationNo = contactSearch.CivilRegistrationNo,
+                CountryCode = contactSearch.CountryCode,
+                KobNo = contactSearch.KobNo,
+                Email = contactSearch.Email,
+                MobilePhoneNo = contactSearch.MobilePhoneNo,
+                Emphasize = contactSearch.Emphasize,
+                DataWatch = contactSearch.DataWatch,
+                PhoneNo = contactSearch.PhoneNo
             };
             request.AddParameter("application/json", JsonConvert.SerializeObject(createObj), ParameterType.RequestBody);
 
@@ -312,7 +312,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             }
             return response;
         }
-        public IRestResponse GetPageApiPatchResponseById(string apiName, string id, ContactPerson obj)
+        public IRestResponse GetPageApiPatchResponseById(string apiName, string id, ContactPerson contactPerson)
         {
             var userSetup = new UserSetupHandler();
             var url = "";
@@ -336,18 +336,18 @@ namespace Cyvanor.Pritenia.Outlook.Service
             // Only the fields listed in ContactPersonsCreate are serialized into the body.
             var createObj = new ContactPersonsCreate
             {
-                ContactNo = obj.ContactNo,
-                CompanyNo = obj.CompanyNo,
-                Name = obj.Name,
-                Name2 = obj.Name2,
-                Address = obj.Address,
-                Address2 = obj.Address2,
-                City = obj.City,
-                PhoneNo = obj.PhoneNo,
-                PostCode = obj.PostCode,
-                CountryRegionCode = obj.CountryRegionCode,
-                Email = obj.Email,
-                MobilePhoneNo = obj.MobilePhoneNo
+                ContactNo = contactPerson.ContactNo,
+                CompanyNo = contactPerson.CompanyNo,
+                Name = contactPerson.Name,
+                Name2 = contactPerson.Name2,
+                Address = contactPerson.Address,
+                Address2 = contactPerson.Address2,
+                City = contactPerson.City,
+                PhoneNo = contactPerson.PhoneNo,
+                PostCode = contactPerson.PostCode,
+                CountryRegionCode = contactPerson.CountryRegionCode,
+                Email = contactPerson.Email,
+                MobilePhoneNo = contactPerson.MobilePhoneNo
             };
             request.AddParameter("application/json", JsonConvert.SerializeObject(createObj), ParameterType.RequestBody);
 
@@ -362,7 +362,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             return response;
         }
 
-        public IRestResponse GetPageApiCreateResponseByObj(string apiName, ref ContactSearch obj)
+        public IRestResponse GetPageApiCreateResponseByObj(string apiName, ref ContactSearch contactSearch)
         {
             var userSetup = new UserSetupHandler();
             var url = "";
@@ -385,26 +385,26 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
             var createObj = new ContactSearchCreate
             {
-                UserId = obj.UserId,
-                ContactNo = obj.ContactNo,
-                ContactName = obj.ContactName,
-                ContactName2 = obj.ContactName2,
-                ContactType = obj.ContactType,
-                Address = obj.Address,
-                Address2 = obj.Address2,
-                PostCode = obj.PostCode,
-                City = obj.City,
-                CompanyNo = obj.CompanyNo,
-                CompanyName = obj.CompanyName,
-                VatNo = obj.VatNo,
-                CivilRegistrationNo = obj.CivilRegistrationNo,
-                CountryCode = obj.CountryCode,
-                KobNo = obj.KobNo,
-                Email = obj.Email,
-                MobilePhoneNo = obj.MobilePhoneNo,
-                Emphasize = obj.Emphasize,
-                DataWatch = obj.DataWatch,
-                PhoneNo = obj.PhoneNo
+                UserId = contactSearch.UserId,
+                ContactNo = contactSearch.ContactNo,
+                ContactName = contactSearch.ContactName,
+                ContactName2 = contactSearch.ContactName2,
+                ContactType = contactSearch.ContactType,
+                Address = contactSearch.Address,
+                Address2 = contactSearch.Address2,
+                PostCode = contactSearch.PostCode,
+                City = contactSearch.City,
+                CompanyNo = contactSearch.CompanyNo,
+                CompanyName = contactSearch.CompanyName,
+                VatNo = contactSearch.VatNo,
+                CivilRegistrationNo = contactSearch.CivilRegistrationNo,
+                CountryCode = contactSearch.CountryCode,
+                KobNo = contactSearch.KobNo,
+                Email = contactSearch.Email,
+                MobilePhoneNo = contactSearch.MobilePhoneNo,
+                Emphasize = contactSearch.Emphasize,
+                DataWatch = contactSearch.DataWatch,
+                PhoneNo = contactSearch.PhoneNo
             };
             request.AddParameter("application/json", JsonConvert.SerializeObject(createObj), ParameterType.RequestBody);
 
@@ -418,7 +418,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             }
             return response;
         }
-        public IRestResponse GetPageApiCreateResponseByObj(string apiName, ref ContactPerson obj)
+        public IRestResponse GetPageApiCreateResponseByObj(string apiName, ref ContactPerson contactPerson)
         {
             var userSetup = new UserSetupHandler();
             var url = "";
@@ -441,18 +441,18 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
             var createObj = new ContactPersonsCreate
             {
-                ContactNo = obj.ContactNo,
-                CompanyNo = obj.CompanyNo,
-                Name = obj.Name,
-                Name2 = obj.Name2,
-                Address = obj.Address,
-                Address2 = obj.Address2,
-                City = obj.City,
-                PhoneNo = obj.PhoneNo,
-                PostCode = obj.PostCode,
-                CountryRegionCode = obj.CountryRegionCode,
-                Email = obj.Email,
-                MobilePhoneNo = obj.MobilePhoneNo
+                ContactNo = contactPerson.ContactNo,
+                CompanyNo = contactPerson.CompanyNo,
+                Name = contactPerson.Name,
+                Name2 = contactPerson.Name2,
+                Address = contactPerson.Address,
+                Address2 = contactPerson.Address2,
+                City = contactPerson.City,
+                PhoneNo = contactPerson.PhoneNo,
+                PostCode = contactPerson.PostCode,
+                CountryRegionCode = contactPerson.CountryRegionCode,
+                Email = contactPerson.Email,
+                MobilePhoneNo = contactPerson.MobilePhoneNo
             };
             request.AddParameter("application/json", JsonConvert.SerializeObject(createObj), ParameterType.RequestBody);
 
@@ -671,7 +671,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
 
                 var endDateline = mailItem.ReceivedTime.AddSeconds(1);
                 endDateline = TimeZoneInfo.ConvertTimeToUtc(endDateline, TimeZoneInfo.Local);
-                var endDateLine1 = endDateline.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
+                var endTimeString = endDateline.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'");
 
 
                 var graphToken = "";
@@ -679,7 +679,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 // Single quotes in the subject are doubled for the OData string literal before URI
                 // escaping, so a subject like It's becomes It''s. The email is inserted without
                 // escaping.
-                var client = new RestClient($"https://graph.microsoft.com/v1.0/users/{email}/messages?filter=receivedDateTime ge {startTimeString} and receivedDateTime le {endDateLine1} and subject eq '{Uri.EscapeUriString(mailItem.Subject.Replace("'", "''"))}'");
+                var client = new RestClient($"https://graph.microsoft.com/v1.0/users/{email}/messages?filter=receivedDateTime ge {startTimeString} and receivedDateTime le {endTimeString} and subject eq '{Uri.EscapeUriString(mailItem.Subject.Replace("'", "''"))}'");
                 client.Timeout = -1;
                 var request = new RestRequest();
                 request.AddHeader("Authorization", "Bearer " + graphToken);
