@@ -50,13 +50,13 @@ namespace Error
                 dictionary.Add("Headers", (object)Error.Catch.ToDictionary(HttpContext.Current.Request.Headers));
             }
             IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
-            Dictionary<string, string> dictionary1 = new Dictionary<string, string>();
-            dictionary1.Add("InternalIP", string.Join(",", (IEnumerable<string>)hostEntry.AddressList.Select<IPAddress, string>((Func<IPAddress, string>)(x => x.ToString()))));
-            dictionary.Add("Project", (object)dictionary1);
-            Dictionary<string, string> dictionary2 = new Dictionary<string, string>();
+            Dictionary<string, string> projectInfo = new Dictionary<string, string>();
+            projectInfo.Add("InternalIP", string.Join(",", (IEnumerable<string>)hostEntry.AddressList.Select<IPAddress, string>((Func<IPAddress, string>)(x => x.ToString()))));
+            dictionary.Add("Project", (object)projectInfo);
+            Dictionary<string, string> environmentVariables = new Dictionary<string, string>();
             foreach (System.Collections.DictionaryEntry environmentVariable in System.Environment.GetEnvironmentVariables())
-                dictionary2.Add((string)environmentVariable.Key, (string)environmentVariable.Value);
-            dictionary.Add("Environment", (object)dictionary2);
+                environmentVariables.Add((string)environmentVariable.Key, (string)environmentVariable.Value);
+            dictionary.Add("Environment", (object)environmentVariables);
             // As text (type, message and stack): the serializer refuses a thrown exception itself,
             // whose TargetSite leads into circular reflection objects.
             dictionary.Add("Exception", (object)ex.ToString());
