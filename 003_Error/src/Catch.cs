@@ -42,31 +42,31 @@ namespace Error
         {
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
             // The timestamp is stored as UTC, while the folder and file names use local time.
-            dictionary.Add("DateTime", (object)DateTime.Now.ToUniversalTime());
+            dictionary.Add("DateTime", DateTime.Now.ToUniversalTime());
             // Request data is added only when running inside an ASP.NET request.
             if (HttpContext.Current != null)
             {
-                dictionary.Add("ServerVariables", (object)Error.Catch.ToDictionary(HttpContext.Current.Request.ServerVariables));
-                dictionary.Add("Headers", (object)Error.Catch.ToDictionary(HttpContext.Current.Request.Headers));
+                dictionary.Add("ServerVariables", Error.Catch.ToDictionary(HttpContext.Current.Request.ServerVariables));
+                dictionary.Add("Headers", Error.Catch.ToDictionary(HttpContext.Current.Request.Headers));
             }
             IPHostEntry hostEntry = Dns.GetHostEntry(Dns.GetHostName());
             Dictionary<string, string> projectInfo = new Dictionary<string, string>();
-            projectInfo.Add("InternalIP", string.Join(",", (IEnumerable<string>)hostEntry.AddressList.Select<IPAddress, string>((Func<IPAddress, string>)(x => x.ToString()))));
-            dictionary.Add("Project", (object)projectInfo);
+            projectInfo.Add("InternalIP", string.Join(",", hostEntry.AddressList.Select(x => x.ToString())));
+            dictionary.Add("Project", projectInfo);
             Dictionary<string, string> environmentVariables = new Dictionary<string, string>();
             foreach (System.Collections.DictionaryEntry environmentVariable in System.Environment.GetEnvironmentVariables())
                 environmentVariables.Add((string)environmentVariable.Key, (string)environmentVariable.Value);
-            dictionary.Add("Environment", (object)environmentVariables);
+            dictionary.Add("Environment", environmentVariables);
             // As text (type, message and stack): the serializer refuses a thrown exception itself,
             // whose TargetSite leads into circular reflection objects.
-            dictionary.Add("Exception", (object)ex.ToString());
+            dictionary.Add("Exception", ex.ToString());
             return dictionary;
         }
         private static Dictionary<string, string> ToDictionary(NameValueCollection nvc)
         {
             // NameValueCollection's indexer joins repeated values for one key with commas, so each
             // key maps to a single string.
-            return nvc.AllKeys.ToDictionary<string, string, string>((Func<string, string>)(k => k), (Func<string, string>)(k => nvc[k]));
+            return nvc.AllKeys.ToDictionary(k => k, k => nvc[k]);
         }
     }
 }
