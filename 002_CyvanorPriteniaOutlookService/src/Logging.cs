@@ -37,7 +37,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
             {
                 // Append mode creates the file if absent, but the folder must already exist or
                 // opening throws.
-                using (StreamWriter writer = new StreamWriter((Stream)GetLogFile()))
+                using (StreamWriter writer = new StreamWriter(GetLogFile()))
                 {
                     writer.WriteLine(type.ToString() + "\t" + message);
                 }
