@@ -403,21 +403,21 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (result.ToLower() == "searchdone")
                 {
                     //###### Get Page
-                    IRestResponse response_ = GetPageApiResponse("searchResults", "?$filter=myUserId eq '" + (ShortUserId ?? "").Replace("'", "''") + "'", "");
+                    IRestResponse pageResponse = GetPageApiResponse("searchResults", "?$filter=myUserId eq '" + (ShortUserId ?? "").Replace("'", "''") + "'", "");
                     
                     // A 401 on the results page restarts the whole search, so DoSearch runs again
                     // before the page is re-read.
-                    if (Helpers.IsUnauthorized(response_) && !renewingAfterUnauthorized.Value)
+                    if (Helpers.IsUnauthorized(pageResponse) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
                         return RetryAfterUnauthorized(() => SearchMatter(SearchWord, JobsOnly, jobContactType, archivedJobContactType));
                     }
-                    else if (!response_.IsSuccessful)
+                    else if (!pageResponse.IsSuccessful)
                     {
-                        var error = JsonConvert.DeserializeObject<ErrorRoot>(response_.Content);
+                        var error = JsonConvert.DeserializeObject<ErrorRoot>(pageResponse.Content);
                         throw new Exception(error.Error.Message);
                     }
-                    OdataResponse<SearchResult> list = JsonConvert.DeserializeObject<OdataResponse<SearchResult>>(response_.Content);
+                    OdataResponse<SearchResult> list = JsonConvert.DeserializeObject<OdataResponse<SearchResult>>(pageResponse.Content);
 
                     if (list.Payload.Count() > 0)
                     {
@@ -487,19 +487,19 @@ namespace Cyvanor.Pritenia.Outlook.Service
                 if (result.ToLower() == "searchdone")
                 {
                     //###### Get Page
-                    IRestResponse response_ = GetPageApiResponse("searchResults", "?$filter=myUserId eq '" + (ShortUserId ?? "").Replace("'", "''") + "'", "");
+                    IRestResponse pageResponse = GetPageApiResponse("searchResults", "?$filter=myUserId eq '" + (ShortUserId ?? "").Replace("'", "''") + "'", "");
                     
-                    if (Helpers.IsUnauthorized(response_) && !renewingAfterUnauthorized.Value)
+                    if (Helpers.IsUnauthorized(pageResponse) && !renewingAfterUnauthorized.Value)
                     {
                         token = new UserSetupHandler().GetToken(true);
                         return await RetryAfterUnauthorized(() => SearchMatterAsync(SearchWord, JobsOnly, jobContactType, archivedJobContactType));
                     }
-                    else if (!response_.IsSuccessful)
+                    else if (!pageResponse.IsSuccessful)
                     {
-                        var error = JsonConvert.DeserializeObject<ErrorRoot>(response_.Content);
+                        var error = JsonConvert.DeserializeObject<ErrorRoot>(pageResponse.Content);
                         throw new Exception(error.Error.Message);
                     }
-                    OdataResponse<SearchResult> list = JsonConvert.DeserializeObject<OdataResponse<SearchResult>>(response_.Content);
+                    OdataResponse<SearchResult> list = JsonConvert.DeserializeObject<OdataResponse<SearchResult>>(pageResponse.Content);
 
                     if (list.Payload.Count() > 0)
                     {
