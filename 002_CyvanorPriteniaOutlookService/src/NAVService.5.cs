@@ -447,7 +447,7 @@ namespace Cyvanor.Pritenia.Outlook.Service
                         throw new Exception(JsonConvert.DeserializeObject<ErrorRoot>(response.Content).Error.Message);
                     var folderPage = JsonConvert.DeserializeObject<OdataResponse<ContactFolder>>(response.Content);
                     // Concat only builds a lazy chain over the pages and copies nothing yet. The
-                    // chain is enumerated at line 404, after all pages have been read.
+                    // chain is enumerated when the result is built, after all pages have been read.
                     returnValFolders = returnValFolders.Concat(folderPage.Payload);
                     nextLink = folderPage.NextLink;
                 }
