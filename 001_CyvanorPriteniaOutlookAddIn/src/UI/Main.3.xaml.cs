@@ -221,9 +221,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
         // The dialog is modal, so the icon is updated after it closes. It shows gray when the
         // client information text is now empty, otherwise the normal info icon.
         if (clientInformation.TextIsEmpty)
-          ContactInfoPanel.btnClientInfo.Source = (ImageSource)picHelper.LoadBitmapFromResource("Info_Gray.png");
+          ContactInfoPanel.btnClientInfo.Source = picHelper.LoadBitmapFromResource("Info_Gray.png");
         else
-          ContactInfoPanel.btnClientInfo.Source = (ImageSource)picHelper.LoadBitmapFromResource("Info.png");
+          ContactInfoPanel.btnClientInfo.Source = picHelper.LoadBitmapFromResource("Info.png");
       }
 
       void btnNotes_MouseDown(object sender, MouseButtonEventArgs e)
@@ -308,7 +308,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
         {
           PictureHelper ph = new PictureHelper();
           NAVService nav = new NAVService();
-          btnTimer.Source = (ImageSource)ph.LoadBitmapFromResource("TimerActive.png");
+          btnTimer.Source = ph.LoadBitmapFromResource("TimerActive.png");
           btnTimer.ToolTip = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.StopTimer;
           // This flag decides whether the next click stops or starts the timer.
           timerRunnning = true;
@@ -321,7 +321,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
         {
           PictureHelper ph = new PictureHelper();
           NAVService nav = new NAVService();
-          btnTimer.Source = (ImageSource)ph.LoadBitmapFromResource("Timer.png");
+          btnTimer.Source = ph.LoadBitmapFromResource("Timer.png");
           btnTimer.ToolTip = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.StartTimer;
           // After this, the next click on the timer starts a new timer instead of stopping one.
           timerRunnning = false;
