@@ -127,7 +127,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
               // This takes the fraction of an hour as whole minutes, truncated rather than
               // rounded. For example, a DefaultTime of 1.75 gives hourInt 1 and minInt 45. A value
               // of 0.999 gives 59.
-              minInt = (int)((decimal)(template.DefaultTime - hourInt) * 60);
+              minInt = (int)((template.DefaultTime - hourInt) * 60);
 
               // A part that is zero is shown as blank rather than "0". For example, 0.5 gives
               // hourText "" and minText "30".
@@ -150,7 +150,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             foreach (var template in templateResult)
             {
               hourInt = (int)template.DefaultTime;
-              minInt = (int)((decimal)(template.DefaultTime - hourInt) * 60);
+              minInt = (int)((template.DefaultTime - hourInt) * 60);
 
               hourText = hourInt != 0 ? hourInt.ToString() : string.Empty;
 
@@ -436,7 +436,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
         // When there is no default or there are no values, the combo is hidden but still bound to
         // the single placeholder item, so SelectedIndex 0 stays valid.
-        if (String.IsNullOrEmpty(timeDimensionValue) || dimensionValues.Count<DimensionValues>() < 1)
+        if (String.IsNullOrEmpty(timeDimensionValue) || dimensionValues.Count() < 1)
         {
           this.TimeRegistration.cbDimensionValue.IsEnabled = false;
           this.TimeRegistration.cbDimensionValue.Visibility = Visibility.Hidden;
