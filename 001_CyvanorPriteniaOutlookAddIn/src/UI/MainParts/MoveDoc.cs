@@ -194,7 +194,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 {
                     // Same "/" suffix trick as for the entries, so nested folders follow their
                     // parent in the list.
-                    folders = folders.OrderBy(x => x.Name + "/").ToArray<ContactFolder>();
+                    folders = folders.OrderBy(x => x.Name + "/").ToArray();
                 }
 
                 if (folders != null)
@@ -430,7 +430,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     // below decides.
                     try
                     {
-                        folders = folders.OrderBy(c => c.Name + "/").ToArray<ContactFolder>();
+                        folders = folders.OrderBy(c => c.Name + "/").ToArray();
                     }
                     catch
                     {
