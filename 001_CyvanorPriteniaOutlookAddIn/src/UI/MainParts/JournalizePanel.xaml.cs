@@ -99,7 +99,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         // Each '/' adds three spaces; "A/B/C" becomes "C" padded with 6 leading
                         // spaces, and Level holds "6".
                         int indentation = ce.FolderName.Count(f => f == '/') * 3;
-                        string p = ce.FolderName.Split(new char[] { '/' }).Last<string>();
+                        string p = ce.FolderName.Split(new char[] { '/' }).Last();
                         p = p.PadLeft(indentation + p.Length, ' ');
 
                         folderStructure.Add(new FolderCbItem() { FolderNameAndPath = ce.FolderName, FolderDescription = p, Level = indentation.ToString() });
