@@ -109,7 +109,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             RefreshGridView();
             // Fires only when this removal left the list empty. The list is passed as the sender.
             if (mailDataItems.Count == 0)
-                this.CreateMailGridIsEmpty((object)this.mailDataItems, EventArgs.Empty);
+                this.CreateMailGridIsEmpty(this.mailDataItems, EventArgs.Empty);
 
         }
 
@@ -179,7 +179,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             mailDataItems.Clear();
             RefreshGridView();
             // Raised on every call, even if the list was already empty.
-            this.CreateMailGridIsEmpty((object)this.mailDataItems, EventArgs.Empty);
+            this.CreateMailGridIsEmpty(this.mailDataItems, EventArgs.Empty);
         }
 
         public void CreateMail()
@@ -267,7 +267,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         private void ResetJournalizeAs(object sender, RoutedEventArgs e)
         {
             var selectedItem = (Cyvanor.Pritenia.Outlook.AddIn.Utilities.MailDataItem)this.dgCreateMail.SelectedItem;
-            MailDataItem row = this.mailDataItems.Find((Predicate<MailDataItem>)(x => x.OrigDescription == selectedItem.OrigDescription));
+            MailDataItem row = this.mailDataItems.Find(x => x.OrigDescription == selectedItem.OrigDescription);
             row.Description = row.OrigDescription;
             this.RefreshGridView();
         }
