@@ -87,15 +87,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 					// equals the number of '/' in its FolderName, and a document when Indentation
 					// is one more than that count. Example: FolderName "A/B" has one slash, so a
 					// header needs Indentation 1 and a document inside it needs 2.
-					headers = records.Where((ContactEntry x) => x.Indentation == x.FolderName.Count((char c) => c == '/')).ToList();
-					contents = records.Where((ContactEntry x) => x.Indentation == x.FolderName.Count((char c) => c == '/') + 1).ToList();
+					headers = records.Where(x => x.Indentation == x.FolderName.Count(c => c == '/')).ToList();
+					contents = records.Where(x => x.Indentation == x.FolderName.Count(c => c == '/') + 1).ToList();
 				}
 				else
 				{
 					// Without subfolders only the flat layout is used: Indentation 0 is a folder
 					// and Indentation 1 is a document in it.
-					headers = records.Where((ContactEntry x) => x.Indentation == 0).ToList();
-					contents = records.Where((ContactEntry x) => x.Indentation == 1).ToList();
+					headers = records.Where(x => x.Indentation == 0).ToList();
+					contents = records.Where(x => x.Indentation == 1).ToList();
 				}
 				UpdateDocumentUI(headers, contents, tvAddDocuments.tvDocumentEntries, string.Empty);
 			}
@@ -121,12 +121,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			int itemCounter = 0;
 			// Appending "/" before sorting makes a parent folder sort before its children.
 			// Example: "A/" sorts ahead of "A/B/", which keeps nested folders after their parent.
-			IOrderedEnumerable<ContactEntry> orderedHeaders = headers.OrderBy((ContactEntry header) => header.FolderName + "/");
+			IOrderedEnumerable<ContactEntry> orderedHeaders = headers.OrderBy(header => header.FolderName + "/");
 			if (NAVServiceRepository.NAVService.GetShowSubFolders())
 			{
 				// Only root folders (Indentation 0) start here; AddChildNodes adds the deeper
 				// levels by recursion.
-				foreach (ContactEntry item in orderedHeaders.Where((ContactEntry i) => i.Indentation == 0))
+				foreach (ContactEntry item in orderedHeaders.Where(i => i.Indentation == 0))
 				{
 					AddChildNodes(item, headers, contents, tv, searchString, itemCounter);
 				}
@@ -136,7 +136,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			{
 				// An empty searchString matches every document that has a Description, because
 				// Contains("") is always true. Documents with a null Description are never listed.
-				List<ContactEntry> contentsInFolder = contents.Where((ContactEntry c) => c.FolderName == record.FolderName).Where((ContactEntry c) => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower()))
+				List<ContactEntry> contentsInFolder = contents.Where(c => c.FolderName == record.FolderName).Where(c => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower()))
 					.ToList();
 				// A folder with no matching documents is dropped only while a search is active;
 				// with an empty search every folder is shown, even an empty one.
@@ -202,7 +202,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 		{
 			List<ContactEntry> contentsInFolder = (from c in contents
 				where c.FolderName == record.FolderName
-				select c).Where((ContactEntry c) => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower())).ToList();
+				select c).Where(c => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower())).ToList();
 			// A direct subfolder must have FolderName equal to this folder's FolderName plus "/"
 			// plus its own Description, and must sit exactly one indentation level deeper.
 			List<ContactEntry> headersInFolder = (from c in headers
@@ -213,7 +213,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			// whose name starts with this one, so nested documents are counted too.
 			List<ContactEntry> filterList = (from c in contents
 				where c.FolderName.StartsWith(record.FolderName)
-				select c).Where((ContactEntry c) => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower())).ToList();
+				select c).Where(c => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower())).ToList();
 			int filterListCount = 0;
 			if (filterList != null)
 			{
