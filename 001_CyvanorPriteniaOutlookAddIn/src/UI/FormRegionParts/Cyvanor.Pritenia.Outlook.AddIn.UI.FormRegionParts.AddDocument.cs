@@ -371,12 +371,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			// The attachment name is taken from the local file, not from the label shown in the
 			// tree.
 			fileName = Path.GetFileName(fullPath);
-			FormRegion currentMailPanel = _currentMailPanel;
-			string documentPathOrUrl = fullPath;
-			string name = fileName;
-			bool? isChecked = chbConvertWordDocs.IsChecked;
 			// An unchecked or undetermined check box counts as false, so no conversion is done.
-			currentMailPanel.AddAttachement(documentPathOrUrl, name, isChecked.GetValueOrDefault());
+			_currentMailPanel.AddAttachement(fullPath, fileName, chbConvertWordDocs.IsChecked.GetValueOrDefault());
 		}
 
 		private void bgw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
