@@ -234,8 +234,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
             if (e.Key == Key.N && Keyboard.Modifiers == ModifierKeys.Control)
             {
-                var v = new PartCreation {CurrentMatterNo = ContactNo};
-                v.ShowDialog();
+                var partCreation = new PartCreation {CurrentMatterNo = ContactNo};
+                partCreation.ShowDialog();
             }
 
             if (e.Key == Key.Delete && Keyboard.Modifiers == ModifierKeys.Control)
@@ -630,14 +630,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 string attentionNo = "";
                 // Recipient tags are joined with ';'. For example, tags 12 and 15 give "12;15". If
                 // the list has no tags, "0" is sent.
-                var o = recipients.Select(i => i.Tag.ToString()).ToList();
-                if (o.Count == 0)
+                var recipientTags = recipients.Select(i => i.Tag.ToString()).ToList();
+                if (recipientTags.Count == 0)
                 {
                     attentionNo = "0";
                 }
                 else
                 {
-                    attentionNo = string.Join(";", o);
+                    attentionNo = string.Join(";", recipientTags);
                 }
 
                 var service = new NAVService();
