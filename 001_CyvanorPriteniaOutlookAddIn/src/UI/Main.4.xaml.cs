@@ -101,7 +101,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 var contactEntries = NAVServiceRepository.NAVService.GetContactEntries(ContactNo);
                 // Keeps only entries whose Indentation matches the number of '/' in FolderName,
                 // then orders them by path so subfolders sort with their parent folder.
-                List<Shared.Data.Model.ContactEntry> folderPaths_2 = contactEntries.Where(x => x.Indentation == x.FolderName.Count(f => f == '/')).ToList().OrderBy(x => x.FolderName + "/").ToList();
+                List<Shared.Data.Model.ContactEntry> folderPaths = contactEntries.Where(x => x.Indentation == x.FolderName.Count(f => f == '/')).ToList().OrderBy(x => x.FolderName + "/").ToList();
 
                 Documents.cbFolderPath.Items.Clear();
                 Documents.cbFolderPath.IsEnabled = true;
@@ -112,7 +112,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 // FolderNameAndPath for SelectedValuePath to read.
                 Documents.cbFolderPath.Items.Add(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots);
 
-                foreach (var item in folderPaths_2)
+                foreach (var item in folderPaths)
                 {
                     // Each path level indents by three spaces. For example, "A/B/C" has two
                     // slashes, so it gets 6 spaces.
@@ -157,20 +157,20 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 return result;
             }
 
-            string listMailAppendea = string.Empty;
+            string destinationPrefix = string.Empty;
 
             switch (destination)
             {
                 case Utilities.Utilities.MailDestination.To:
                     // The destination prefix is part of the grid text and of the duplicate key, so
                     // one address can appear once under each of To, CC and BCC.
-                    listMailAppendea = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.To + ":";
+                    destinationPrefix = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.To + ":";
                     break;
                 case Utilities.Utilities.MailDestination.CC:
-                    listMailAppendea = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Cc + ":";
+                    destinationPrefix = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Cc + ":";
                     break;
                 case Utilities.Utilities.MailDestination.BCC:
-                    listMailAppendea = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Bcc + ":";
+                    destinationPrefix = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.Bcc + ":";
                     break;
             }
 
@@ -182,9 +182,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 // can hold several messages.
                 if (email != "BLANK")
                 {
-                    if (!Mail_HasDuplicateOnList(listMailAppendea + email))
+                    if (!Mail_HasDuplicateOnList(destinationPrefix + email))
                     {
-                        AddItemIntoGrid(listMailAppendea + email, null, destination, false, false);
+                        AddItemIntoGrid(destinationPrefix + email, null, destination, false, false);
                         // The mail panel only opens when at least one recipient was actually
                         // added.
                         if (CreateMail.Visibility == Visibility.Collapsed)
@@ -451,10 +451,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             {
                 PictureHelper picHelp = new PictureHelper();
 
-                NAVService contactsAsync = new NAVService();
+                NAVService navService = new NAVService();
                 try
                 {
-                    var relationsWithRecipients = await contactsAsync.GetRelationWithContactsAsync(matterNo, companyNo, ContactNo, contactType, Repository.PriteniaSetupRepository.PriteniaSetup.JobContactType);
+                    var relationsWithRecipients = await navService.GetRelationWithContactsAsync(matterNo, companyNo, ContactNo, contactType, Repository.PriteniaSetupRepository.PriteniaSetup.JobContactType);
 
                     var relations = relationsWithRecipients.Item1;
                     // Item1 feeds the relations grid and Item2 feeds the recipient list.
@@ -610,8 +610,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                 sp.Children.Add(img);
             }
             // The header text is always added, even when there is no icon or checkbox.
-            TextBlock header1 = new TextBlock(new Run("  " + header)) { Name = "tb" + unixTimestamp, VerticalAlignment = VerticalAlignment.Center };
-            sp.Children.Add(header1);
+            TextBlock headerTextBlock = new TextBlock(new Run("  " + header)) { Name = "tb" + unixTimestamp, VerticalAlignment = VerticalAlignment.Center };
+            sp.Children.Add(headerTextBlock);
 
             item.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(child_PreviewMouseLeftButtonDown);
             item.PreviewMouseRightButtonDown += new MouseButtonEventHandler(child_PreviewMouseRightButtonDown);
@@ -791,10 +791,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
         public async Task GetTodoContent(string contactNo)
         {
-            NAVService contactsAsync = new NAVService();
+            NAVService navService = new NAVService();
             try
             {
-                Shared.Data.Model.ToDo[] todos = await contactsAsync.GetTodosAsync(contactNo);
+                Shared.Data.Model.ToDo[] todos = await navService.GetTodosAsync(contactNo);
 
                 // The dummy argument matches the pattern of the other UI update methods.
                 UpdateTodoUI(todos, new object());
