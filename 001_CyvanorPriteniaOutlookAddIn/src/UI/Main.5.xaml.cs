@@ -198,7 +198,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
         if (folderNamesList != null && folderNamesList.Count() > 0)
         {
-          ContactFolder[] list = new ContactFolder[folderNamesList.Count()];
+          ContactFolder[] entryFolders = new ContactFolder[folderNamesList.Count()];
 
           int i = 0;
 
@@ -209,11 +209,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             cf.Name = ce.FolderName;
             cf.ContactNo = ce.ContactNo;
 
-            list[i] = cf;
+            entryFolders[i] = cf;
             i++;
           }
 
-          result = list;
+          result = entryFolders;
         }
 
         if (result != null)
@@ -235,9 +235,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
           try
           {
-            foreach (var z in result ?? new ContactFolder[0])
+            foreach (var folder in result ?? new ContactFolder[0])
             {
-              this.NewInteraction.cbFolder.Items.Add(z);
+              this.NewInteraction.cbFolder.Items.Add(folder);
             }
 
             break;
@@ -291,7 +291,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
         // When no entries remain after filtering, the folder array returned by the service is
         // kept. The array is then sorted only when it is not null.
-        ContactFolder[] list = new ContactFolder[folderNamesList.Count];
+        ContactFolder[] entryFolders = new ContactFolder[folderNamesList.Count];
 
         if (folderNamesList.Count > 0)
         {
@@ -305,11 +305,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             cf.Name = ce.FolderName;
             cf.ContactNo = ce.ContactNo;
 
-            list[i] = cf;
+            entryFolders[i] = cf;
             i++;
           }
 
-          result = list;
+          result = entryFolders;
         }
 
         // Every entry gets "/" appended before comparing, so a parent folder such as "A" (compared
