@@ -101,9 +101,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 
                             // One mail can expand into several journalization items, which are all
                             // added to the shared list.
-                            List<Utilities.Journalization.JournalizationItem> addItem = new Utilities.Journalization.JournalizationItemHandler().EmailToJournalizationItemList(mailItem, true);
+                            List<Utilities.Journalization.JournalizationItem> journalizationItems = new Utilities.Journalization.JournalizationItemHandler().EmailToJournalizationItemList(mailItem, true);
 
-                            JournalizationRepository.AddListJournalizationItemList(addItem);
+                            JournalizationRepository.AddListJournalizationItemList(journalizationItems);
                             mailItem = null;
                         }
 
@@ -185,9 +185,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                         {
                             MailItem mailItem = selOb as MailItem;
 
-                            List<Utilities.Journalization.JournalizationItem> addItem = new Utilities.Journalization.JournalizationItemHandler().EmailToJournalizationItemList(mailItem, false, deleteAfterJournalizing);
+                            List<Utilities.Journalization.JournalizationItem> journalizationItems = new Utilities.Journalization.JournalizationItemHandler().EmailToJournalizationItemList(mailItem, false, deleteAfterJournalizing);
 
-                            JournalizationRepository.AddListJournalizationItemList(addItem);
+                            JournalizationRepository.AddListJournalizationItemList(journalizationItems);
                             mailItem = null;
                         }
                     }
