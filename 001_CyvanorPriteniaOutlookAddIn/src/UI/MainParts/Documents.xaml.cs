@@ -91,13 +91,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                             StackPanel panHead = (StackPanel)tvitem.Header;
                             var checkbox = new CheckBox();
 
-                            UIElement o = panHead.Children[0];
+                            UIElement firstChild = panHead.Children[0];
                             var compareTo = checkbox.GetType();
-                            if ((o.GetType()
+                            if ((firstChild.GetType()
                                 .IsAssignableFrom(compareTo) || compareTo
-                                     .IsAssignableFrom(o.GetType())))
+                                     .IsAssignableFrom(firstChild.GetType())))
                             {
-                                var isChecked = ((CheckBox) o).IsChecked;
+                                var isChecked = ((CheckBox) firstChild).IsChecked;
                                 if (isChecked.Value)
                                 {
                                     selectedItems.Add(tvitem);
@@ -118,22 +118,22 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             }
         }
 
-        private void AddChildSelectedItems(TreeViewItem tvitem_)
+        private void AddChildSelectedItems(TreeViewItem parentItem)
         {
-            if (tvitem_.Items.Count > 0)
+            if (parentItem.Items.Count > 0)
             {
-                foreach (AbaTreeViewItem tvitem in tvitem_.Items)
+                foreach (AbaTreeViewItem tvitem in parentItem.Items)
                 {
                     StackPanel panHead = (StackPanel)tvitem.Header;
                     var checkbox = new CheckBox();
 
-                    UIElement o = panHead.Children[0];
+                    UIElement firstChild = panHead.Children[0];
                     var compareTo = checkbox.GetType();
-                    if ((o.GetType()
+                    if ((firstChild.GetType()
                         .IsAssignableFrom(compareTo) || compareTo
-                             .IsAssignableFrom(o.GetType())))
+                             .IsAssignableFrom(firstChild.GetType())))
                     {
-                        if (((CheckBox)o).IsChecked.Value)
+                        if (((CheckBox)firstChild).IsChecked.Value)
                         {
                             selectedItems.Add(tvitem);
                         }
@@ -215,14 +215,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         StackPanel panHead = (StackPanel)item.Header;
                         var checkbox = new CheckBox();
 
-                        UIElement o = panHead.Children[0];
+                        UIElement firstChild = panHead.Children[0];
                         var compareTo = checkbox.GetType();
 
-                        if ((o.GetType()
+                        if ((firstChild.GetType()
                             .IsAssignableFrom(compareTo) || compareTo
-                                 .IsAssignableFrom(o.GetType())))
+                                 .IsAssignableFrom(firstChild.GetType())))
                         {
-                            var isChecked = ((CheckBox) o).IsChecked;
+                            var isChecked = ((CheckBox) firstChild).IsChecked;
                             if (isChecked.Value)
                             {
                                 string storedFilePath = item.FullPathAndName;
@@ -266,13 +266,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         StackPanel panHead = (StackPanel)item.Header;
                         var checkbox = new CheckBox();
 
-                        UIElement o = panHead.Children[0];
+                        UIElement firstChild = panHead.Children[0];
                         var compareTo = checkbox.GetType();
-                        if ((o.GetType()
+                        if ((firstChild.GetType()
                             .IsAssignableFrom(compareTo) || compareTo
-                                 .IsAssignableFrom(o.GetType())))
+                                 .IsAssignableFrom(firstChild.GetType())))
                         {
-                            CheckBox cb = (CheckBox)o;
+                            CheckBox cb = (CheckBox)firstChild;
                             if (cb.IsChecked.Value)
                             {
                                 cb.IsChecked = false;
@@ -359,12 +359,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     foreach (var record in records)
                     {
                         string toolTip = "";
-                        string createdAt = "";
-                        string backgroundPath = "";
+                        string url = "";
+                        string iconFile = "";
                         string dataSourceTag = "";
 
                         DateTime? creationTime = null;
-                        string foldername = string.Empty;
+                        string fileExtension = string.Empty;
 
                         string safeFilename = "";
 
@@ -381,11 +381,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         }
 
                         creationTime = record.CreationTime;
-                        createdAt = record.Url;
+                        url = record.Url;
 
                         if (!string.IsNullOrEmpty(record.Url))
                         {
-                            foldername = Path.GetExtension(record.Url.ToLower());
+                            fileExtension = Path.GetExtension(record.Url.ToLower());
                         }
 
                         if (!string.IsNullOrEmpty(record.DataSourceFile))
@@ -393,8 +393,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                             dataSourceTag = record.DataSourceFile;
                         }
 
-                        backgroundPath = Utilities.Utilities.GetResourceFileNameForFileExtension(foldername);
-                        var item = MainObjectHub.Main.CreateTreeViewItem(toolTip, backgroundPath, record.Description, createdAt, dataSourceTag, creationTime,true, safeFilename, record.FolderName, record.ExternalDocumentId);
+                        iconFile = Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
+                        var item = MainObjectHub.Main.CreateTreeViewItem(toolTip, iconFile, record.Description, url, dataSourceTag, creationTime,true, safeFilename, record.FolderName, record.ExternalDocumentId);
 
                         item.TabIndex = itemCounter;
                         item.ContactEntryNo = record.EntryNo;
@@ -439,8 +439,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                             foreach (ContactEntry record in childs)
                             {
                                 string toolTip = "";
-                                string createdAt = "";
-                                string backgroundPath = "";
+                                string url = "";
+                                string iconFile = "";
                                 string dataSourceTag = "";
 
                                 DateTime? creationTime = null;
@@ -463,7 +463,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                                 }
 
                                 creationTime = record.CreationTime;
-                                createdAt = record.Url;
+                                url = record.Url;
 
                                 if (!string.IsNullOrEmpty(record.Url))
                                 {
@@ -475,8 +475,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                                     dataSourceTag = record.DataSourceFile;
                                 }
 
-                                backgroundPath = Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
-                                var item = MainObjectHub.Main.CreateTreeViewItem(toolTip, backgroundPath, record.Description, createdAt, dataSourceTag, creationTime, true, safeFilename, foldername2, record.ExternalDocumentId);
+                                iconFile = Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
+                                var item = MainObjectHub.Main.CreateTreeViewItem(toolTip, iconFile, record.Description, url, dataSourceTag, creationTime, true, safeFilename, foldername2, record.ExternalDocumentId);
                                 item.TabIndex = itemCounter;
                                 item.ContactEntryNo = record.EntryNo;
 
@@ -488,7 +488,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             }
         }
 
-        private void AddChildNodes(ContactEntry record, IList<ContactEntry> headers, IList<ContactEntry> contents, TreeView tv, string searchString, int itemCounter, TreeViewItem tvItem_ = null)
+        private void AddChildNodes(ContactEntry record, IList<ContactEntry> headers, IList<ContactEntry> contents, TreeView tv, string searchString, int itemCounter, TreeViewItem parentItem = null)
         {
             var childs = contents.Where(c => c.FolderName == record.FolderName).Where(c => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower())).ToList();
             var children = contents.Where(c => c.FolderName.StartsWith(record.FolderName)).Where(c => c.Description != null && c.Description.ToLower().Contains(searchString.ToLower())).ToList();
@@ -512,20 +512,20 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 var folder = MainObjectHub.Main.CreateTreeViewItem(tip, "Blank Folder.png", tag, foldername);
                 folder.TabIndex = itemCounter;
 
-                if (tvItem_ == null)
+                if (parentItem == null)
                 {
                     tv.Items.Add(folder);
                 }
                 else
                 {
-                    tvItem_.Items.Add(folder);
+                    parentItem.Items.Add(folder);
                 }
 
                 foreach (ContactEntry item in childs)
                 {
                     string toolTip = "";
-                    string createdAt = "";
-                    string backgroundPath = "";
+                    string url = "";
+                    string iconFile = "";
                     string dataSourceTag = "";
 
                     DateTime? creationTime = null;
@@ -547,7 +547,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     }
 
                     creationTime = item.CreationTime;
-                    createdAt = item.Url;
+                    url = item.Url;
 
                     if (!string.IsNullOrEmpty(item.Url))
                     {
@@ -559,8 +559,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         dataSourceTag = item.DataSourceFile;
                     }
 
-                    backgroundPath = Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
-                    var childItem = MainObjectHub.Main.CreateTreeViewItem(toolTip, backgroundPath, item.Description, createdAt, dataSourceTag, creationTime, true, safeFilename, foldername, item.ExternalDocumentId);
+                    iconFile = Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
+                    var childItem = MainObjectHub.Main.CreateTreeViewItem(toolTip, iconFile, item.Description, url, dataSourceTag, creationTime, true, safeFilename, foldername, item.ExternalDocumentId);
                     childItem.TabIndex = itemCounter;
                     childItem.ContactEntryNo = item.EntryNo;
 
