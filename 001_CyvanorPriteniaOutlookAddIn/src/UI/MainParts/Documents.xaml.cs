@@ -445,7 +445,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
                                 DateTime? creationTime = null;
 
-                                string foldername2 = foldername;
                                 string safeFilename = string.Empty;
 
                                 string fileExtension = "";
@@ -476,7 +475,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                                 }
 
                                 iconFile = Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
-                                var item = MainObjectHub.Main.CreateTreeViewItem(toolTip, iconFile, record.Description, url, dataSourceTag, creationTime, true, safeFilename, foldername2, record.ExternalDocumentId);
+                                var item = MainObjectHub.Main.CreateTreeViewItem(toolTip, iconFile, record.Description, url, dataSourceTag, creationTime, true, safeFilename, foldername, record.ExternalDocumentId);
                                 item.TabIndex = itemCounter;
                                 item.ContactEntryNo = record.EntryNo;
 
