@@ -639,13 +639,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     break;
 
                 case ".msg":
-                    var utilities = new Utilities.Utilities();
-                    OpenFileFromSharePoint(storedFilePath, $@"{utilities.TempPriteniaMsgDirectory}\{Guid.NewGuid()}.msg");
+                    OpenFileFromSharePoint(storedFilePath, $@"{new Utilities.Utilities().TempPriteniaMsgDirectory}\{Guid.NewGuid()}.msg");
                     break;
 
                 case ".eml":
-                    var utilities2 = new Utilities.Utilities();
-                    OpenFileFromSharePoint(storedFilePath, $@"{utilities2.TempPriteniaMsgDirectory}\{Guid.NewGuid()}.eml");
+                    OpenFileFromSharePoint(storedFilePath, $@"{new Utilities.Utilities().TempPriteniaMsgDirectory}\{Guid.NewGuid()}.eml");
                     break;
 
                 case ".pdf":
@@ -702,13 +700,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         break;
 
                     case ".msg":
-                        var utilities = new Utilities.Utilities();
-                        OpenFileFromSharePoint(storedFilePath, $@"{utilities.TempPriteniaMsgDirectory}\{Guid.NewGuid()}.msg");
+                        OpenFileFromSharePoint(storedFilePath, $@"{new Utilities.Utilities().TempPriteniaMsgDirectory}\{Guid.NewGuid()}.msg");
                         break;
 
                     case ".eml":
-                        var utilities2 = new Utilities.Utilities();
-                        OpenFileFromSharePoint(storedFilePath, $@"{utilities2.TempPriteniaMsgDirectory}\{Guid.NewGuid()}.eml");
+                        OpenFileFromSharePoint(storedFilePath, $@"{new Utilities.Utilities().TempPriteniaMsgDirectory}\{Guid.NewGuid()}.eml");
                         break;
 
                     case ".pdf":
