@@ -656,10 +656,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
                     if (isUsingAdobe) { return; }
 
-                    var utilities3 = new Utilities.Utilities();
+                    var utilities = new Utilities.Utilities();
                     var pdfFilename = Path.GetFileName(storedFilePath.Contains("/") ? storedFilePath.Split('/').Last() : storedFilePath);
 
-                    var pdfTempFile = pdfFilename.EndsWith(".pdf") ? $@"{utilities3.GetTempPriteniaDirectory()}{pdfFilename}" : $@"{utilities3.GetTempPriteniaDirectory()}{pdfFilename}.pdf";
+                    var pdfTempFile = pdfFilename.EndsWith(".pdf") ? $@"{utilities.GetTempPriteniaDirectory()}{pdfFilename}" : $@"{utilities.GetTempPriteniaDirectory()}{pdfFilename}.pdf";
                     OpenFileFromSharePoint(storedFilePath, pdfTempFile);
                     break;
 
@@ -718,9 +718,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         
                         if (isUsingAdobe) { return; }
 
-                        var utilities3 = new Utilities.Utilities();
+                        var utilities = new Utilities.Utilities();
                         var shortFileName = Path.GetFileName(item.ShortSafeFileName.ToString());
-                        var pdfFilename = shortFileName.EndsWith(".pdf") ? $@"{utilities3.GetTempPriteniaDirectory()}{shortFileName}" : $@"{utilities3.GetTempPriteniaDirectory()}{shortFileName}.pdf";
+                        var pdfFilename = shortFileName.EndsWith(".pdf") ? $@"{utilities.GetTempPriteniaDirectory()}{shortFileName}" : $@"{utilities.GetTempPriteniaDirectory()}{shortFileName}.pdf";
                         OpenFileFromSharePoint(storedFilePath, pdfFilename);
                         break;
 
