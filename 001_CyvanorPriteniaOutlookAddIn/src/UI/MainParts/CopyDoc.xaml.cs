@@ -193,7 +193,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
                 // The array is sized to the filtered entries, so every slot is filled by the loop
                 // below.
-                ContactFolder[] tmpArr2 = new ContactFolder[entries.Count];
+                ContactFolder[] entryFolders = new ContactFolder[entries.Count];
                 if (entries.Count > 0)
                 {
                     int i = 0;
@@ -202,27 +202,27 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         var contactFolder = new ContactFolder();
                         contactFolder.Name = item.FolderName;
                         contactFolder.ContactNo = item.ContactNo;
-                        tmpArr2[i] = contactFolder;
+                        entryFolders[i] = contactFolder;
                         i++;
                     }
                 }
 
-                var tmpArr1 = NAVService.GetContactFolder(GetJobNr(selectedMatterNo));
+                var folders = NAVService.GetContactFolder(GetJobNr(selectedMatterNo));
                 // Folders built from contact entries are used only when the service returns no
                 // folders at all. Otherwise the service list wins and is sorted here, and the
                 // entry-based list is discarded.
-                if (tmpArr1.Count() == 0 && tmpArr2.Count() > 0)
+                if (folders.Count() == 0 && entryFolders.Count() > 0)
                 {
-                    tmpArr1 = tmpArr2;
+                    folders = entryFolders;
                 }
                 else
                 {
                     // Sorting uses the same "Name/" key as the entry list, so both sources sort
                     // alike.
-                    tmpArr1 = tmpArr1.OrderBy(x => x.Name + "/").ToArray();
+                    folders = folders.OrderBy(x => x.Name + "/").ToArray();
                 }
 
-                if (tmpArr1 != null)
+                if (folders != null)
                 {
                     if (NAVService.GetShowSubFolders() == true)
                     {
@@ -233,7 +233,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         // Index 0 is always this prompt, so the real folders start at index 1 and
                         // selecting 0 below leaves no folder chosen.
                         FolderCb.Items.Add(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots);
-                        foreach (var item in tmpArr1)
+                        foreach (var item in folders)
                         {
                             // The indent is three spaces per '/' in the path. For "A/B/C" there
                             // are 2 slashes, so the counter is 6.
@@ -250,7 +250,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     {
                         FolderCb.Items.Clear();
                         FolderCb.Items.Add(global::Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots);
-                        foreach (var item in tmpArr1)
+                        foreach (var item in folders)
                         {
                             FolderCb.Items.Add(item.Name);
                         }
@@ -431,7 +431,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     {
                         entries = allContactEntries.Where(x => x.Indentation == 0).ToList();
                     }
-                    ContactFolder[] tmpArr2 = new ContactFolder[entries.Count];
+                    ContactFolder[] entryFolders = new ContactFolder[entries.Count];
                     if (entries.Count > 0)
                     {
                         int i = 0;
@@ -440,18 +440,18 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                             var contactFolder = new ContactFolder();
                             contactFolder.Name = item.FolderName;
                             contactFolder.ContactNo = item.ContactNo;
-                            tmpArr2[i] = contactFolder;
+                            entryFolders[i] = contactFolder;
                             i++;
                         }
                     }
 
-                    var tmpArr1 = NAVService.GetContactFolder(matterNo);
+                    var folders = NAVService.GetContactFolder(matterNo);
 
                     try
                     {
                         // If sorting throws, the unsorted service order is kept and the method
                         // goes on.
-                        tmpArr1 = tmpArr1.OrderBy(c => c.Name + "/").ToArray();
+                        folders = folders.OrderBy(c => c.Name + "/").ToArray();
                     }
                     catch (Exception)
                     {
@@ -460,15 +460,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     // The entry-based list replaces the service list only when the service
                     // returned no folders. Unlike SelectionChanged, the service list is sorted in
                     // either case.
-                    if (tmpArr1.Count() == 0 && tmpArr2.Count() > 0)
+                    if (folders.Count() == 0 && entryFolders.Count() > 0)
                     {
-                        tmpArr1 = tmpArr2;
+                        folders = entryFolders;
                     }
 
-                    if (tmpArr1 != null)
+                    if (folders != null)
                     {
                         int selectedIndex = 0;
-                        // No prompt item is added here, so list positions match tmpArr1 and
+                        // No prompt item is added here, so list positions match folders and
                         // counter equals the FolderCb index.
                         FolderCb.Items.Clear();
                         int counter = 0;
@@ -478,7 +478,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                             FolderCb.DisplayMemberPath = "FolderDescription";
                             FolderCb.SelectedValuePath = "FolderNameAndPath";
                         }
-                        foreach (var item in tmpArr1)
+                        foreach (var item in folders)
                         {
                             if (NAVService.GetShowSubFolders() == true)
                             {
