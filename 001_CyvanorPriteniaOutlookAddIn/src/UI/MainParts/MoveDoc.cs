@@ -39,29 +39,29 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             if (NewMatterIdCb.Text.Length >= 3)
             {
                 // The search text is upper-cased before it is sent.
-                var sr = NAVServiceRepository.NAVService.SearchMatter(NewMatterIdCb.Text.ToUpper(), true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
+                var matters = NAVServiceRepository.NAVService.SearchMatter(NewMatterIdCb.Text.ToUpper(), true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
                 
-                if (sr.Count() == 1)
+                if (matters.Count() == 1)
                 {
                     NewMatterIdCb.Items.Clear();
                     // Rows read "MatterId: MatterName (ClientNo-ClientName)"; GetJobNr takes back
                     // everything before the first ':', so a matter number must not contain ':'.
-                    NewMatterIdCb.Items.Add(sr[0].MatterId + ": " + sr[0].MatterName + " (" + sr[0].ClientNo + "-" + sr[0].ClientName + ")");
+                    NewMatterIdCb.Items.Add(matters[0].MatterId + ": " + matters[0].MatterName + " (" + matters[0].ClientNo + "-" + matters[0].ClientName + ")");
                     NewMatterIdCb.SelectedIndex = 0;
                 }
-                else if (sr.Count() > 1)
+                else if (matters.Count() > 1)
                 {
                     NewMatterIdCb.Items.Clear();
                     // The first item repeats the typed text with a "choose" suffix and is
                     // selected, so the user has to pick a real matter from the rows below it.
                     NewMatterIdCb.Items.Add(NewMatterIdCb.Text + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDash);
-                    foreach (SearchResult sr2 in sr)
+                    foreach (SearchResult matter in matters)
                     {
                         // Blocked matters are left out of the list, so the list may hold only the
                         // prompt row when every match is blocked.
-                        if (!sr2.Blocked) //no view of BLOCKED matter cards
+                        if (!matter.Blocked) //no view of BLOCKED matter cards
                         {
-                            NewMatterIdCb.Items.Add(sr2.MatterId + ": " + sr2.MatterName + " (" + sr2.ClientNo + "-" + sr2.ClientName + ")");                            
+                            NewMatterIdCb.Items.Add(matter.MatterId + ": " + matter.MatterName + " (" + matter.ClientNo + "-" + matter.ClientName + ")");                            
                         }
                     }
                     NewMatterIdCb.SelectedIndex = 0;
@@ -70,22 +70,22 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 {
                     // When nothing matches the whole text, search again with only the part before
                     // ':', so a full "No: Name (Client)" line still finds its matter.
-                    sr = NAVServiceRepository.NAVService.SearchMatter(GetJobNr(NewMatterIdCb.Text.ToUpper()), true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
-                    if (sr.Count() == 1)
+                    matters = NAVServiceRepository.NAVService.SearchMatter(GetJobNr(NewMatterIdCb.Text.ToUpper()), true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
+                    if (matters.Count() == 1)
                     {
                         NewMatterIdCb.Items.Clear();
-                        NewMatterIdCb.Items.Add(sr[0].MatterId + ": " + sr[0].MatterName + " (" + sr[0].ClientNo + "-" + sr[0].ClientName + ")");
+                        NewMatterIdCb.Items.Add(matters[0].MatterId + ": " + matters[0].MatterName + " (" + matters[0].ClientNo + "-" + matters[0].ClientName + ")");
                         NewMatterIdCb.SelectedIndex = 0;
                     }
-                    else if (sr.Count() > 1)
+                    else if (matters.Count() > 1)
                     {
                         NewMatterIdCb.Items.Clear();
                         NewMatterIdCb.Items.Add(NewMatterIdCb.Text + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDash);
-                        foreach (SearchResult sr2 in sr)
+                        foreach (SearchResult matter in matters)
                         {
-                            if (!sr2.Blocked) //no view of BLOCKED matter cards
+                            if (!matter.Blocked) //no view of BLOCKED matter cards
                             {
-                                NewMatterIdCb.Items.Add(sr2.MatterId + ": " + sr2.MatterName + " (" + sr2.ClientNo + "-" + sr2.ClientName + ")");     
+                                NewMatterIdCb.Items.Add(matter.MatterId + ": " + matter.MatterName + " (" + matter.ClientNo + "-" + matter.ClientName + ")");     
                             }
                         }
                         NewMatterIdCb.SelectedIndex = 0;
@@ -315,23 +315,23 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     
                     if (NewMatterIdCb.Text.Length >= 3)
                     {
-                        var sr = NAVServiceRepository.NAVService.SearchMatter(NewMatterIdCb.Text.ToUpper(), true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
+                        var matters = NAVServiceRepository.NAVService.SearchMatter(NewMatterIdCb.Text.ToUpper(), true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
 
-                        if (sr.Count() == 1)
+                        if (matters.Count() == 1)
                         {
                             NewMatterIdCb.Items.Clear();
-                            NewMatterIdCb.Items.Add(sr[0].MatterId + ": " + sr[0].MatterName + " (" + sr[0].ClientNo + "-" + sr[0].ClientName + ")");
+                            NewMatterIdCb.Items.Add(matters[0].MatterId + ": " + matters[0].MatterName + " (" + matters[0].ClientNo + "-" + matters[0].ClientName + ")");
                             NewMatterIdCb.SelectedIndex = 0;
                         }
-                        else if (sr.Count() > 1)
+                        else if (matters.Count() > 1)
                         {
                             NewMatterIdCb.Items.Clear();
                             NewMatterIdCb.Items.Add(NewMatterIdCb.Text + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDash);
-                            foreach (SearchResult sr2 in sr)
+                            foreach (SearchResult matter in matters)
                             {
-                                if (!sr2.Blocked) //no view of BLOCKED matter cards
+                                if (!matter.Blocked) //no view of BLOCKED matter cards
                                 {
-                                    NewMatterIdCb.Items.Add(sr2.MatterId + ": " + sr2.MatterName + " (" + sr2.ClientNo + "-" + sr2.ClientName + ")");
+                                    NewMatterIdCb.Items.Add(matter.MatterId + ": " + matter.MatterName + " (" + matter.ClientNo + "-" + matter.ClientName + ")");
                                 }
                             }
                             NewMatterIdCb.SelectedIndex = 0;
@@ -369,11 +369,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                     // The matter number goes to the service as given, not upper-cased, and a row
                     // is chosen only for exactly one hit. With zero or several hits the combo
                     // keeps its current items.
-                    var sr = NAVServiceRepository.NAVService.SearchMatter(matterNo, true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
-                    if (sr.Count() == 1)
+                    var matters = NAVServiceRepository.NAVService.SearchMatter(matterNo, true, PriteniaSetupRepository.PriteniaSetup.JobContactType, PriteniaSetupRepository.PriteniaSetup.ArchivedJobContactType);
+                    if (matters.Count() == 1)
                     {
                         NewMatterIdCb.Items.Clear();
-                        NewMatterIdCb.Items.Add(sr[0].MatterId + ": " + sr[0].MatterName + " (" + sr[0].ClientNo + "-" + sr[0].ClientName + ")");
+                        NewMatterIdCb.Items.Add(matters[0].MatterId + ": " + matters[0].MatterName + " (" + matters[0].ClientNo + "-" + matters[0].ClientName + ")");
                         NewMatterIdCb.SelectedIndex = 0;
                     }                   
                 }
