@@ -63,10 +63,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             ObservableCollection<FolderCbItem> folderStructure = new ObservableCollection<FolderCbItem>();
 
             NAVService navService = new NAVService();
-            var getcontactFolderAndEntries = navService.GetContactFolderAndEntries(ContactNo);
+            var contactFolderAndEntries = navService.GetContactFolderAndEntries(ContactNo);
 
-            Model.ContactFolder[] contactFolders = getcontactFolderAndEntries.Item1;
-            List<Model.ContactEntry> contactEntries = getcontactFolderAndEntries.Item2;
+            Model.ContactFolder[] contactFolders = contactFolderAndEntries.Item1;
+            List<Model.ContactEntry> contactEntries = contactFolderAndEntries.Item2;
 
             //Indrykning betyder rekursiv i mappestrukturen, vis ikke undermapperne
             List<Model.ContactEntry> contactEntriesTmp = new List<Model.ContactEntry>();
@@ -99,10 +99,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                         // Each '/' adds three spaces; "A/B/C" becomes "C" padded with 6 leading
                         // spaces, and Level holds "6".
                         int indentation = ce.FolderName.Count(f => f == '/') * 3;
-                        string p = ce.FolderName.Split(new char[] { '/' }).Last();
-                        p = p.PadLeft(indentation + p.Length, ' ');
+                        string folderDescription = ce.FolderName.Split(new char[] { '/' }).Last();
+                        folderDescription = folderDescription.PadLeft(indentation + folderDescription.Length, ' ');
 
-                        folderStructure.Add(new FolderCbItem() { FolderNameAndPath = ce.FolderName, FolderDescription = p, Level = indentation.ToString() });
+                        folderStructure.Add(new FolderCbItem() { FolderNameAndPath = ce.FolderName, FolderDescription = folderDescription, Level = indentation.ToString() });
                     }
                     else
                     {
@@ -177,11 +177,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             // when the cell edit commits.
             dgJournalizeMails.CancelEdit();
 
-            JournalizationItem slct = (JournalizationItem)dgJournalizeMails.SelectedItem;
+            JournalizationItem selectedItem = (JournalizationItem)dgJournalizeMails.SelectedItem;
 
             // Finds the item by both original text and GUID; First throws if nothing matches or if
             // no row is selected.
-            JournalizationItem journalizeItem = JournalizationRepository.JournalizationItemList.First(x => x.OriginalTxt == slct.OriginalTxt && x.ItemGuid == slct.ItemGuid);
+            JournalizationItem journalizeItem = JournalizationRepository.JournalizationItemList.First(x => x.OriginalTxt == selectedItem.OriginalTxt && x.ItemGuid == selectedItem.ItemGuid);
 
             journalizeItem.Description = journalizeItem.OriginalTxt;
 
