@@ -68,19 +68,19 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
         private void dgCreateMail_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var curSender = (sender as DataGrid).CurrentItem as MailDataItem;
-            if (curSender == null)
+            var currentItem = (sender as DataGrid).CurrentItem as MailDataItem;
+            if (currentItem == null)
             {
                 return;
             }
             var util = new Utilities.Utilities();
-            if (curSender.Destination != Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.MailDestination.Attachment || !util.IsWordDoc(curSender.URL) && !util.IsExcelDoc(curSender.URL))
+            if (currentItem.Destination != Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.MailDestination.Attachment || !util.IsWordDoc(currentItem.URL) && !util.IsExcelDoc(currentItem.URL))
             {
                 MessageBox.Show(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.CreateMailPanel_ErrorMessage1, "Message ID:071 " + Cyvanor.Pritenia.Outlook.AddIn.Language.Language.msg_error_caption);
             }
             else
             {
-                var row = mailDataItems.Find(x => x.URL == curSender.URL);
+                var row = mailDataItems.Find(x => x.URL == currentItem.URL);
                 row.ToPdf = !row.ToPdf;
             }
             this.dgCreateMail.ItemsSource = mailDataItems;
@@ -193,9 +193,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             var contactRelations = new ContactRelations();
             try
             {
-                var semiContacts = mailDataItems.Where(i => i.Destination == Utilities.Utilities.MailDestination.To).Count();
+                var toRecipientCount = mailDataItems.Where(i => i.Destination == Utilities.Utilities.MailDestination.To).Count();
                 // A subject reference is looked up only when there is exactly one To row.
-                if (semiContacts == 1)
+                if (toRecipientCount == 1)
                 {
                     var contactRelationsForThisContact =
                         NAVServiceRepository.NAVService.GetRelationsFromContact(MainObjectHub.Main.ContactNo);
