@@ -102,15 +102,15 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
         private void NewMatterIdCb_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var s = (System.Windows.Controls.ComboBox)sender;
+            var comboBox = (System.Windows.Controls.ComboBox)sender;
             // Clearing Items also raises this event with no selection; FolderCb is left as it was.
-            if (s.SelectedValue == null)
+            if (comboBox.SelectedValue == null)
             {
                 return;
             }
             try
             {
-                string SelectedValue = s.SelectedValue.ToString();
+                string SelectedValue = comboBox.SelectedValue.ToString();
                 //Hent de kontakter, der er tilknyttet folderen - kun de første 
 
                 var contactList = NAVServiceRepository.NAVService.GetContactEntries(GetJobNr(SelectedValue)).Where(x => x.Indentation == 0).ToList();
@@ -168,17 +168,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
         /// </summary>
         private string GetJobNr(string SelectedValue)
         {
-            string retStr;
+            string jobNr;
             if (SelectedValue.IndexOf(':') != -1)
             {
-                retStr = SelectedValue.Substring(0, SelectedValue.IndexOf(':'));
+                jobNr = SelectedValue.Substring(0, SelectedValue.IndexOf(':'));
             }
             else
             {
-                retStr = SelectedValue;
+                jobNr = SelectedValue;
             }
-            this.GetMatterNo = retStr;
-            return retStr;
+            this.GetMatterNo = jobNr;
+            return jobNr;
         }
 
         public void ResetFields()
@@ -193,21 +193,21 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
         private void NewMatterIdCb_GotFocus(object sender, RoutedEventArgs e)
         {
-            var s = (System.Windows.Controls.ComboBox)sender;
+            var comboBox = (System.Windows.Controls.ComboBox)sender;
             // Clears the placeholder on focus so typed text does not get appended to it.
-            if (s.Text == DEFAULTJOBNOTEXT)
+            if (comboBox.Text == DEFAULTJOBNOTEXT)
             {
-                s.Text = "";
+                comboBox.Text = "";
             }
         }
 
         private void NewMatterIdCb_LostFocus(object sender, RoutedEventArgs e)
         {
-            var s = (System.Windows.Controls.ComboBox)sender;
+            var comboBox = (System.Windows.Controls.ComboBox)sender;
             // Restores the placeholder only when the box is left fully empty.
-            if (s.Text == "")
+            if (comboBox.Text == "")
             {
-                s.Text = DEFAULTJOBNOTEXT;
+                comboBox.Text = DEFAULTJOBNOTEXT;
             }
         }
     }
