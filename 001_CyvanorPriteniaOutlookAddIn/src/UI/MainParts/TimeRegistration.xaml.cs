@@ -41,18 +41,18 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 NAVServiceRepository.GetWorkTypes(cbUsageTypeCategory.SelectedValue.ToString());
 
             cbWorkTypeCategory.SelectedValue = PriteniaOutlookSetupRepository.PriteniaOutlookSetup.DefaultWorkTypeCode;
-            List<DimensionValues> dimensionValueses = new List<DimensionValues>();
+            List<DimensionValues> dimensionValuesList = new List<DimensionValues>();
             // The first entry is a "choose" placeholder with empty code, so index 0 always means
             // no dimension value.
-            dimensionValueses.Add(new DimensionValues() {Code = "", Name = AddIn.Language.Language.ChooseWithDots});
-            List<DimensionValues> ddValues = NAVServiceRepository.NAVService.TimeDimensionValue();
+            dimensionValuesList.Add(new DimensionValues() {Code = "", Name = AddIn.Language.Language.ChooseWithDots});
+            List<DimensionValues> dimensionValues = NAVServiceRepository.NAVService.TimeDimensionValue();
             cbDimensionValue.DisplayMemberPath = "Name";
             cbDimensionValue.SelectedValuePath = "Code";
 
-            string ddDefault = NAVServiceRepository.NAVService.GetTimeDimensionDefault();
+            string defaultDimensionValue = NAVServiceRepository.NAVService.GetTimeDimensionDefault();
             // With no default or no values the dimension row is hidden and the later controls move
             // up two rows, closing the gap in the grid.
-            if (string.IsNullOrEmpty(ddDefault) || ddValues.Count() < 1)
+            if (string.IsNullOrEmpty(defaultDimensionValue) || dimensionValues.Count() < 1)
             {
                 cbDimensionValue.IsEnabled = false;
                 cbDimensionValue.Visibility = Visibility.Hidden;
@@ -65,7 +65,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 Grid.SetRow(btnOK, 16);
                 Grid.SetRow(btnCancel, 16);
 
-                cbDimensionValue.ItemsSource = dimensionValueses;
+                cbDimensionValue.ItemsSource = dimensionValuesList;
                 cbDimensionValue.SelectedIndex = 0;
             }
             else
@@ -81,16 +81,16 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
                 Grid.SetRow(btnOK, 18);
                 Grid.SetRow(btnCancel, 18);
 
-                dimensionValueses.AddRange(ddValues);
-                cbDimensionValue.ItemsSource = dimensionValueses;
+                dimensionValuesList.AddRange(dimensionValues);
+                cbDimensionValue.ItemsSource = dimensionValuesList;
                 int i = 0;
                 bool found = false;
                 // Stops at the default name; entries before it get a "Code: " prefix, and those
                 // after it are left unprefixed. The Contains check keeps repeated resets from
                 // prefixing twice.
-                foreach (DimensionValues value in dimensionValueses)
+                foreach (DimensionValues value in dimensionValuesList)
                 {
-                    if (value.Name == ddDefault)
+                    if (value.Name == defaultDimensionValue)
                     {
                         found = true;
                         break;
