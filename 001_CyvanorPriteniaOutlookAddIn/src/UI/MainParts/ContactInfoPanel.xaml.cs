@@ -84,17 +84,17 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
 
                 string contactReference = "";
 
-                var relations = new Shared.Data.Model.ContactRelations();
+                var relation = new Shared.Data.Model.ContactRelations();
                 // The match compares the stored address and _email both lowercased; a null stored
                 // address throws and the subject falls through to the catch, which leaves it empty.
-                relations =                
+                relation =                
                     NAVServiceRepository.NAVService.GetRelationsFromContact(MainObjectHub.Main.ContactNo)
                 .Where(c => c.ContactEmail.ToLower() == _email?.ToLower())
                 .FirstOrDefault();
 
-                if (relations != null)
+                if (relation != null)
                 {
-                    contactReference = relations.Reference;
+                    contactReference = relation.Reference;
                 }
 
                 mailItem.Subject = mail.GetMailSubject(contactReference);
@@ -103,11 +103,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.MainParts
             catch (System.Exception)
             { }
 
-            OutlookUtilies outlookFollowUp = new OutlookUtilies();
+            OutlookUtilies outlookUtilies = new OutlookUtilies();
 
             // The recipient is added after the subject lookup, so it is set even when that lookup
             // fails.
-            outlookFollowUp.AddRecepient(_email, mailItem, Microsoft.Office.Interop.Outlook.OlMailRecipientType.olTo );
+            outlookUtilies.AddRecepient(_email, mailItem, Microsoft.Office.Interop.Outlook.OlMailRecipientType.olTo );
             mailItem.Display();
 
             MainObjectHub.Main.MailMatterNo = string.Empty;
