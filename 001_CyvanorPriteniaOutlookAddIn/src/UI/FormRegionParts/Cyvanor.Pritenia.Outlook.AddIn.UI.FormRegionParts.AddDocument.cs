@@ -50,9 +50,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			_filteredContentURL = new List<string>();
 		}
 
-		private void tvAddDocuments_MoreFilterVisibilityChanged(Visibility obj)
+		private void tvAddDocuments_MoreFilterVisibilityChanged(Visibility visibility)
 		{
-			if (obj == Visibility.Collapsed)
+			if (visibility == Visibility.Collapsed)
 			{
 				// The window grows to 450 while the extra filter panel is visible and shrinks back
 				// to 360 when it is collapsed.
@@ -157,40 +157,39 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 				tv.Items.Add(header);
 				foreach (ContactEntry entry in contentsInFolder)
 				{
-					string itemName2 = "";
+					string itemName = "";
 					string url = "";
 					string image = "";
 					string source = "";
 					DateTime? lastEditedDtTm = null;
-					string timestamp = string.Empty;
-					string extension2 = "";
+					string fileExtension = string.Empty;
+					string timestamp = "";
 					itemCounter++;
 					if (NAVServiceRepository.NAVService.GetTimestampBeforeFilename())
 					{
-						itemName2 = entry.Description;
+						itemName = entry.Description;
 						// When the timestamp goes before the file name, the date text is passed
-						// separately as the extension argument and the name stays bare; otherwise
-						// the date is appended to the name.
-						extension2 = "(" + entry.CreationTime.ToLocalTime().ToString("dd-MM-yyy HH:mm") + ")";
+						// separately in timestamp and the name stays bare; otherwise the date is
+						// appended to the name.
+						timestamp = "(" + entry.CreationTime.ToLocalTime().ToString("dd-MM-yyy HH:mm") + ")";
 					}
 					else
 					{
-						itemName2 = entry.Description + " (" + entry.CreationTime.ToLocalTime().ToString("dd-MM-yyy HH:mm") + ")";
+						itemName = entry.Description + " (" + entry.CreationTime.ToLocalTime().ToString("dd-MM-yyy HH:mm") + ")";
 					}
 					lastEditedDtTm = entry.CreationTime;
 					url = entry.Url;
 					if (!string.IsNullOrEmpty(entry.Url))
 					{
-						// In this method the file extension is stored in the variable called
-						// timestamp and is used only to pick the icon.
-						timestamp = Path.GetExtension(entry.Url).ToLower();
+						// The file extension is used only to pick the icon.
+						fileExtension = Path.GetExtension(entry.Url).ToLower();
 					}
 					if (!string.IsNullOrEmpty(entry.DataSourceFile))
 					{
 						source = entry.DataSourceFile;
 					}
-					image = Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.GetResourceFileNameForFileExtension(timestamp);
-					Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName2, image, entry.Description, url, source, lastEditedDtTm, isFileNode: true, extension2, headerFolderNameForLookup, entry.ExternalDocumentId);
+					image = Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
+					Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName, image, entry.Description, url, source, lastEditedDtTm, isFileNode: true, timestamp, headerFolderNameForLookup, entry.ExternalDocumentId);
 					item.TabIndex = itemCounter;
 					item.ContactEntryNo = entry.EntryNo;
 					header.Items.Add(item);
@@ -198,7 +197,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			}
 		}
 
-		private void AddChildNodes(ContactEntry record, IList<ContactEntry> headers, IList<ContactEntry> contents, TreeView tv, string searchString, int itemCounter, TreeViewItem tvItem_ = null)
+		private void AddChildNodes(ContactEntry record, IList<ContactEntry> headers, IList<ContactEntry> contents, TreeView tv, string searchString, int itemCounter, TreeViewItem parentItem = null)
 		{
 			List<ContactEntry> contentsInFolder = (from c in contents
 				where c.FolderName == record.FolderName
@@ -236,57 +235,57 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			Helpers.AbaTreeViewItem header = MainObjectHub.Main.CreateTreeViewItem(headerFolderName, "Blank Folder.png", headerDescriptionForCsharpFilter, headerFolderNameForLookup, "");
 			header.TabIndex = itemCounter;
 			// A null parent item means this is a root folder, so it is added straight to the tree.
-			if (tvItem_ == null)
+			if (parentItem == null)
 			{
 				tv.Items.Add(header);
 			}
 			else
 			{
-				tvItem_.Items.Add(header);
+				parentItem.Items.Add(header);
 			}
 			foreach (ContactEntry entry in contentsInFolder)
 			{
-				string itemName2 = "";
+				string itemName = "";
 				string url = "";
 				string image = "";
 				string source = "";
 				DateTime? lastEditedDtTm = null;
-				string extension2 = string.Empty;
+				string fileExtension = string.Empty;
 				string timestamp = "";
 				itemCounter++;
 				if (NAVServiceRepository.NAVService.GetTimestampBeforeFilename())
 				{
-					itemName2 = entry.Description;
-					// Here the roles are swapped compared with UpdateDocumentUI: timestamp holds
-					// the date text and extension2 holds the file extension.
+					itemName = entry.Description;
+					// As in UpdateDocumentUI, timestamp holds the date text and fileExtension holds
+					// the file extension.
 					timestamp = "(" + entry.CreationTime.ToLocalTime().ToString("dd-MM-yyy HH:mm") + ")";
 				}
 				else
 				{
-					itemName2 = entry.Description + " (" + entry.CreationTime.ToLocalTime().ToString("dd-MM-yyy HH:mm") + ")";
+					itemName = entry.Description + " (" + entry.CreationTime.ToLocalTime().ToString("dd-MM-yyy HH:mm") + ")";
 				}
 				lastEditedDtTm = entry.CreationTime;
 				url = entry.Url;
 				if (!string.IsNullOrEmpty(entry.Url))
 				{
-					extension2 = Path.GetExtension(entry.Url).ToLower();
+					fileExtension = Path.GetExtension(entry.Url).ToLower();
 				}
 				if (!string.IsNullOrEmpty(entry.DataSourceFile))
 				{
 					source = entry.DataSourceFile;
 				}
-				image = Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.GetResourceFileNameForFileExtension(extension2);
-				Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName2, image, entry.Description, url, source, lastEditedDtTm, isFileNode: true, timestamp, headerFolderNameForLookup, entry.ExternalDocumentId);
+				image = Cyvanor.Pritenia.Outlook.AddIn.Utilities.Utilities.GetResourceFileNameForFileExtension(fileExtension);
+				Helpers.AbaTreeViewItem item = MainObjectHub.Main.CreateTreeViewItem(itemName, image, entry.Description, url, source, lastEditedDtTm, isFileNode: true, timestamp, headerFolderNameForLookup, entry.ExternalDocumentId);
 				item.TabIndex = itemCounter;
 				item.ContactEntryNo = entry.EntryNo;
 				header.Items.Add(item);
 			}
 			// itemCounter is passed by value, so TabIndex values given in a subfolder do not carry
 			// back to its siblings.
-			foreach (ContactEntry header2 in headersInFolder)
+			foreach (ContactEntry subHeader in headersInFolder)
 			{
 				itemCounter++;
-				AddChildNodes(header2, headers, contents, tv, searchString, itemCounter, header);
+				AddChildNodes(subHeader, headers, contents, tv, searchString, itemCounter, header);
 			}
 		}
 
@@ -334,10 +333,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 			{
 				// The temporary download folder is removed only after attaching has finished. A
 				// failure to delete it is ignored so the user sees no error.
-				string tempFile = Path.GetTempPath() + "PriteniaOutlookTemp";
-				if (Directory.Exists(tempFile))
+				string tempFolder = Path.GetTempPath() + "PriteniaOutlookTemp";
+				if (Directory.Exists(tempFolder))
 				{
-					Directory.Delete(tempFile, recursive: true);
+					Directory.Delete(tempFolder, recursive: true);
 				}
 			}
 			catch (Exception)
