@@ -330,10 +330,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     MyTimeRegistration.cbWorkType.IsEnabled = true;
                     MyTimeRegistration.cbWorkType.DisplayMemberPath = "DmDescription";
                     MyTimeRegistration.cbWorkType.SelectedValuePath = "VmPhaseCode";
-                    var mylist = new List<WorkTypes>();
-                    mylist.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
-                    mylist.AddRange(NAVServiceRepository.WorkTypes);
-                    MyTimeRegistration.cbWorkType.ItemsSource = mylist;
+                    var workTypes = new List<WorkTypes>();
+                    workTypes.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
+                    workTypes.AddRange(NAVServiceRepository.WorkTypes);
+                    MyTimeRegistration.cbWorkType.ItemsSource = workTypes;
 
                     MyTimeRegistration.cbWorkType.SelectedIndex = 0;
                 }
@@ -350,22 +350,22 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     MyTimeRegistration.cbWorkType.IsEnabled = true;
                     MyTimeRegistration.cbWorkType.DisplayMemberPath = "DmDescription";
                     MyTimeRegistration.cbWorkType.SelectedValuePath = "VmPhaseCode";
-                    var mylist = new List<WorkTypes>();
-                    mylist.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
+                    var workTypes = new List<WorkTypes>();
+                    workTypes.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
                     // A null category value falls back to the full list. An empty code adds
                     // nothing, which leaves only the placeholder.
                     if (MyTimeRegistration.cbUsageCategory.SelectedValue != null)
                     {
                         if (!string.IsNullOrEmpty(MyTimeRegistration.cbUsageCategory.SelectedValue.ToString()))
                         {
-                            mylist.AddRange(NAVServiceRepository.GetWorkTypes(MyTimeRegistration.cbUsageCategory.SelectedValue.ToString()));
+                            workTypes.AddRange(NAVServiceRepository.GetWorkTypes(MyTimeRegistration.cbUsageCategory.SelectedValue.ToString()));
                         }
                     }
                     else
                     {
-                        mylist.AddRange(NAVServiceRepository.WorkTypes);
+                        workTypes.AddRange(NAVServiceRepository.WorkTypes);
                     }
-                    MyTimeRegistration.cbWorkType.ItemsSource = mylist;
+                    MyTimeRegistration.cbWorkType.ItemsSource = workTypes;
                     if (string.IsNullOrEmpty(curSelWorkTypeValue))
                     {
                         MyTimeRegistration.cbWorkType.SelectedIndex = 0;
@@ -393,13 +393,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 MyTimeRegistration.cbWorkType.IsEnabled = true;
                 MyTimeRegistration.cbWorkType.DisplayMemberPath = "DmDescription";
                 MyTimeRegistration.cbWorkType.SelectedValuePath = "VmPhaseCode";
-                var mylist = new List<WorkTypes>();
-                mylist.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
+                var workTypes = new List<WorkTypes>();
+                workTypes.Add(new WorkTypes() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmPhaseCode = "" });
                 if (!string.IsNullOrEmpty(curSelUsageCategoryValueFromWorkType))
                 {
-                    mylist.AddRange(NAVServiceRepository.GetWorkTypes(curSelUsageCategoryValueFromWorkType));
+                    workTypes.AddRange(NAVServiceRepository.GetWorkTypes(curSelUsageCategoryValueFromWorkType));
                 }
-                MyTimeRegistration.cbWorkType.ItemsSource = mylist;
+                MyTimeRegistration.cbWorkType.ItemsSource = workTypes;
 
                 if (string.IsNullOrEmpty(curSelWorkTypeValue))
                 {
@@ -656,10 +656,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 return;
             }
 
-            var nAVService = new NAVService();
+            var navService = new NAVService();
             MyTasks.cbSalesPerson.DisplayMemberPath = "DmDescription";
             MyTasks.cbSalesPerson.SelectedValuePath = "VmCode";
-            MyTasks.cbSalesPerson.ItemsSource = nAVService.GetSalespersons();
+            MyTasks.cbSalesPerson.ItemsSource = navService.GetSalespersons();
             // The list is preselected with the Outlook user's id.
             MyTasks.cbSalesPerson.SelectedValue = NAVServiceRepository.NAVService.OutlookUserId;
             if (MyTasks.cbSalesPerson.SelectedValue == null)
@@ -677,10 +677,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 return;
             }
 
-            var nAVService = new NAVService();
+            var navService = new NAVService();
             MyTimeRegistration.cbResNo.DisplayMemberPath = "EmpInitialsAndFullName";
             MyTimeRegistration.cbResNo.SelectedValuePath = "No";
-            MyTimeRegistration.cbResNo.ItemsSource = nAVService.GetEmployees();
+            MyTimeRegistration.cbResNo.ItemsSource = navService.GetEmployees();
             // When the user's id is not among the employees, the selection falls back to value 0.
             MyTimeRegistration.cbResNo.SelectedValue = NAVServiceRepository.NAVService.OutlookUserId;
             if (MyTimeRegistration.cbResNo.SelectedValue == null)
@@ -699,13 +699,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             }
 
             // Load UsageCategories
-            var nAVService = new NAVService();
-            var mylist = new List<UsageCategories>();
-            mylist.Add(new UsageCategories() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmUsageCategoryCode = "" });
-            mylist.AddRange(nAVService.GetUsageCategory().ToList());
+            var navService = new NAVService();
+            var usageCategories = new List<UsageCategories>();
+            usageCategories.Add(new UsageCategories() { DmDescription = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots, VmUsageCategoryCode = "" });
+            usageCategories.AddRange(navService.GetUsageCategory().ToList());
             MyTimeRegistration.cbUsageCategory.DisplayMemberPath = "DmDescription";
             MyTimeRegistration.cbUsageCategory.SelectedValuePath = "VmUsageCategoryCode";
-            MyTimeRegistration.cbUsageCategory.ItemsSource = mylist;
+            MyTimeRegistration.cbUsageCategory.ItemsSource = usageCategories;
             // With no configured default category, the placeholder is selected. With a default,
             // the work types are filtered to that category, and the configured mail work type is
             // preselected.
@@ -742,12 +742,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 
             var dimensionValues = new List<DimensionValues>();
             dimensionValues.Add(new DimensionValues() { Code = "", Name = Cyvanor.Pritenia.Outlook.AddIn.Language.Language.ChooseWithDots });
-            var mylistdim = NAVServiceRepository.NAVService.TimeDimensionValue();
+            var timeDimensionValues = NAVServiceRepository.NAVService.TimeDimensionValue();
             MyTimeRegistration.cbDimensionValue.DisplayMemberPath = "Name";
             MyTimeRegistration.cbDimensionValue.SelectedValuePath = "Code";
             // The dimension picker is hidden when the ERP gives no default dimension or no values.
             // The rows below it then move up by one: 4 and 5 in place of 5 and 6.
-            if (string.IsNullOrEmpty(nAVService.GetTimeDimensionDefault()) || mylistdim.Count() < 1)
+            if (string.IsNullOrEmpty(navService.GetTimeDimensionDefault()) || timeDimensionValues.Count() < 1)
             {
                 MyTimeRegistration.cbDimensionValue.IsEnabled = false;
                 MyTimeRegistration.cbDimensionValue.Visibility = Visibility.Hidden;
@@ -772,7 +772,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 Grid.SetRow(MyTimeRegistration.txtDescription, 6);
                 Grid.SetRow(MyTimeRegistration.lDesc, 6);
 
-                dimensionValues.AddRange(mylistdim);
+                dimensionValues.AddRange(timeDimensionValues);
                 MyTimeRegistration.cbDimensionValue.ItemsSource = dimensionValues;
 
                 var index = 0;
@@ -784,9 +784,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 // except the placeholder, get a "Code: " prefix. The Contains check keeps a
                 // repeated load from prefixing them twice. The comparison runs before the prefix
                 // is added, so a matching entry is compared by its bare name.
-                foreach (var cat in dimensionValues)
+                foreach (var dimensionValue in dimensionValues)
                 {
-                    if (cat.Name == nAVService.GetTimeDimensionDefault())
+                    if (dimensionValue.Name == navService.GetTimeDimensionDefault())
                     {
                         hasDefaultValue = true;
                         break;
@@ -794,9 +794,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     
                     if (index > 0)
                     {
-                        if (!cat.Name.Contains(cat.Code + ": "))
+                        if (!dimensionValue.Name.Contains(dimensionValue.Code + ": "))
                         {
-                            cat.Name = cat.Code + ": " + cat.Name;
+                            dimensionValue.Name = dimensionValue.Code + ": " + dimensionValue.Name;
                         }
                     }
 
