@@ -161,19 +161,19 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
             return cntItemsWithEmptyFolder;
         }
 
-        internal void RefreshGridView(string matterNo_, bool refreshAll = true)
+        internal void RefreshGridView(string newMatterNo, bool refreshAll = true)
         {
-            if (!string.IsNullOrEmpty(matterNo_))
+            if (!string.IsNullOrEmpty(newMatterNo))
             {
                 foreach (JournalizationItem item in _journalizationItemList)
                 {
                     //if (refreshAll == true set folders if combobox folder is empty)
                     if (refreshAll || (item.CbFolderFR != null && string.IsNullOrEmpty(item.CbFolderFR.FolderNameAndPath)))
-                        item.SetItemFolders(matterNo_, item.Type.ToString() != "Mail" && !item.IsMailFile);
+                        item.SetItemFolders(newMatterNo, item.Type.ToString() != "Mail" && !item.IsMailFile);
                 }
                 // Remembered for SetFolder, which loads the shared folder list for this matter. An
                 // empty matter number leaves the previous one in place.
-                matterNo = matterNo_;
+                matterNo = newMatterNo;
             }
             RefreshGridView();
         }
@@ -236,8 +236,8 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 return;
 
             ObservableCollection<FolderCbItemFR> folderCbListItems = new ObservableCollection<FolderCbItemFR>();
-            NAVService nAVService = new NAVService();
-            var (contactFolders, contactEntries) = nAVService.GetContactFolderAndEntries(matterNo);
+            NAVService navService = new NAVService();
+            var (contactFolders, contactEntries) = navService.GetContactFolderAndEntries(matterNo);
 
             List<ContactEntry> foldersList = new List<ContactEntry>();
             // With subfolders shown, an entry is kept only when its indentation equals its number
