@@ -54,19 +54,19 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
         {
             try
             {
-                ContactRelations[] currvalue = NAVServiceRepository.NAVService.GetRelationsFromContact(_contactNo);
+                ContactRelations[] relations = NAVServiceRepository.NAVService.GetRelationsFromContact(_contactNo);
 
                 _relationList.Clear();
 
-                foreach (ContactRelations relation in currvalue)
+                foreach (ContactRelations relation in relations)
                 {
-                    string returnValue = "";
+                    string displayEmail = "";
 
                     // "BLANK" from the service is shown as an empty cell. ContactEmail keeps the
                     // raw value, and that raw value is what gets checked and validated.
                     if (relation.ContactEmail != "BLANK")
                     {
-                        returnValue = relation.ContactEmail;
+                        displayEmail = relation.ContactEmail;
                     }
 
                     RelationItem item = new RelationItem { RelationNo=relation.RelationNo,
@@ -77,7 +77,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                                                            Cc = _currentMailPanel.MailAddressExist(relation.ContactEmail, Microsoft.Office.Interop.Outlook.OlMailRecipientType.olCC),
                                                            Bcc = _currentMailPanel.MailAddressExist(relation.ContactEmail, Microsoft.Office.Interop.Outlook.OlMailRecipientType.olBCC),
                                                            ContactEmail=relation.ContactEmail,
-                                                           DisplayEmail=returnValue,
+                                                           DisplayEmail=displayEmail,
                                                            IsEmailValid = RegexValidator.EmailIsValid(relation.ContactEmail)
                     };
 
