@@ -251,27 +251,27 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
                         }
 
 
-                        string content1 = oMailItem.Subject;
+                        string mailSubject = oMailItem.Subject;
                         try
                         {
-                            if (!string.IsNullOrEmpty(PriteniaOutlookSetupRepository.PriteniaOutlookSetup.EmailSubject) && !string.IsNullOrEmpty(content1))
+                            if (!string.IsNullOrEmpty(PriteniaOutlookSetupRepository.PriteniaOutlookSetup.EmailSubject) && !string.IsNullOrEmpty(mailSubject))
                             {
                                 // The marker is the template text before the first '%'. For
                                 // example, "Case %1" gives "Case".
-                                string confball = PriteniaOutlookSetupRepository.PriteniaOutlookSetup.EmailSubject.Split('%')[0].Trim();
+                                string subjectMarker = PriteniaOutlookSetupRepository.PriteniaOutlookSetup.EmailSubject.Split('%')[0].Trim();
                                 // This check is case-sensitive, while the word comparison below
                                 // ignores case. The marker must therefore appear with exact casing
                                 // somewhere in the subject.
-                                if (content1.Contains(confball))
+                                if (mailSubject.Contains(subjectMarker))
                                 {
-                                    string[] sep = content1.Split(' ');
-                                    for (int i = 0; i < sep.Length; i++)
+                                    string[] subjectWords = mailSubject.Split(' ');
+                                    for (int i = 0; i < subjectWords.Length; i++)
                                     {
-                                        if (sep[i].ToLower() == confball.ToLower())
+                                        if (subjectWords[i].ToLower() == subjectMarker.ToLower())
                                         {
                                             // When the marker is the last word, this index throws,
                                             // and the empty catch keeps the earlier result.
-                                            string matternoFromSubject = sep[i + 1];
+                                            string matternoFromSubject = subjectWords[i + 1];
                                             SearchResult[] results = NAVServiceRepository.NAVService.SearchMatter(matternoFromSubject,
                                                 true,
                                                 PriteniaSetupRepository.PriteniaSetup.JobContactType,
