@@ -743,7 +743,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon
         public Boolean getEnabled(IRibbonControl control)
         {
             // The company count is checked on every call, even for controls that do not use it.
-            var vv = UserSetupRepository.UserSetupHandler.IsThereMoreThanOneCompany();
+            var hasMoreThanOneCompany = UserSetupRepository.UserSetupHandler.IsThereMoreThanOneCompany();
             switch (control.Id)
             {
                 case "sendLogsButton":
@@ -751,7 +751,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.Ribbon
                     // value the log checkbox shows through getPressed.
                     return UserSetupRepository.UserSetup.LogEnabled;
                 case "SelectCompanyButton":
-                    if (vv)
+                    if (hasMoreThanOneCompany)
                     {
                         return true;
                     }
