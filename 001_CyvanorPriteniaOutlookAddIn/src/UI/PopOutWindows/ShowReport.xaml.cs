@@ -376,16 +376,16 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
         private void cbReport_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             var cb = (System.Windows.Controls.ComboBox)sender;
-            var unit = (ReportList)cb.SelectedItem;
+            var selectedReport = (ReportList)cb.SelectedItem;
 
-            dpFromDate.IsEnabled = unit.UseDateFilter;
-            dpToDate.IsEnabled = unit.UseDateFilter;
+            dpFromDate.IsEnabled = selectedReport.UseDateFilter;
+            dpToDate.IsEnabled = selectedReport.UseDateFilter;
 
-            if (unit.RecordType == "Job")
+            if (selectedReport.RecordType == "Job")
             {
                 ReportRecortClientMatterType = Record_Type.JOB;
             }
-            else if (unit.RecordType == "Client")
+            else if (selectedReport.RecordType == "Client")
             {
                 ReportRecortClientMatterType = Record_Type.CLIENT;
             }
