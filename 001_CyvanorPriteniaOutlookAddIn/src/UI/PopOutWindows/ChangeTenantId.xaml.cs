@@ -23,12 +23,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 		private void ChangeTenantButton_Click(object sender, RoutedEventArgs e)
 		{
 			UserSetupHandler userSetupHandler = new UserSetupHandler();
-			NAVService nAVService = new NAVService();
+			NAVService navService = new NAVService();
 
 			string tenantID = TenantIdBox.Text;
 			string environment = userSetupHandler.GetBCEnvironment();
 			string clientID = userSetupHandler.GetClientID();
-			string companyUrl = nAVService.GetBCCompanyUrl();
+			string companyUrl = navService.GetBCCompanyUrl();
 
 			// Fill the URL template with the typed tenant before saving, so it is tested against
 			// the id the user entered.
@@ -37,7 +37,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 
 			// The id is saved only if the lookup with the typed tenant returns at least one
 			// company. An empty list counts as failure and leaves the configuration unchanged.
-			if (nAVService.GetBCCompanies(companyUrl, tenantID, clientID, false, true).Count > 0)
+			if (navService.GetBCCompanies(companyUrl, tenantID, clientID, false, true).Count > 0)
 			{
 				//Skriv id til filen
 				if (userSetupHandler.UpdateTenantIdInConfig(tenantID)) 
