@@ -176,9 +176,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
                 {
                     // This works only because the persons were loaded by SelectSearchedPart just
                     // above; if none matches, SelectContactPersonInGrid ignores the null.
-                    var p = currentContactPersons.FirstOrDefault(o => o.ContactNo == currentSelectedContactPersonNo);
+                    var contactPerson = currentContactPersons.FirstOrDefault(o => o.ContactNo == currentSelectedContactPersonNo);
 
-                    SelectContactPersonInGrid(p);
+                    SelectContactPersonInGrid(contactPerson);
                 }
 
                 if (!string.IsNullOrEmpty(currentSelectedRelationType))
@@ -288,14 +288,14 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
             //Setting current company no to all in current Contact 
             if (_currentContactPersons != null)
             {
-                foreach (ContactPerson o in _currentContactPersons)
+                foreach (ContactPerson contactPerson in _currentContactPersons)
                 {
 
                     // Only persons without a CompanyNo are filled in, such as rows added before
                     // the party had a number. After a create, currentContactObj holds the number
                     // returned by CreatePartyInformation, so those rows point to the new party.
-                    if (string.IsNullOrEmpty(o.CompanyNo))
-                        o.CompanyNo = currentContactObj.ContactNo;
+                    if (string.IsNullOrEmpty(contactPerson.CompanyNo))
+                        contactPerson.CompanyNo = currentContactObj.ContactNo;
                 }
             }
 
@@ -592,9 +592,9 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.PopOutWindows
 
             // Emphasized hits are listed first. The second ToList fixes the ordered list as the
             // grid's source.
-            var list = searchResult == null ? null : searchResult.ToList().OrderByDescending(o => o.Emphasize).ToList();
+            var orderedResults = searchResult == null ? null : searchResult.ToList().OrderByDescending(o => o.Emphasize).ToList();
 
-            SearchResult.ItemsSource = list;                        
+            SearchResult.ItemsSource = orderedResults;                        
 
             if (searchResult != null)
             {
