@@ -12,12 +12,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
 {
     /// <summary>
     /// Main's state: the open contact, the load result, the workers and the values the tabs keep
-    /// between events. The pane is built in code (InitializeComponent, Main.6).
+    /// between events. The pane is built in code (InitializeComponent, Main.FilingReloadsAndLayout.cs).
     /// </summary>
     public partial class Main : UserControl
     {
         /// <summary>
-        /// Ticks the queue banner (dispatcherTimer_Tick, Main.5) on the UI thread.
+        /// Ticks the queue banner (dispatcherTimer_Tick, Main.TabLists.cs) on the UI thread.
         /// </summary>
         private DispatcherTimer dispatcherTimer;
 
