@@ -226,13 +226,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     // With no hits, the search is tried again with only the part before any colon.
                     if (!string.IsNullOrEmpty(GetMatterNo()))
                     {
-                        if (!SearchByMatterNo())
-                        {
-                            cbMatterNo.Items.Clear();
-                            cbMatterNo.Items.Add(Cyvanor.Pritenia.Outlook.AddIn.Language.Language.nothingFound);
-                            cbMatterNo.SelectedIndex = 0;
-                            CheckMatterNoSelected(false);
-                        }
+                        SearchByMatterNo();
                     }
                     return;
                 };
@@ -243,12 +237,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
 
         /// <summary>
         /// Repeats the search using GetMatterNo(). With exactly one hit it selects that matter;
-        /// otherwise it shows the nothing-found entry. It returns true once the search is started.
-        /// matterFound is set inside the completed handler, which runs after the worker finishes.
+        /// otherwise it shows the nothing-found entry, once the worker has finished.
         /// </summary>
-        private bool SearchByMatterNo()
+        private void SearchByMatterNo()
         {
-            var matterFound = false;
             SearchSpinner(true, new object());
 
             var searchText = GetMatterNo().ToUpper();
@@ -282,7 +274,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                     cbMatterNo.Items.Add(results[0].MatterId + ": " + results[0].MatterName + " (" + results[0].ClientNo + "-" + results[0].ClientName + ")");
                     cbMatterNo.SelectedIndex = 0;
                     CheckMatterNoSelected(true);
-                    matterFound = true;
                     return;
                 }                
                 cbMatterNo.Items.Clear();
@@ -291,9 +282,6 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI.FormRegionParts
                 CheckMatterNoSelected(false);
             };
             bg.RunWorkerAsync();
-
-            
-                return true;
         }
 
         private void cbMatterNo_SelectionChanged(object sender, SelectionChangedEventArgs e)
