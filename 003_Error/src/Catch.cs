@@ -11,6 +11,13 @@ namespace Error
 {
     public class Catch
     {
+        // One generator for all file names: generators made within the same clock tick start
+        // from the same seed and give the same number.
+        private static readonly Random random = new Random();
+        // Set while this thread writes an exception, so what the handler itself throws does not
+        // bring it back.
+        [ThreadStatic]
+        private static bool writing;
         public static void Exception(Exception ex)
         {
             Dictionary<string, object> dictionary = Init(ex);
@@ -19,7 +26,7 @@ namespace Error
                 Directory.CreateDirectory("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/");
             // File names use the local time to the second plus a random number below 999999, e.g.
             // "14-05-09-123456.txt".
-            File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + new Random().Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
+            File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + random.Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
         }
         /// <summary>
         /// Matches the AppDomain.FirstChanceException handler signature, so it runs when an
@@ -30,13 +37,20 @@ namespace Error
             // Exceptions are not written when their message carries the "[SelfException]" tag or
             // their Source names one of these framework libraries, which keeps framework-internal
             // first-chance exceptions out of the folder.
-            if (e.Exception.Message.Contains("[SelfException]") || e.Exception.Source.Contains("Microsoft.CSharp") || e.Exception.Source.Contains("System.Web") || e.Exception.Source.Contains("mscorlib"))
+            if (writing || e.Exception.Message.Contains("[SelfException]") || e.Exception.Source.Contains("Microsoft.CSharp") || e.Exception.Source.Contains("System.Web") || e.Exception.Source.Contains("mscorlib"))
                 return;
-            Dictionary<string, object> dictionary = Init(e.Exception);
-            if (!Directory.Exists("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/"))
-                Directory.CreateDirectory("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/");
-            File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + (new Random()).Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
-            
+            writing = true;
+            try
+            {
+                Dictionary<string, object> dictionary = Init(e.Exception);
+                if (!Directory.Exists("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/"))
+                    Directory.CreateDirectory("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/");
+                File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + random.Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
+            }
+            finally
+            {
+                writing = false;
+            }
         }
         private static Dictionary<string, object> Init(Exception ex)
         {
