@@ -944,6 +944,10 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
             // A null item returns false before anything is touched.
             if (journalizationItem == null) return false;
 
+            // A mail passed in stays the caller's, who reads it again for its next item, so the
+            // category update without a dialog leaves it unreleased.
+            var callersMail = oMail != null;
+
             if (journalizationItem.Type == JournalizationItem.ItemType.Mail)
             {
                 // An explicitly passed mail takes precedence over the one stored on the item,
@@ -1084,7 +1088,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.Utilities.Journalization
                 // category is then set on this thread. When the dialog was shown, a background
                 // thread sets it instead.
                 if (jorCon == 0)
-                    UpdateEmailCategoryInProgress(oMail, journalizationItem);
+                    UpdateEmailCategoryInProgress(oMail, journalizationItem, callersMail);
             }
             catch (Exception e)
             {
