@@ -384,13 +384,13 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
             // TrimFilePathAndName may shorten filePath in place, so the written path can differ
             // from the one built above.
             u.TrimFilePathAndName(ref filePath);
-            // The first message in the response carries the file content as Base64.
-            File.WriteAllBytes(filePath, Convert.FromBase64String(response.MessageList.First()));
-
             if (!response.Succes)
             {
                 return string.Empty;
             }
+
+            // The first message in the response carries the file content as Base64.
+            File.WriteAllBytes(filePath, Convert.FromBase64String(response.MessageList.First()));
 
             return filePath;
         }
