@@ -346,11 +346,12 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI {
       /// <param name="sender"></param>
       /// <param name="e"></param>
       private void lbRecipients_PreviewKeyUp(object sender, KeyEventArgs e) {
-        // Only the space key toggles. The selected item must be a RelationCheckBoxItem.
+        // Only the space key toggles, and only with an item selected. The selected item must be
+        // a RelationCheckBoxItem.
         if (e.Key == Key.Space) {
           ListView lv = (ListView)sender;
           RelationCheckBoxItem rcbi = (RelationCheckBoxItem)lv.SelectedItem;
-          rcbi.IsChecked = !rcbi.IsChecked;
+          if (rcbi != null) rcbi.IsChecked = !rcbi.IsChecked;
         }
       }
       #endregion Press button NewInteraction and it's controls
