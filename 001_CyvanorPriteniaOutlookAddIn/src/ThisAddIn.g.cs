@@ -144,7 +144,7 @@ namespace Cyvanor.Pritenia.Outlook.AddIn
     }
     
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    internal sealed class WindowFormRegionCollection : Microsoft.Office.Tools.Outlook.FormRegionCollectionBase
+    internal sealed partial class WindowFormRegionCollection : Microsoft.Office.Tools.Outlook.FormRegionCollectionBase
     {
         
         public WindowFormRegionCollection(System.Collections.Generic.IList<Microsoft.Office.Tools.Outlook.IFormRegion> list) : 

@@ -1,9 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
+using Cyvanor.Pritenia.Outlook.AddIn.UI;
 
-namespace Cyvanor.Pritenia.Outlook.AddIn.UI
+namespace Cyvanor.Pritenia.Outlook.AddIn
 {
-    internal class WindowFormRegionCollection
+    internal partial class WindowFormRegionCollection
     {
         /// <summary>
         /// Returns the first element whose exact runtime type is FormRegion, so subclasses are
@@ -13,13 +14,11 @@ namespace Cyvanor.Pritenia.Outlook.AddIn.UI
         {
             get
             {
-                // If this object does not implement IEnumerable<FormRegion>, the cast gives null
-                // and the loop throws.
-                foreach (FormRegion formRegion in this as IEnumerable<FormRegion>)
+                foreach (var formRegion in this)
                 {
                     if (formRegion.GetType() == typeof(FormRegion))
                     {
-                        return formRegion;
+                        return (FormRegion)formRegion;
                     }
                 }
                 return null;
