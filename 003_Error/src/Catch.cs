@@ -11,9 +11,6 @@ namespace Error
 {
     public class Catch
     {
-        // One generator for all file names: generators made within the same clock tick start
-        // from the same seed and give the same number.
-        private static readonly Random random = new Random();
         // Set while this thread writes an exception, so what the handler itself throws does not
         // bring it back.
         [ThreadStatic]
@@ -25,8 +22,9 @@ namespace Error
             if (!Directory.Exists("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/"))
                 Directory.CreateDirectory("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/");
             // File names use the local time to the second plus a random number below 999999, e.g.
-            // "14-05-09-123456.txt".
-            File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + random.Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
+            // "14-05-09-123456.txt". Each generator gets its own seed, as generators seeded by
+            // the clock give the same number within one tick.
+            File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + new Random(Guid.NewGuid().GetHashCode()).Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
         }
         /// <summary>
         /// Matches the AppDomain.FirstChanceException handler signature, so it runs when an
@@ -45,7 +43,7 @@ namespace Error
                 Dictionary<string, object> dictionary = Init(e.Exception);
                 if (!Directory.Exists("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/"))
                     Directory.CreateDirectory("C:/ErrorCatch/" + DateTime.Now.ToString("yyyy-MM-dd") + "/");
-                File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + random.Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
+                File.WriteAllText("C:\\ErrorCatch\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\" + DateTime.Now.ToString("HH-mm-ss") + "-" + new Random(Guid.NewGuid().GetHashCode()).Next(999999) + ".txt", new JavaScriptSerializer().Serialize(dictionary));
             }
             finally
             {
