@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
 using Cyvanor.Pritenia.Outlook.AddIn.UI;
 
 namespace Cyvanor.Pritenia.Outlook.AddIn
